@@ -1,0 +1,931 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Windows.Forms;
+using ATL;
+using Microsoft.VisualC.MFC;
+using ZedGraph;
+
+internal partial class Module1
+{
+  /// <summary>
+  /// Returning 1 consumes the message. Enter (13) and Esc (27) on WM_KEYDOWN (256), and F4 (115) on
+  /// WM_SYSKEYDOWN (260, i.e. Alt+F4), never reach the dialog, so none of them can close it.
+  /// Everything else goes to the base PreTranslateMessage.
+  /// </summary>
+  internal static unsafe int fpq(CDlgProgramSleep* pThis, tagMSG* pMsg)
+  {
+    // A tagMSG starts with hwnd at offset 0, then message at +4 and wParam at +8. These offsets
+    // assume 32-bit pointers.
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    // Only unfiltered messages are passed on, so the base handler's return value decides whether
+    // they are translated.
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe int fpr(CDlgProgramSleep* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 192);
+  }
+
+  internal static unsafe int fps(CDlgProgramSleep* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 188);
+  }
+
+  /// <summary>
+  /// CB_GETCURSEL (327) returns the zero-based selected index, or CB_ERR (-1) when nothing is
+  /// selected.
+  /// </summary>
+  internal static unsafe int fpt(CComboBox* pThis)
+  {
+    return Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 32), 327U, 0U, 0);
+  }
+
+  internal static unsafe CRuntimeClass* fpu() => Module1.hym();
+
+  internal static unsafe void fqa(CDlgProgress* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1109, (CWnd*) ((IntPtr) (void*) pThis + 188));
+  }
+
+  internal static unsafe AFX_MSGMAP* fqb(CDlgProgress* pThis) => Module1.fqc();
+
+  /// <summary>
+  /// The dialog initialises first, then the progress bar gets its range, then the timer starts.
+  /// </summary>
+  internal static unsafe int fqd(CDlgProgress* pThis)
+  {
+    Module1.hxs((CDialog*) pThis);
+    // PBM_SETRANGE (1025) packs the lower bound in the low word and the upper bound in the high
+    // word. 393216 is 6 << 16, so the range is 0..6.
+    Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 220), 1025U, 0U, 393216);
+    // Timer id 201 fires every 1000 ms. The timer handler is expected to advance the bar, and it
+    // uses the same id.
+    Module1.SetTimer(*(int*) ((IntPtr) (void*) pThis + 32), 201U, 1000U, 0);
+    return 1;
+  }
+
+  /// <summary>
+  /// PBM_SETPOS (1026). The position should lie inside the range set above.
+  /// </summary>
+  internal static unsafe int fqf(CProgressCtrl* pThis, int nPos)
+  {
+    return Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 32), 1026U, (uint) nPos, 0);
+  }
+
+  /// <summary>
+  /// PBM_GETPOS (1032) returns the current position.
+  /// </summary>
+  internal static unsafe int fqg(CProgressCtrl* pThis)
+  {
+    return Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 32), 1032U, 0U, 0);
+  }
+
+  /// <summary>
+  /// Each bound is cast to ushort before packing so a negative lower bound cannot sign-extend into
+  /// the upper word. For example, nLower 0 and nUpper 100 give lParam 0x00640000.
+  /// </summary>
+  internal static unsafe void fqh(CProgressCtrl* pThis, short nLower, short nUpper)
+  {
+    Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 32), 1025U, 0U, (int) (ushort) nUpper << 16 | (int) (ushort) nLower);
+  }
+
+  internal static unsafe CRuntimeClass* fqk() => Module1.hym();
+
+  internal static unsafe void fqq(CDlgRemainPower* pThis, CDataExchange* pDX)
+  {
+  }
+
+  internal static unsafe AFX_MSGMAP* fqr(CDlgRemainPower* pThis) => Module1.fqs();
+
+  internal static unsafe int ffg(CDC* pThis, tagRECT* lpRect)
+  {
+    return Module1.Rectangle(*(int*) ((IntPtr) (void*) pThis + 4), *(int*) lpRect, *(int*) ((IntPtr) (void*) lpRect + 4), *(int*) ((IntPtr) (void*) lpRect + 8), *(int*) ((IntPtr) (void*) lpRect + 12));
+  }
+
+  internal static unsafe int fqu(CBrush* pThis, uint crColor)
+  {
+    return Module1.hwf((CGdiObject*) pThis, (void*) Module1.CreateSolidBrush(crColor));
+  }
+
+  internal static unsafe CRuntimeClass* fqw() => Module1.hym();
+
+  internal static unsafe void frc(CDlgSaveJpgPath* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1006, (CWnd*) ((IntPtr) (void*) pThis + 192));
+  }
+
+  internal static unsafe AFX_MSGMAP* frd(CDlgSaveJpgPath* pThis) => Module1.fre();
+
+  internal static unsafe CRuntimeClass* frh() => Module1.hym();
+
+  internal static unsafe void frn(CDlgSelectDevice* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1104, (CWnd*) ((IntPtr) (void*) pThis + 192));
+  }
+
+  internal static unsafe AFX_MSGMAP* fro(CDlgSelectDevice* pThis) => Module1.frp();
+
+  internal static unsafe int frs(CDlgSelectDevice* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 188);
+  }
+
+  /// <summary>
+  /// CB_GETITEMDATA (336) returns the value attached to the item. For an invalid index it returns
+  /// CB_ERR, which this uint cast turns into 0xFFFFFFFF.
+  /// </summary>
+  internal static unsafe uint frt(CComboBox* pThis, int nIndex)
+  {
+    return (uint) Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 32), 336U, (uint) nIndex, 0);
+  }
+
+  internal static unsafe CRuntimeClass* fru() => Module1.hym();
+
+  internal static unsafe void fsa(CDlgSetNetInfo* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1104, (CWnd*) ((IntPtr) (void*) pThis + 192));
+  }
+
+  internal static unsafe AFX_MSGMAP* fsb(CDlgSetNetInfo* pThis) => Module1.fsc();
+
+  internal static unsafe int fse(CDlgSetNetInfo* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe byte fsg(CDlgSetNetInfo* pThis)
+  {
+    return *(byte*) ((IntPtr) (void*) pThis + 188);
+  }
+
+  internal static unsafe CRuntimeClass* fsh() => Module1.hym();
+
+  internal static unsafe void fsn(CDlgSetPicturePath* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1006, (CWnd*) ((IntPtr) (void*) pThis + 192));
+  }
+
+  internal static unsafe AFX_MSGMAP* fso(CDlgSetPicturePath* pThis) => Module1.fsp();
+
+  /// <summary>
+  /// Unlike the sibling filters, Enter here is not simply dropped. It runs fsq first and is then
+  /// consumed, so the dialog still does not close on its own.
+  /// </summary>
+  internal static unsafe int fst(CDlgSetPicturePath* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      switch (key)
+      {
+        case 13:
+          Module1.fsq(pThis);
+          return 1;
+        case 27:
+          return 1;
+      }
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe CRuntimeClass* fsu() => Module1.hym();
+
+  /// <summary>
+  /// Each control id is bound to a member 116 bytes apart. The order of these calls must match the
+  /// order of the stored limit strings used in fth.
+  /// </summary>
+  internal static unsafe void fta(CDlgSetSensorLimit* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1051, (CWnd*) ((IntPtr) (void*) pThis + 264));
+    Module1.DDX_Control(pDX, 1052, (CWnd*) ((IntPtr) (void*) pThis + 380));
+    Module1.DDX_Control(pDX, 1045, (CWnd*) ((IntPtr) (void*) pThis + 496));
+    Module1.DDX_Control(pDX, 1046, (CWnd*) ((IntPtr) (void*) pThis + 612));
+    Module1.DDX_Control(pDX, 1047, (CWnd*) ((IntPtr) (void*) pThis + 728));
+    Module1.DDX_Control(pDX, 1048, (CWnd*) ((IntPtr) (void*) pThis + 844));
+  }
+
+  internal static unsafe AFX_MSGMAP* ftb(CDlgSetSensorLimit* pThis) => Module1.ftc();
+
+  /// <summary>
+  /// The six strings are copied in the order H max, H min, T max, T min, P max, P min, into
+  /// consecutive 4-byte slots from +188. fth reads the slots back in the same order.
+  /// </summary>
+  internal static unsafe void ftf(
+    CDlgSetSensorLimit* pThis,
+    bw* strHMax,
+    bw* strHMin,
+    bw* strTMax,
+    bw* strTMin,
+    bw* strPMax,
+    bw* strPMin)
+  {
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 188), strHMax);
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 192), strHMin);
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 196), strTMax);
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 200), strTMin);
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 204), strPMax);
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 208), strPMin);
+  }
+
+  /// <summary>
+  /// The numeric limits are doubles stored 8 bytes apart from +216, in the same H/T/P max-then-min
+  /// order as the strings.
+  /// </summary>
+  internal static unsafe void ftg(
+    CDlgSetSensorLimit* pThis,
+    double* lfHMax,
+    double* lfHMin,
+    double* lfTMax,
+    double* lfTMin,
+    double* lfPMax,
+    double* lfPMin)
+  {
+    *lfHMax = *(double*) ((IntPtr) (void*) pThis + 216);
+    *lfHMin = *(double*) ((IntPtr) (void*) pThis + 224);
+    *lfTMax = *(double*) ((IntPtr) (void*) pThis + 232);
+    *lfTMin = *(double*) ((IntPtr) (void*) pThis + 240);
+    *lfPMax = *(double*) ((IntPtr) (void*) pThis + 248);
+    *lfPMin = *(double*) ((IntPtr) (void*) pThis + 256);
+  }
+
+  /// <summary>
+  /// The base dialog has to initialise first so the controls bound in fta exist before their text
+  /// is set. Each edit box gets the string kept at the matching offset.
+  /// </summary>
+  internal static unsafe int fth(CDlgSetSensorLimit* pThis)
+  {
+    Module1.hxs((CDialog*) pThis);
+    Module1.hvi((CWnd*) ((IntPtr) (void*) pThis + 264), Module1.huc((cr*) ((IntPtr) (void*) pThis + 188)));
+    Module1.hvi((CWnd*) ((IntPtr) (void*) pThis + 380), Module1.huc((cr*) ((IntPtr) (void*) pThis + 192)));
+    Module1.hvi((CWnd*) ((IntPtr) (void*) pThis + 496), Module1.huc((cr*) ((IntPtr) (void*) pThis + 196)));
+    Module1.hvi((CWnd*) ((IntPtr) (void*) pThis + 612), Module1.huc((cr*) ((IntPtr) (void*) pThis + 200)));
+    Module1.hvi((CWnd*) ((IntPtr) (void*) pThis + 728), Module1.huc((cr*) ((IntPtr) (void*) pThis + 204)));
+    Module1.hvi((CWnd*) ((IntPtr) (void*) pThis + 844), Module1.huc((cr*) ((IntPtr) (void*) pThis + 208)));
+    return 1;
+  }
+
+  internal static unsafe int fti(CDlgSetSensorLimit* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe CRuntimeClass* ftj() => Module1.hym();
+
+  /// <summary>
+  /// Two of the bindings (1047, 1048) point to members far past the others, at +3304 and +3420. The
+  /// layout between them belongs to other members, so do not reorder these calls.
+  /// </summary>
+  internal static unsafe void ftp(CDlgSetSensorName* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1010, (CWnd*) ((IntPtr) (void*) pThis + 272));
+    Module1.DDX_Control(pDX, 1037, (CWnd*) ((IntPtr) (void*) pThis + 388));
+    Module1.DDX_Control(pDX, 1038, (CWnd*) ((IntPtr) (void*) pThis + 968));
+    Module1.DDX_Control(pDX, 1051, (CWnd*) ((IntPtr) (void*) pThis + 504));
+    Module1.DDX_Control(pDX, 1052, (CWnd*) ((IntPtr) (void*) pThis + 620));
+    Module1.DDX_Control(pDX, 1045, (CWnd*) ((IntPtr) (void*) pThis + 736));
+    Module1.DDX_Control(pDX, 1046, (CWnd*) ((IntPtr) (void*) pThis + 852));
+    Module1.DDX_Control(pDX, 1059, (CWnd*) ((IntPtr) (void*) pThis + 1316));
+    Module1.DDX_Control(pDX, 1104, (CWnd*) ((IntPtr) (void*) pThis + 1200));
+    Module1.DDX_Control(pDX, 1130, (CWnd*) ((IntPtr) (void*) pThis + 1084));
+    Module1.DDX_Control(pDX, 1047, (CWnd*) ((IntPtr) (void*) pThis + 3304));
+    Module1.DDX_Control(pDX, 1048, (CWnd*) ((IntPtr) (void*) pThis + 3420));
+  }
+
+  internal static unsafe AFX_MSGMAP* ftq(CDlgSetSensorName* pThis) => Module1.ftr();
+
+  internal static unsafe int fub(CDlgSetSensorName* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe double fuc(CDlgSetSensorName* pThis)
+  {
+    return *(double*) ((IntPtr) (void*) pThis + 224);
+  }
+
+  internal static unsafe double fud(CDlgSetSensorName* pThis)
+  {
+    return *(double*) ((IntPtr) (void*) pThis + 232);
+  }
+
+  internal static unsafe double fue(CDlgSetSensorName* pThis)
+  {
+    return *(double*) ((IntPtr) (void*) pThis + 240);
+  }
+
+  internal static unsafe double fuf(CDlgSetSensorName* pThis)
+  {
+    return *(double*) ((IntPtr) (void*) pThis + 248);
+  }
+
+  internal static unsafe uint fug(CDlgSetSensorName* pThis)
+  {
+    return (uint) *(int*) ((IntPtr) (void*) pThis + 204);
+  }
+
+  internal static unsafe int fuh(CDlgSetSensorName* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 200);
+  }
+
+  internal static unsafe int fuj(CDlgSetSensorName* pThis, tagCREATESTRUCTW* cs)
+  {
+    return Module1.hzk((CWnd*) pThis, cs);
+  }
+
+  /// <summary>
+  /// This keeps the OnCreate convention: result starts at -1, and ~(-1) is 0. The handler therefore
+  /// returns 0 when the base create succeeds and -1 when it fails.
+  /// </summary>
+  internal static unsafe int fuk(CDlgSetSensorName* pThis, tagCREATESTRUCTW* lpCreateStruct)
+  {
+    int result = -1;
+    if (Module1.hxq((CWnd*) pThis) != -1)
+      result = ~result;
+    return result;
+  }
+
+  internal static unsafe int ful(CDlgSetSensorName* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 212);
+  }
+
+  internal static unsafe int fum(CDlgSetSensorName* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 192);
+  }
+
+  internal static unsafe double fuq(CDlgSetSensorName* pThis)
+  {
+    return *(double*) ((IntPtr) (void*) pThis + 256);
+  }
+
+  internal static unsafe double fur(CDlgSetSensorName* pThis)
+  {
+    return *(double*) ((IntPtr) (void*) pThis + 264);
+  }
+
+  internal static unsafe int fus(CWnd* pThis, tagCREATESTRUCTW* lpCreateStruct)
+  {
+    return Module1.hxq(pThis);
+  }
+
+  /// <summary>
+  /// CB_GETCOUNT (326) gives the number of items. It is 0 for an empty list.
+  /// </summary>
+  internal static unsafe int fut(CComboBox* pThis)
+  {
+    return Module1.SendMessageW(*(int*) ((IntPtr) (void*) pThis + 32), 326U, 0U, 0);
+  }
+
+  internal static unsafe CRuntimeClass* fuu() => Module1.hym();
+
+  internal static unsafe void fva(CDlgShowMode* pThis, CDataExchange* pDX)
+  {
+    Module1.DDX_Control(pDX, 1021, (CWnd*) ((IntPtr) (void*) pThis + 208));
+    Module1.DDX_Control(pDX, 1022, (CWnd*) ((IntPtr) (void*) pThis + 324));
+    Module1.DDX_Control(pDX, 1023, (CWnd*) ((IntPtr) (void*) pThis + 440));
+  }
+
+  internal static unsafe AFX_MSGMAP* fvb(CDlgShowMode* pThis) => Module1.fvc();
+
+  internal static unsafe int fve(CDlgShowMode* pThis)
+  {
+    Module1.hxs((CDialog*) pThis);
+    Module1.fvf(pThis);
+    return 1;
+  }
+
+  /// <summary>
+  /// Stores the mode and a date/time as raw words. No range checking is done here, so callers must
+  /// pass valid calendar values.
+  /// </summary>
+  internal static unsafe void fvg(
+    CDlgShowMode* pThis,
+    int nMode,
+    ushort wYear,
+    ushort wMonth,
+    ushort wDay,
+    ushort wHour,
+    ushort wMinute,
+    ushort wSecond)
+  {
+    *(int*) ((IntPtr) (void*) pThis + 192) = nMode;
+    *(ushort*) ((IntPtr) (void*) pThis + 196) = wYear;
+    *(ushort*) ((IntPtr) (void*) pThis + 198) = wMonth;
+    *(ushort*) ((IntPtr) (void*) pThis + 200) = wDay;
+    *(ushort*) ((IntPtr) (void*) pThis + 202) = wHour;
+    *(ushort*) ((IntPtr) (void*) pThis + 204) = wMinute;
+    *(ushort*) ((IntPtr) (void*) pThis + 206) = wSecond;
+  }
+
+  internal static unsafe int fvh(CDlgShowMode* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 192);
+  }
+
+  internal static unsafe ushort fvi(CDlgShowMode* pThis)
+  {
+    return *(ushort*) ((IntPtr) (void*) pThis + 196);
+  }
+
+  internal static unsafe ushort fvj(CDlgShowMode* pThis)
+  {
+    return *(ushort*) ((IntPtr) (void*) pThis + 198);
+  }
+
+  internal static unsafe ushort fvk(CDlgShowMode* pThis)
+  {
+    return *(ushort*) ((IntPtr) (void*) pThis + 200);
+  }
+
+  internal static unsafe ushort fvl(CDlgShowMode* pThis)
+  {
+    return *(ushort*) ((IntPtr) (void*) pThis + 202);
+  }
+
+  internal static unsafe ushort fvm(CDlgShowMode* pThis)
+  {
+    return *(ushort*) ((IntPtr) (void*) pThis + 204);
+  }
+
+  internal static unsafe ushort fvn(CDlgShowMode* pThis)
+  {
+    return *(ushort*) ((IntPtr) (void*) pThis + 206);
+  }
+
+  /// <summary>
+  /// Radio 1019 hides the three combo boxes (SW_HIDE, 0) and sets mode 0. Radio 1020 shows them
+  /// (SW_SHOW, 5) and sets mode to the selected index plus one. If neither radio is checked,
+  /// nothing changes.
+  /// </summary>
+  internal static unsafe void fvo(CDlgShowMode* pThis)
+  {
+    if (1U == Module1.hzj((CWnd*) pThis, 1019))
+    {
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 208), 0);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 324), 0);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 440), 0);
+      *(int*) ((IntPtr) (void*) pThis + 192) = 0;
+    }
+    else
+    {
+      if (1U != Module1.hzj((CWnd*) pThis, 1020))
+        return;
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 208), 5);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 324), 5);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 440), 5);
+      IntPtr hWnd = (IntPtr) *(int*) ((IntPtr) (void*) pThis + 240);
+      // The selection is shifted by one so that mode 0 stays reserved for the first radio. For
+      // example, index 0 gives mode 1. With no selection, CB_ERR (-1) also yields 0.
+      int mode = Module1.SendMessageW((void*) hWnd, 327U, 0U, 0) + 1;
+      *(int*) ((IntPtr) (void*) pThis + 192) = mode;
+    }
+  }
+
+  /// <summary>
+  /// This has the same logic as fvo. Both handlers must keep the mode numbering identical.
+  /// </summary>
+  internal static unsafe void fvp(CDlgShowMode* pThis)
+  {
+    if (1U == Module1.hzj((CWnd*) pThis, 1019))
+    {
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 208), 0);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 324), 0);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 440), 0);
+      *(int*) ((IntPtr) (void*) pThis + 192) = 0;
+    }
+    else
+    {
+      if (1U != Module1.hzj((CWnd*) pThis, 1020))
+        return;
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 208), 5);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 324), 5);
+      Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 440), 5);
+      IntPtr hWnd = (IntPtr) *(int*) ((IntPtr) (void*) pThis + 240);
+      int mode = Module1.SendMessageW((void*) hWnd, 327U, 0U, 0) + 1;
+      *(int*) ((IntPtr) (void*) pThis + 192) = mode;
+    }
+  }
+
+  internal static unsafe void fvq(CDlgShowMode* pThis, int nValue)
+  {
+    *(int*) ((IntPtr) (void*) pThis + 188) = nValue;
+  }
+
+  internal static unsafe int fvr(CDlgShowMode* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  /// <summary>
+  /// Converts a SYSTEMTIME into the date's double value in place. The int returned is fvt's own
+  /// result.
+  /// </summary>
+  internal static unsafe int fvu(COleDateTime* pThis, _SYSTEMTIME* systimeSrc)
+  {
+    return Module1.fvt(systimeSrc, (double*) pThis);
+  }
+
+  internal static unsafe COleDateTime.DateTimeStatus fwc(COleDateTime* pThis)
+  {
+    return (COleDateTime.DateTimeStatus) *(int*) ((IntPtr) (void*) pThis + 8);
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool fwd(COleDateTime* pThis, _SYSTEMTIME* sysTime)
+  {
+    // A conversion is attempted only when the status at +8 is 0 (valid). An invalid or null date
+    // always returns false without touching sysTime.
+    return *(int*) ((IntPtr) (void*) pThis + 8) == 0 && Module1.VariantTimeToSystemTime(*(double*) pThis, sysTime) == 1;
+  }
+
+  /// <summary>
+  /// Resets the value to 0.0 and the status to valid (0).
+  /// </summary>
+  internal static unsafe COleDateTime* fwf(COleDateTime* pThis)
+  {
+    *(double*) pThis = 0.0;
+    *(int*) ((IntPtr) (void*) pThis + 8) = 0;
+    return pThis;
+  }
+
+  /// <summary>
+  /// E_OUTOFMEMORY (0x8007000E) becomes a memory exception. Any other HRESULT, including success
+  /// codes, is thrown as an OLE exception, so call this only on failure.
+  /// </summary>
+  internal static void fwg(int hr)
+  {
+    if (hr == -2147024882)
+      Module1.AfxThrowMemoryException();
+    Module1.AfxThrowOleException(hr);
+  }
+
+  internal static unsafe CRuntimeClass* fwj() => Module1.hym();
+
+  internal static unsafe void fwp(CDlgShowSdz* pThis, CDataExchange* pDX)
+  {
+  }
+
+  internal static unsafe AFX_MSGMAP* fwq(CDlgShowSdz* pThis) => Module1.fwr();
+
+  internal static unsafe int fws(CDlgShowSdz* pThis)
+  {
+    Module1.hxs((CDialog*) pThis);
+    return 1;
+  }
+
+  /// <summary>
+  /// The window pointer at +196 may be null. In that case message 1224 is sent to handle 0 instead
+  /// of being skipped.
+  /// </summary>
+  internal static unsafe void fwt(CDlgShowSdz* pThis)
+  {
+    CWnd* pWnd = (CWnd*) *(int*) ((IntPtr) (void*) pThis + 196);
+    int hWnd;
+    if (pWnd == null)
+      hWnd = 0;
+    else
+      hWnd = *(int*) ((IntPtr) (void*) pWnd + 32);
+    Module1.SendMessageW(hWnd, 1224U, 0U, 0);
+    Module1.hxm((CWnd*) pThis, 0);
+  }
+
+  internal static unsafe void fwu(CDlgShowSdz* pThis)
+  {
+  }
+
+  internal static unsafe void fwv(CDlgShowSdz* pThis)
+  {
+  }
+
+  internal static unsafe void fww(CDlgShowSdz* pThis)
+  {
+  }
+
+  /// <summary>
+  /// Forces an immediate repaint, erasing the background (bErase = 1), before the default handling
+  /// runs.
+  /// </summary>
+  internal static unsafe void fwy(CDlgShowSdz* pThis, uint nFlags, CPoint point)
+  {
+    Module1.InvalidateRect(*(int*) ((IntPtr) (void*) pThis + 32), 0, 1);
+    Module1.UpdateWindow(*(int*) ((IntPtr) (void*) pThis + 32));
+    Module1.hxq((CWnd*) pThis);
+  }
+
+  internal static unsafe void fwz(CDlgShowSdz* pThis, uint nFlags, CPoint point)
+  {
+    Module1.hxq((CWnd*) pThis);
+  }
+
+  /// <summary>
+  /// Only wParam 1 triggers a repaint. Every other value is ignored, and the message always reports
+  /// 0.
+  /// </summary>
+  internal static unsafe int fxb(CDlgShowSdz* pThis, uint wParam, int lParam)
+  {
+    if (wParam == 1U)
+    {
+      Module1.InvalidateRect(*(int*) ((IntPtr) (void*) pThis + 32), 0, 1);
+      Module1.UpdateWindow(*(int*) ((IntPtr) (void*) pThis + 32));
+    }
+    return 0;
+  }
+
+  internal static unsafe int fxc(CDlgShowSdz* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe CRuntimeClass* fxe() => Module1.hym();
+
+  /// <summary>
+  /// Each chart site is created only when it has no window handle yet and no existing window is
+  /// attached. If that creation fails, a not-supported exception ends the data exchange. The
+  /// control ids are 1055, 1056 and 1057, in site order.
+  /// </summary>
+  internal static unsafe void fxk(CDlgShowZedGraphForTable* pThis, CDataExchange* pDX)
+  {
+    cq* pSite1 = (cq*) ((IntPtr) (void*) pThis + 248);
+    if (*(int*) ((IntPtr) (void*) pSite1 + 32) == 0 && Module1.hvd((CWnd*) pSite1) == null && Module1.emt(pSite1, 0U, 1055, *(int*) ((IntPtr) (void*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+    cq* pSite2 = (cq*) ((IntPtr) (void*) pThis + 364);
+    if (*(int*) ((IntPtr) (void*) pSite2 + 32) == 0 && Module1.hvd((CWnd*) pSite2) == null && Module1.emt(pSite2, 0U, 1056, *(int*) ((IntPtr) (void*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+    cq* pSite3 = (cq*) ((IntPtr) (void*) pThis + 480);
+    if (*(int*) ((IntPtr) (void*) pSite3 + 32) == 0 && Module1.hvd((CWnd*) pSite3) == null && Module1.emt(pSite3, 0U, 1057, *(int*) ((IntPtr) (void*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+  }
+
+  /// <summary>
+  /// The color is a COLORREF (0x00BBGGRR). The date parts are narrowed to ushort later in fxp, so
+  /// values above 65535 wrap there.
+  /// </summary>
+  internal static unsafe void fxo(
+    CDlgShowZedGraphForTable* pThis,
+    int nIndex,
+    bw* strName,
+    bw* strPath,
+    uint dwColor,
+    uint ulYear,
+    uint ulMonth,
+    uint ulDay,
+    uint ulHour,
+    uint ulMinute)
+  {
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 212), strName);
+    Module1.htg((bw*) ((IntPtr) (void*) pThis + 208), strPath);
+    *(int*) ((IntPtr) (void*) pThis + 188) = (int) ulYear;
+    *(int*) ((IntPtr) (void*) pThis + 192) = (int) ulMonth;
+    *(int*) ((IntPtr) (void*) pThis + 196) = (int) ulDay;
+    *(int*) ((IntPtr) (void*) pThis + 200) = (int) ulHour;
+    *(int*) ((IntPtr) (void*) pThis + 204) = (int) ulMinute;
+    *(int*) ((IntPtr) (void*) pThis + 220) = (int) dwColor;
+    *(int*) ((IntPtr) (void*) pThis + 216) = nIndex;
+  }
+
+  /// <summary>
+  /// All three control sites must already exist. A null site leaves the control null, and reading
+  /// GraphPane from it then throws.
+  /// </summary>
+  internal static unsafe void fxp(CDlgShowZedGraphForTable* pThis)
+  {
+    CWinFormsControlSite* pSite1 = (CWinFormsControlSite*) *(int*) ((IntPtr) (void*) pThis + 356);
+    Control control1 = null;
+    if (pSite1 != null)
+      control1 = Module1.ens(pSite1);
+    GraphPane pane1 = ((ZedGraphControl) control1).GraphPane;
+    CWinFormsControlSite* pSite2 = (CWinFormsControlSite*) *(int*) ((IntPtr) (void*) pThis + 472);
+    Control control2 = null;
+    if (pSite2 != null)
+      control2 = Module1.ens(pSite2);
+    GraphPane pane2 = ((ZedGraphControl) control2).GraphPane;
+    CWinFormsControlSite* pSite3 = (CWinFormsControlSite*) *(int*) ((IntPtr) (void*) pThis + 588);
+    Control control3 = null;
+    if (pSite3 != null)
+      control3 = Module1.ens(pSite3);
+    GraphPane pane3 = ((ZedGraphControl) control3).GraphPane;
+    // Each list is replaced in its existing handle. The handles must already be allocated.
+    Module1.emo((dk*) ((IntPtr) (void*) pThis + 224), new PointPairList());
+    Module1.emo((dk*) ((IntPtr) (void*) pThis + 232), new PointPairList());
+    Module1.emo((dk*) ((IntPtr) (void*) pThis + 240), new PointPairList());
+    string curveLabel = "123";
+    uint num1 = (uint) *(int*) ((IntPtr) (void*) pThis + 220);
+    // This unpacks the COLORREF: red is the low byte, green is bits 8-15, and blue is the byte at
+    // +222. For example, 0x00FF8000 gives R 0, G 0x80, B 0xFF.
+    Color color1 = Color.FromArgb((int) (byte) num1, (int) (byte) ((int) (ushort) num1 >> 8), (int) *(byte*) ((IntPtr) (void*) pThis + 222));
+    // The panes are not paired with lists in offset order: pane1 uses the list at +232, pane2 the
+    // list at +224, pane3 the list at +240. The fill call below passes them in that same order.
+    Module1.enc((dl*) ((IntPtr) (void*) pThis + 236), pane1.AddCurve(curveLabel, (IPointList) Module1.ekt((dk*) ((IntPtr) (void*) pThis + 232)), color1, SymbolType.Diamond));
+    uint num2 = (uint) *(int*) ((IntPtr) (void*) pThis + 220);
+    Color color2 = Color.FromArgb((int) (byte) num2, (int) (byte) ((int) (ushort) num2 >> 8), (int) *(byte*) ((IntPtr) (void*) pThis + 222));
+    Module1.enc((dl*) ((IntPtr) (void*) pThis + 228), pane2.AddCurve(curveLabel, (IPointList) Module1.ekt((dk*) ((IntPtr) (void*) pThis + 224)), color2, SymbolType.Diamond));
+    uint num3 = (uint) *(int*) ((IntPtr) (void*) pThis + 220);
+    Color color3 = Color.FromArgb((int) (byte) num3, (int) (byte) ((int) (ushort) num3 >> 8), (int) *(byte*) ((IntPtr) (void*) pThis + 222));
+    Module1.enc((dl*) ((IntPtr) (void*) pThis + 244), pane3.AddCurve(curveLabel, (IPointList) Module1.ekt((dk*) ((IntPtr) (void*) pThis + 240)), color3, SymbolType.Diamond));
+    // The lists are filled only after the curves are attached to them, so the data shows through
+    // the LineItems already added.
+    Module1.ehy(Module1.g_pDlgMain, *(int*) ((IntPtr) (void*) pThis + 216), Module1.ekt((dk*) ((IntPtr) (void*) pThis + 232)), Module1.ekt((dk*) ((IntPtr) (void*) pThis + 224)), Module1.ekt((dk*) ((IntPtr) (void*) pThis + 240)), (ushort) *(int*) ((IntPtr) (void*) pThis + 188), (ushort) *(int*) ((IntPtr) (void*) pThis + 192), (ushort) *(int*) ((IntPtr) (void*) pThis + 196), (ushort) *(int*) ((IntPtr) (void*) pThis + 200), (ushort) *(int*) ((IntPtr) (void*) pThis + 204), 1);
+  }
+
+  internal static unsafe int fxq(CDlgShowZedGraphForTable* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  /// <summary>
+  /// This retargets an existing GCHandle rather than allocating one. The slot must hold a live
+  /// handle, or the cast and assignment fail.
+  /// </summary>
+  [SecurityCritical]
+  [DebuggerStepThrough]
+  internal static unsafe dk* emo(dk* pThis, PointPairList t)
+  {
+    GCHandle handle = (GCHandle) new IntPtr(*(int*) pThis);
+    handle.Target = (object) t;
+    return pThis;
+  }
+
+  [DebuggerStepThrough]
+  [SecurityCritical]
+  internal static unsafe dl* enc(dl* pThis, LineItem t)
+  {
+    GCHandle handle = (GCHandle) new IntPtr(*(int*) pThis);
+    handle.Target = (object) t;
+    return pThis;
+  }
+
+  internal static unsafe CRuntimeClass* fxr() => Module1.hym();
+
+  internal static unsafe void fxx(CDlgUserCloseBackup* pThis, CDataExchange* pDX)
+  {
+  }
+
+  internal static unsafe AFX_MSGMAP* fxy(CDlgUserCloseBackup* pThis) => Module1.fxz();
+
+  internal static unsafe int fya(CDlgUserCloseBackup* pThis, tagMSG* pMsg)
+  {
+    uint message = (uint) *(int*) ((IntPtr) (void*) pMsg + 4);
+    if (message == 256U)
+    {
+      uint key = (uint) *(int*) ((IntPtr) (void*) pMsg + 8);
+      if (key == 13U || key == 27U)
+        return 1;
+    }
+    else if (message == 260U && *(int*) ((IntPtr) (void*) pMsg + 8) == 115)
+      return 1;
+    return Module1.hxh((CDialogEx*) pThis, pMsg);
+  }
+
+  internal static unsafe int fyd(CDlgUserCloseBackup* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 188);
+  }
+
+  internal static unsafe CRuntimeClass* fye() => Module1.hym();
+
+  internal static unsafe void fyk(CDlgWarningDeleteDevice* pThis, CDataExchange* pDX)
+  {
+  }
+
+  internal static unsafe AFX_MSGMAP* fyl(CDlgWarningDeleteDevice* pThis) => Module1.fym();
+
+  internal static unsafe CRuntimeClass* fyp() => Module1.hzo();
+
+  internal static unsafe AFX_MSGMAP* fyv(CDoNotInputEdit* pThis) => Module1.fyw();
+
+  internal static unsafe void fyx(CDoNotInputEdit* pThis, uint nChar, uint nRepCnt, uint nFlags)
+  {
+  }
+
+  internal static unsafe CRuntimeClass* fyy() => Module1.hzx();
+
+  internal static unsafe AFX_MSGMAP* fze(CListCtrlEx* pThis) => Module1.fzf();
+
+  internal static unsafe void fzi(CListCtrlEx* pThis, int nItem)
+  {
+  }
+
+  internal static unsafe void fzn(CListCtrlEx* pThis, uint nFlags, CPoint point)
+  {
+    Module1.hxq((CWnd*) pThis);
+  }
+
+  /// <summary>
+  /// Only a positive row height overrides the measured item height. Zero or a negative value leaves
+  /// the system default.
+  /// </summary>
+  internal static unsafe void fzp(CListCtrlEx* pThis, tagMEASUREITEMSTRUCT* lpMeasureItemStruct)
+  {
+    int rowHeight = *(int*) ((IntPtr) (void*) pThis + 136);
+    if (rowHeight <= 0)
+      return;
+    *(int*) ((IntPtr) (void*) lpMeasureItemStruct + 16) = rowHeight;
+  }
+
+  internal static unsafe int fzr(CListCtrlEx* pThis, tagMSG* pMsg) => Module1.hzw((CWnd*) pThis, pMsg);
+
+  internal static unsafe void fzt(
+    CListCtrlEx* pThis,
+    int bCalcValidRects,
+    tagNCCALCSIZE_PARAMS* lpncsp)
+  {
+    // The first flag value is 0x300000, which is the WS_HSCROLL | WS_VSCROLL bits. The call is
+    // made before the base non-client size calculation.
+    Module1.hwd((CWnd*) pThis, 3145728U, 0U, 0U);
+    Module1.hxq((CWnd*) pThis);
+  }
+
+  internal static unsafe int fzv(dd* pThis)
+  {
+    return *(int*) ((IntPtr) (void*) pThis + 8);
+  }
+
+  internal static unsafe void fzw(dd* pThis)
+  {
+    Module1.gad(pThis, 0, -1);
+  }
+
+  /// <summary>
+  /// The index must be in [0, count). Elements are 4-byte pointers starting at the base held at +4.
+  /// Any index outside that range throws an invalid-argument exception, so the null return is never
+  /// reached normally.
+  /// </summary>
+  internal static unsafe CButtonEx** fzx(dd* pThis, int nIndex)
+  {
+    if (nIndex >= 0 && nIndex < *(int*) ((IntPtr) (void*) pThis + 8))
+      return (CButtonEx**) (nIndex * 4 + *(int*) ((IntPtr) (void*) pThis + 4));
+    Module1.AfxThrowInvalidArgException();
+    return (CButtonEx**) null;
+  }
+}
