@@ -116,7 +116,7 @@ internal partial class Module1
 
   internal static unsafe int fqu(CBrush* pThis, uint crColor)
   {
-    return Module1.hwf((CGdiObject*) pThis, (void*) Module1.CreateSolidBrush(crColor));
+    return Module1.GdiAttach((CGdiObject*) pThis, (void*) Module1.CreateSolidBrush(crColor));
   }
 
   internal static unsafe CRuntimeClass* fqw() => Module1.hym();
@@ -382,7 +382,7 @@ internal partial class Module1
   internal static unsafe int fuk(CDlgSetSensorName* pThis, tagCREATESTRUCTW* lpCreateStruct)
   {
     int result = -1;
-    if (Module1.hxq((CWnd*) pThis) != -1)
+    if (Module1.WndDefault((CWnd*) pThis) != -1)
       result = ~result;
     return result;
   }
@@ -409,7 +409,7 @@ internal partial class Module1
 
   internal static unsafe int fus(CWnd* pThis, tagCREATESTRUCTW* lpCreateStruct)
   {
-    return Module1.hxq(pThis);
+    return Module1.WndDefault(pThis);
   }
 
   /// <summary>
@@ -517,7 +517,7 @@ internal partial class Module1
       Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 208), 5);
       Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 324), 5);
       Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 440), 5);
-      IntPtr hWnd = (IntPtr) *(int*) ((IntPtr) (void*) pThis + 240);
+      IntPtr hWnd = (IntPtr) (*(int*) ((IntPtr) (void*) pThis + 240));
       // The selection is shifted by one so that mode 0 stays reserved for the first radio. For
       // example, index 0 gives mode 1. With no selection, CB_ERR (-1) also yields 0.
       int mode = Module1.SendMessageW((void*) hWnd, 327U, 0U, 0) + 1;
@@ -544,7 +544,7 @@ internal partial class Module1
       Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 208), 5);
       Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 324), 5);
       Module1.hwa((CWnd*) ((IntPtr) (void*) pThis + 440), 5);
-      IntPtr hWnd = (IntPtr) *(int*) ((IntPtr) (void*) pThis + 240);
+      IntPtr hWnd = (IntPtr) (*(int*) ((IntPtr) (void*) pThis + 240));
       int mode = Module1.SendMessageW((void*) hWnd, 327U, 0U, 0) + 1;
       *(int*) ((IntPtr) (void*) pThis + 192) = mode;
     }
@@ -580,7 +580,7 @@ internal partial class Module1
 
   internal static unsafe COleDateTime.DateTimeStatus fwc(COleDateTime* pThis)
   {
-    return (COleDateTime.DateTimeStatus) *(int*) ((IntPtr) (void*) pThis + 8);
+    return (COleDateTime.DateTimeStatus) (*(int*) ((IntPtr) (void*) pThis + 8));
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -662,12 +662,12 @@ internal partial class Module1
   {
     Module1.InvalidateRect(*(int*) ((IntPtr) (void*) pThis + 32), 0, 1);
     Module1.UpdateWindow(*(int*) ((IntPtr) (void*) pThis + 32));
-    Module1.hxq((CWnd*) pThis);
+    Module1.WndDefault((CWnd*) pThis);
   }
 
   internal static unsafe void fwz(CDlgShowSdz* pThis, uint nFlags, CPoint point)
   {
-    Module1.hxq((CWnd*) pThis);
+    Module1.WndDefault((CWnd*) pThis);
   }
 
   /// <summary>
@@ -878,7 +878,7 @@ internal partial class Module1
 
   internal static unsafe void fzn(CListCtrlEx* pThis, uint nFlags, CPoint point)
   {
-    Module1.hxq((CWnd*) pThis);
+    Module1.WndDefault((CWnd*) pThis);
   }
 
   /// <summary>
@@ -903,7 +903,7 @@ internal partial class Module1
     // The first flag value is 0x300000, which is the WS_HSCROLL | WS_VSCROLL bits. The call is
     // made before the base non-client size calculation.
     Module1.hwd((CWnd*) pThis, 3145728U, 0U, 0U);
-    Module1.hxq((CWnd*) pThis);
+    Module1.WndDefault((CWnd*) pThis);
   }
 
   internal static unsafe int fzv(dd* pThis)

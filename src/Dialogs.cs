@@ -1,0 +1,438 @@
+using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
+using ATL;
+using ZedGraph;
+
+[StructLayout(LayoutKind.Sequential, Size = 196)] internal struct CDlgProgramSleep { }
+[StructLayout(LayoutKind.Sequential, Size = 304)] internal struct CDlgProgress { }
+[StructLayout(LayoutKind.Sequential, Size = 192)] internal struct CDlgRemainPower { }
+[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSaveJpgPath { }
+[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSelectDevice { }
+[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSetNetInfo { }
+[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSetPicturePath { }
+[StructLayout(LayoutKind.Sequential, Size = 960)] internal struct CDlgSetSensorLimit { }
+[StructLayout(LayoutKind.Sequential, Size = 3536)] internal struct CDlgSetSensorName { }
+[StructLayout(LayoutKind.Sequential, Size = 556)] internal struct CDlgShowMode { }
+[StructLayout(LayoutKind.Sequential, Size = 200)] internal struct CDlgShowSdz { }
+[StructLayout(LayoutKind.Sequential, Size = 596)] internal struct CDlgShowZedGraphForTable { }
+[StructLayout(LayoutKind.Sequential, Size = 192)] internal struct CDlgUserCloseBackup { }
+[StructLayout(LayoutKind.Sequential, Size = 188)] internal struct CDlgWarningDeleteDevice { }
+[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CDoNotInputEdit { }
+[StructLayout(LayoutKind.Sequential, Size = 140)] internal struct CListCtrlEx { }
+[StructLayout(LayoutKind.Sequential, Size = 1924)] internal struct CButtonEx { }
+
+internal unsafe partial class Module1 {
+    static unsafe int DialogConstruct(void* a, int nIDTemplate, CWnd* pParentWnd, int vptr) {
+        DialogConstruct((CDialog*)a, nIDTemplate, pParentWnd);
+        *(int*)a = vptr;
+        return (int)a;
+    }
+
+    static readonly int ProgramSleepVptr = Vptr(new VirtualTable { PreTranslateMessage = (p, m) => fpq((CDlgProgramSleep*)p, (tagMSG*)m) });
+
+    internal static unsafe CDlgProgramSleep* ProgramSleepConstruct(CDlgProgramSleep* a, CWnd* pParent) => (CDlgProgramSleep*)DialogConstruct(a, 130, pParent, ProgramSleepVptr);
+
+    static readonly int ProgressVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fqa((CDlgProgress*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fqb((CDlgProgress*)p),
+        OnInitDialog = p => fqd((CDlgProgress*)p),
+    });
+
+    internal static unsafe CDlgProgress* ProgressConstruct(CDlgProgress* a, CWnd* pParent) => (CDlgProgress*)DialogConstruct(a, 131, pParent, ProgressVptr);
+
+    internal static unsafe AFX_MSGMAP* fqc() => MessageMap(nameof(fqc), DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
+
+    /// <summary>Timer 201 moves the bar one step.</summary>
+    internal static unsafe void ProgressOnTimer(CDlgProgress* a, uint nIDEvent) {
+        CProgressCtrl* bar = (CProgressCtrl*)((nint)a + 188);
+
+        if (nIDEvent == 201u) {
+            fqf(bar, fqg(bar) + 1);
+        }
+    }
+
+    static readonly int RemainPowerVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fqq((CDlgRemainPower*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fqr((CDlgRemainPower*)p),
+    });
+
+    /// <summary>The power in percent is at +188.</summary>
+    internal static unsafe CDlgRemainPower* RemainPowerConstruct(CDlgRemainPower* a, CWnd* pParent, int nPower) {
+        DialogConstruct(a, 132, pParent, RemainPowerVptr);
+        *(int*)((nint)a + 188) = nPower;
+        return a;
+    }
+
+    internal static unsafe AFX_MSGMAP* fqs() => MessageMap(nameof(fqs), DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
+
+    /// <summary>A battery 200 by 60 pixels: its outline, then the charged share of its width in green.</summary>
+    internal static unsafe void RemainPowerOnPaint(CDlgRemainPower* a) {
+        CDC* dc = (CDC*)hts(12u);
+        CBrush* brush = (CBrush*)hts(8u);
+        int* rect = (int*)hts(16u);
+
+        PaintDcConstruct(dc, (CWnd*)a);
+        rect[0] = 25;
+        rect[1] = 20;
+        rect[2] = 225;
+        rect[3] = 80;
+        ffg(dc, (tagRECT*)rect);
+        rect[2] = 25 + 200 * Math.Min(Math.Max(*(int*)((nint)a + 188), 0), 100) / 100;
+        fqu(brush, 0x00C000u);
+        DcSelectObject(dc, (CGdiObject*)brush);
+        ffg(dc, (tagRECT*)rect);
+        GdiDeleteObject((CGdiObject*)brush);
+        delete(rect);
+        delete(brush);
+        delete(dc);
+    }
+
+    static readonly int SaveJpgPathVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => frc((CDlgSaveJpgPath*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)frd((CDlgSaveJpgPath*)p),
+        OnInitDialog = p => PathOnInitDialog(p),
+        OnOK = p => PathOnOK(p),
+    });
+
+    /// <summary>The path is a CString at +188; its edit (1006) is bound at +192.</summary>
+    internal static unsafe CDlgSaveJpgPath* SaveJpgPathConstruct(CDlgSaveJpgPath* a, CWnd* pParent) => (CDlgSaveJpgPath*)DialogConstruct(a, 133, pParent, SaveJpgPathVptr);
+
+    internal static unsafe AFX_MSGMAP* fre() => MessageMap(nameof(fre), DialogMap());
+
+    static unsafe int PathOnInitDialog(int a) {
+        hxs((CDialog*)a);
+        hvi((CWnd*)(a + 192), huc((cr*)(a + 188)));
+        return 1;
+    }
+
+    static unsafe void PathOnOK(int a) {
+        WndGetWindowText((CWnd*)(a + 192), (bw*)(a + 188));
+        DialogOnOK((CDialog*)a);
+    }
+
+    static readonly int SelectDeviceVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => frn((CDlgSelectDevice*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fro((CDlgSelectDevice*)p),
+        OnInitDialog = p => DeviceComboOnInitDialog(p),
+        OnOK = p => SelectDeviceOnOK((CDlgSelectDevice*)p),
+    });
+
+    internal static unsafe CDlgSelectDevice* SelectDeviceConstruct(CDlgSelectDevice* a, CWnd* pParent) => (CDlgSelectDevice*)DialogConstruct(a, 134, pParent, SelectDeviceVptr);
+
+    internal static unsafe AFX_MSGMAP* frp() => MessageMap(nameof(frp), DialogMap());
+
+    /// <summary>The dialogs whose combo 1104 (at +192) lists the devices: item data the index, the current one selected.</summary>
+    static unsafe int DeviceComboOnInitDialog(int a) {
+        hxs((CDialog*)a);
+        FillDeviceCombo((CComboBox*)(a + 192));
+        return 1;
+    }
+
+    internal static unsafe void SelectDeviceOnOK(CDlgSelectDevice* a) {
+        CComboBox* combo = (CComboBox*)((nint)a + 192);
+
+        *(int*)((nint)a + 188) = (int)frt(combo, fpt(combo));
+        DialogOnOK((CDialog*)a);
+    }
+
+    static readonly int SetNetInfoVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fsa((CDlgSetNetInfo*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fsb((CDlgSetNetInfo*)p),
+        OnInitDialog = p => DeviceComboOnInitDialog(p),
+        PreTranslateMessage = (p, m) => fse((CDlgSetNetInfo*)p, (tagMSG*)m),
+        OnOK = p => SetNetInfoOnOK((CDlgSetNetInfo*)p),
+    });
+
+    internal static unsafe CDlgSetNetInfo* SetNetInfoConstruct(CDlgSetNetInfo* a, CWnd* pParent) => (CDlgSetNetInfo*)DialogConstruct(a, 135, pParent, SetNetInfoVptr);
+
+    internal static unsafe AFX_MSGMAP* fsc() => MessageMap(nameof(fsc), DialogMap());
+
+    internal static unsafe void SetNetInfoOnOK(CDlgSetNetInfo* a) {
+        CComboBox* combo = (CComboBox*)((nint)a + 192);
+
+        *(byte*)((nint)a + 188) = (byte)frt(combo, fpt(combo));
+        DialogOnOK((CDialog*)a);
+    }
+
+    static readonly int SetPicturePathVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fsn((CDlgSetPicturePath*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fso((CDlgSetPicturePath*)p),
+        OnInitDialog = p => PathOnInitDialog(p),
+        PreTranslateMessage = (p, m) => fst((CDlgSetPicturePath*)p, (tagMSG*)m),
+    });
+
+    /// <summary>The path is a CString at +188; its edit (1006) is bound at +192.</summary>
+    internal static unsafe CDlgSetPicturePath* SetPicturePathConstruct(CDlgSetPicturePath* a, CWnd* pParent) => (CDlgSetPicturePath*)DialogConstruct(a, 136, pParent, SetPicturePathVptr);
+
+    internal static unsafe AFX_MSGMAP* fsp() => MessageMap(nameof(fsp), DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
+
+    internal static unsafe void fsq(CDlgSetPicturePath* pThis) {
+        WndGetWindowText((CWnd*)((nint)pThis + 192), (bw*)((nint)pThis + 188));
+        hxm((CWnd*)pThis, 1);
+    }
+
+    static readonly int SetSensorLimitVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fta((CDlgSetSensorLimit*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)ftb((CDlgSetSensorLimit*)p),
+        OnInitDialog = p => fth((CDlgSetSensorLimit*)p),
+        PreTranslateMessage = (p, m) => fti((CDlgSetSensorLimit*)p, (tagMSG*)m),
+        OnOK = p => SensorLimitOnOK((CDlgSetSensorLimit*)p),
+    });
+
+    internal static unsafe CDlgSetSensorLimit* SetSensorLimitConstruct(CDlgSetSensorLimit* a, CWnd* pParent) => (CDlgSetSensorLimit*)DialogConstruct(a, 137, pParent, SetSensorLimitVptr);
+
+    internal static unsafe void SetSensorLimitDestroy(CDlgSetSensorLimit* a) {
+        for (int i = 0; i < 6; i++) {
+            CStringDestroy((bw*)((nint)a + 188 + i * 4));
+        }
+    }
+
+    internal static unsafe AFX_MSGMAP* ftc() => MessageMap(nameof(ftc), DialogMap());
+
+    /// <summary>An edit's text as a number; text that is no number reads as 0.</summary>
+    static unsafe double EditValue(int edit) {
+        double.TryParse(Window(*(int*)(edit + 32)).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
+        return value;
+    }
+
+    /// <summary>The six edits (264 up, 116 apart) into the doubles ftg reads (216 up, 8 apart).</summary>
+    internal static unsafe void SensorLimitOnOK(CDlgSetSensorLimit* a) {
+        for (int i = 0; i < 6; i++) {
+            *(double*)((nint)a + 216 + i * 8) = EditValue((int)a + 264 + i * 116);
+        }
+        DialogOnOK((CDialog*)a);
+    }
+
+    static readonly int SetSensorNameVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => ftp((CDlgSetSensorName*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)ftq((CDlgSetSensorName*)p),
+        OnInitDialog = p => SensorNameOnInitDialog((CDlgSetSensorName*)p),
+        PreTranslateMessage = (p, m) => fub((CDlgSetSensorName*)p, (tagMSG*)m),
+        PreCreateWindow = (p, cs) => fuj((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)cs),
+        OnOK = p => SensorNameOnOK((CDlgSetSensorName*)p),
+    });
+
+    internal static unsafe CDlgSetSensorName* SetSensorNameConstruct(CDlgSetSensorName* a, CWnd* pParent) => (CDlgSetSensorName*)DialogConstruct(a, 138, pParent, SetSensorNameVptr);
+
+    internal static unsafe AFX_MSGMAP* ftr() => MessageMap(nameof(ftr), DialogMap(), On(1u, 0u, 0u, (p, w, l) => fuk((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
+
+    /// <summary>The limit edits in fuc..fur's order: H max, H min, T max, T min, P max, P min.</summary>
+    static readonly int[] SensorNameLimitEdits = { 504, 620, 736, 852, 3304, 3420 };
+
+    internal static unsafe int SensorNameOnInitDialog(CDlgSetSensorName* a) {
+        CComboBox* combo = (CComboBox*)((nint)a + 1200);
+        int device = DlgMainCurrentDevice(g_pDlgMain);
+
+        hxs((CDialog*)a);
+        FillDeviceCombo(combo);
+        if (fut(combo) > 0) {
+            fixed (char* name = DeviceName(g_pDlgMain, device)) {
+                hvi((CWnd*)((nint)a + 272), name);
+            }
+            double[] limits = DeviceLimits(g_pDlgMain, device);
+            for (int i = 0; i < 6; i++) {
+                fixed (char* text = limits[i].ToString(CultureInfo.InvariantCulture)) {
+                    hvi((CWnd*)((nint)a + SensorNameLimitEdits[i]), text);
+                }
+            }
+        }
+        return 1;
+    }
+
+    /// <summary>The chosen device at +192, the name (a CString) at +188, the limits at +224 up.</summary>
+    internal static unsafe void SensorNameOnOK(CDlgSetSensorName* a) {
+        CComboBox* combo = (CComboBox*)((nint)a + 1200);
+
+        *(int*)((nint)a + 192) = (int)frt(combo, fpt(combo));
+        WndGetWindowText((CWnd*)((nint)a + 272), (bw*)((nint)a + 188));
+        for (int i = 0; i < 6; i++) {
+            *(double*)((nint)a + 224 + i * 8) = EditValue((int)a + SensorNameLimitEdits[i]);
+        }
+        DialogOnOK((CDialog*)a);
+    }
+
+    static readonly int ShowModeVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fva((CDlgShowMode*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fvb((CDlgShowMode*)p),
+        OnInitDialog = p => fve((CDlgShowMode*)p),
+        PreTranslateMessage = (p, m) => fvr((CDlgShowMode*)p, (tagMSG*)m),
+        OnOK = p => ShowModeOnOK((CDlgShowMode*)p),
+    });
+
+    internal static unsafe CDlgShowMode* ShowModeConstruct(CDlgShowMode* a, CWnd* pParent) => (CDlgShowMode*)DialogConstruct(a, 139, pParent, ShowModeVptr);
+
+    internal static unsafe AFX_MSGMAP* fvc() => MessageMap(nameof(fvc), DialogMap(), On(273u, 0u, 1019u, (p, w, l) => fvo((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => fvp((CDlgShowMode*)p)));
+
+    /// <summary>
+    /// Puts the mode into the radios and the combo of history modes (mode = selection + 1), shows or
+    /// hides them as fvo does, and sets both pickers to the stored date.
+    /// </summary>
+    internal static unsafe void fvf(CDlgShowMode* pThis) {
+        CComboBox* combo = (CComboBox*)((nint)pThis + 208);
+        int mode = fvh(pThis);
+        _SYSTEMTIME time;
+        COleDateTime date;
+
+        if (fut(combo) == 0) {
+            ComboAddString(combo, "From the date on", 1);
+        }
+        ComboSetCurSel(combo, mode > 0 ? mode - 1 : 0);
+        WndCheckDlgButton((CWnd*)pThis, mode == 0 ? 1019 : 1020, 1u);
+        fvo(pThis);
+        ushort* fields = (ushort*)&time;
+        fields[0] = fvi(pThis);
+        fields[1] = fvj(pThis);
+        fields[3] = fvk(pThis);
+        fields[4] = fvl(pThis);
+        fields[5] = fvm(pThis);
+        fields[6] = fvn(pThis);
+        fwf(&date);
+        if (fvu(&date, &time) != 0) {
+            DateTimeSetTime((CWnd*)((nint)pThis + 324), &date);
+            DateTimeSetTime((CWnd*)((nint)pThis + 440), &date);
+        }
+    }
+
+    /// <summary>In history mode, the date picker's day and the time picker's time go into fvg's fields.</summary>
+    internal static unsafe void ShowModeOnOK(CDlgShowMode* a) {
+        _SYSTEMTIME day;
+        _SYSTEMTIME time;
+        COleDateTime date;
+
+        fvo(a);
+        if (fvh(a) != 0) {
+            DateTimeGetTime((CWnd*)((nint)a + 324), &date);
+            fwd(&date, &day);
+            DateTimeGetTime((CWnd*)((nint)a + 440), &date);
+            fwd(&date, &time);
+            ushort* d = (ushort*)&day;
+            ushort* t = (ushort*)&time;
+            fvg(a, fvh(a), d[0], d[1], d[3], t[4], t[5], t[6]);
+        }
+        DialogOnOK((CDialog*)a);
+    }
+
+    static readonly int ShowSdzVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fwp((CDlgShowSdz*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fwq((CDlgShowSdz*)p),
+        OnInitDialog = p => fws((CDlgShowSdz*)p),
+        PreTranslateMessage = (p, m) => fxc((CDlgShowSdz*)p, (tagMSG*)m),
+        OnOK = p => fwu((CDlgShowSdz*)p),
+        OnCancel = p => fwv((CDlgShowSdz*)p),
+    });
+
+    /// <summary>The owner window, which takes message 1224 when this modeless dialog closes, is at +196.</summary>
+    internal static unsafe CDlgShowSdz* ShowSdzConstruct(CDlgShowSdz* a, CWnd* pOwner) {
+        DialogConstruct(a, 140, pOwner, ShowSdzVptr);
+        *(int*)((nint)a + 196) = (int)pOwner;
+        return a;
+    }
+
+    internal const uint ShowSdzRepaintMessage = 1225u;
+
+    internal static unsafe AFX_MSGMAP* fwr() => MessageMap(nameof(fwr), DialogMap(), On(16u, 0u, 0u, (p, w, l) => fwt((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => fwy((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => fwz((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => fxb((CDlgShowSdz*)p, w, l)));
+
+    static readonly int ShowZedGraphVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fxk((CDlgShowZedGraphForTable*)p, (CDataExchange*)dx),
+        OnInitDialog = p => ShowZedGraphOnInitDialog((CDlgShowZedGraphForTable*)p),
+        PreTranslateMessage = (p, m) => fxq((CDlgShowZedGraphForTable*)p, (tagMSG*)m),
+    });
+
+    /// <summary>Allocates the six gcroot handles (+224..+244) that emo and enc retarget.</summary>
+    internal static unsafe CDlgShowZedGraphForTable* ShowZedGraphConstruct(CDlgShowZedGraphForTable* a, CWnd* pParent) {
+        DialogConstruct(a, 141, pParent, ShowZedGraphVptr);
+        for (int i = 0; i < 6; i++) {
+            *(int*)((nint)a + 224 + i * 4) = GcrootAlloc();
+        }
+        return a;
+    }
+
+    internal static unsafe void ShowZedGraphDestroy(CDlgShowZedGraphForTable* a) {
+        for (int i = 0; i < 6; i++) {
+            GcrootFree(*(int*)((nint)a + 224 + i * 4));
+        }
+        for (int i = 0; i < 3; i++) {
+            WinFormsControlDestroy((cq*)((nint)a + 248 + i * 116));
+        }
+        CStringDestroy((bw*)((nint)a + 208));
+        CStringDestroy((bw*)((nint)a + 212));
+    }
+
+    static readonly string[] GraphTitles = { "Humidity", "Temperature", "Pressure" };
+
+    /// <summary>The charts come (fxk), get their curves and data (fxp), then their scales; the title is the device's name.</summary>
+    internal static unsafe int ShowZedGraphOnInitDialog(CDlgShowZedGraphForTable* a) {
+        hxs((CDialog*)a);
+        fxp(a);
+        for (int i = 0; i < 3; i++) {
+            ZedGraphControl chart = (ZedGraphControl)ens((Microsoft.VisualC.MFC.CWinFormsControlSite*)*(int*)((nint)a + 356 + i * 116));
+            chart.GraphPane.Title.Text = GraphTitles[i];
+            chart.GraphPane.XAxis.Type = AxisType.Date;
+            chart.AxisChange();
+            chart.Invalidate();
+        }
+        hvi((CWnd*)a, huc((cr*)((nint)a + 212)));
+        return 1;
+    }
+
+    static readonly int UserCloseBackupVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fxx((CDlgUserCloseBackup*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fxy((CDlgUserCloseBackup*)p),
+        PreTranslateMessage = (p, m) => fya((CDlgUserCloseBackup*)p, (tagMSG*)m),
+    });
+
+    internal static unsafe CDlgUserCloseBackup* UserCloseBackupConstruct(CDlgUserCloseBackup* a, CWnd* pParent) => (CDlgUserCloseBackup*)DialogConstruct(a, 142, pParent, UserCloseBackupVptr);
+
+    /// <summary>Each button puts its answer at +188 (1 for OK, 0 for Cancel) and ends the dialog.</summary>
+    internal static unsafe AFX_MSGMAP* fxz() => MessageMap(nameof(fxz), DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
+
+    static unsafe int UserCloseBackupAnswer(int a, int answer) {
+        *(int*)(a + 188) = answer;
+        hxm((CWnd*)a, answer == 1 ? 1 : 2);
+        return 0;
+    }
+
+    static readonly int WarningDeleteDeviceVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => fyk((CDlgWarningDeleteDevice*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)fyl((CDlgWarningDeleteDevice*)p),
+    });
+
+    internal static unsafe CDlgWarningDeleteDevice* WarningDeleteDeviceConstruct(CDlgWarningDeleteDevice* a, CWnd* pParent) => (CDlgWarningDeleteDevice*)DialogConstruct(a, 143, pParent, WarningDeleteDeviceVptr);
+
+    internal static unsafe AFX_MSGMAP* fym() => MessageMap(nameof(fym), DialogMap());
+
+    static readonly int DoNotInputEditVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)fyv((CDoNotInputEdit*)p) });
+
+    internal static unsafe CDoNotInputEdit* DoNotInputEditConstruct(CDoNotInputEdit* a) {
+        *(int*)a = DoNotInputEditVptr;
+        return a;
+    }
+
+    internal static unsafe AFX_MSGMAP* fyw() => MessageMap(nameof(fyw), null, On(258u, 0u, 0u, (p, w, l) => fyx((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
+
+    static readonly int ListCtrlExVptr = Vptr(new VirtualTable {
+        GetMessageMap = p => (int)fze((CListCtrlEx*)p),
+        PreTranslateMessage = (p, m) => fzr((CListCtrlEx*)p, (tagMSG*)m),
+    });
+
+    /// <summary>The row height its measure-item handler gives is at +136.</summary>
+    internal static unsafe CListCtrlEx* ListCtrlExConstruct(CListCtrlEx* a, int nRowHeight) {
+        *(int*)a = ListCtrlExVptr;
+        *(int*)((nint)a + 136) = nRowHeight;
+        return a;
+    }
+
+    internal static unsafe AFX_MSGMAP* fzf() => MessageMap(nameof(fzf), null, On(8236u, 0u, 0u, (p, w, l) => fzp((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => fzt((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => fzn((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
+
+    static readonly int ButtonExVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)ButtonExGetMessageMap((CButtonEx*)p) });
+
+    /// <summary>A click sends 1124 with its action number (+1896) and lParam (+1900) to the window at +1920, which its owner sets.</summary>
+    internal static unsafe CButtonEx* ButtonExConstruct(CButtonEx* a, int nAction) {
+        *(int*)a = ButtonExVptr;
+        *(int*)((nint)a + 1896) = nAction;
+        return a;
+    }
+
+    internal static unsafe AFX_MSGMAP* ButtonExGetThisMessageMap() => MessageMap(nameof(ButtonExGetThisMessageMap), null, On(8465u, 0u, 0u, (p, w, l) => ButtonExSendNotify((CButtonEx*)p)));
+}

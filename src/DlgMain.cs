@@ -1,0 +1,437 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using ATL;
+using ZedGraph;
+
+/// <summary>
+/// The main dialog: tree +188, list +304 (a CListCtrlEx), latest reading +444 (a CDoNotInputEdit),
+/// status bar +560, the CButtonEx array +676, icon +696, current device +700, show mode +704 and its
+/// date +708 (year, month, day, hour, minute as ushorts), picture path +720, JPG path +724, the open
+/// CDlgShowSdz +728, net info +732, and gcroots of the readings +736, names +740 and limits +744.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 748)] internal struct CDlgMain { }
+
+/// <summary>One line of the history file: device,yyyy-MM-dd HH:mm,H,T,P,power.</summary>
+internal sealed class Reading {
+    internal int Device, Power;
+    internal DateTime Time;
+    internal double H, T, P;
+}
+
+internal unsafe partial class Module1 {
+    internal static unsafe CDlgMain* g_pDlgMain;
+
+    const int ButtonCount = 13;
+
+    static readonly uint[] DeviceColors = { 0x0000FFu, 0xFF0000u, 0x008000u, 0x0080FFu };
+
+    [STAThread]
+    internal static unsafe int Main(string[] args) {
+        CWinApp* app = WinAppConstruct((CWinApp*)hts(4u));
+
+        return AppInitInstance(app, args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "history.csv"));
+    }
+
+    /// <summary>Runs the main dialog modally; the program ends with it.</summary>
+    internal static unsafe int AppInitInstance(CWinApp* a, string historyFile) {
+        g_pDlgMain = DlgMainConstruct((CDlgMain*)hts(748u), null, historyFile);
+        DoModal((CDialog*)g_pDlgMain);
+        DlgMainDestroy(g_pDlgMain);
+        delete(g_pDlgMain);
+        g_pDlgMain = null;
+        return 0;
+    }
+
+    static readonly int DlgMainVptr = Vptr(new VirtualTable {
+        DoDataExchange = (p, dx) => DlgMainDoDataExchange((CDlgMain*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)DlgMainGetThisMessageMap(),
+        OnInitDialog = p => DlgMainOnInitDialog((CDlgMain*)p),
+        OnOK = p => DlgMainOnCancel((CDlgMain*)p),
+        OnCancel = p => DlgMainOnCancel((CDlgMain*)p),
+    });
+
+    internal static unsafe CDlgMain* DlgMainConstruct(CDlgMain* a, CWnd* pParent, string historyFile) {
+        List<Reading> readings = new List<Reading>();
+
+        DialogConstruct(a, 102, pParent, DlgMainVptr);
+        ListCtrlExConstruct((CListCtrlEx*)((nint)a + 304), 20);
+        DoNotInputEditConstruct((CDoNotInputEdit*)((nint)a + 444));
+        dd* buttons = (dd*)((nint)a + 676);
+        gad(buttons, ButtonCount, -1);
+        for (int i = 0; i < fzv(buttons); i++) {
+            *(int*)fzx(buttons, i) = (int)ButtonExConstruct((CButtonEx*)hts(1924u), i);
+        }
+        *(int*)((nint)a + 696) = (int)AppLoadIcon(AfxGetApp(), 128u);
+        foreach (string line in File.Exists(historyFile) ? File.ReadAllLines(historyFile) : new string[0]) {
+            string[] f = line.Split(',');
+            if (f.Length == 6) {
+                readings.Add(new Reading {
+                    Device = int.Parse(f[0]), Time = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
+                    H = double.Parse(f[2], CultureInfo.InvariantCulture), T = double.Parse(f[3], CultureInfo.InvariantCulture),
+                    P = double.Parse(f[4], CultureInfo.InvariantCulture), Power = int.Parse(f[5]),
+                });
+            }
+        }
+        int devices = readings.Count == 0 ? 0 : readings.Max(r => r.Device) + 1;
+        DateTime from = readings.Count == 0 ? DateTime.Today : readings.Min(r => r.Time);
+        *(int*)((nint)a + 700) = devices == 0 ? -1 : 0;
+        DlgMainSetShowMode(a, 0, (ushort)from.Year, (ushort)from.Month, (ushort)from.Day, (ushort)from.Hour, (ushort)from.Minute);
+        *(int*)((nint)a + 736) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(readings));
+        *(int*)((nint)a + 740) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(Enumerable.Range(1, devices).Select(n => "Device " + n).ToList()));
+        *(int*)((nint)a + 744) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(Enumerable.Range(0, devices).Select(n => new double[6]).ToList()));
+        return a;
+    }
+
+    internal static unsafe void DlgMainDestroy(CDlgMain* a) {
+        dd* buttons = (dd*)((nint)a + 676);
+
+        for (int i = 0; i < fzv(buttons); i++) {
+            delete((void*)*(int*)fzx(buttons, i));
+        }
+        fzw(buttons);
+        CStringDestroy((bw*)((nint)a + 720));
+        CStringDestroy((bw*)((nint)a + 724));
+        for (int i = 0; i < 3; i++) {
+            GcrootFree(*(int*)((nint)a + 736 + i * 4));
+        }
+    }
+
+    internal static unsafe List<Reading> DlgMainReadings(CDlgMain* a) => (List<Reading>)Target(*(int*)((nint)a + 736));
+
+    static unsafe List<string> DeviceNames(CDlgMain* a) => (List<string>)Target(*(int*)((nint)a + 740));
+
+    internal static unsafe int DlgMainCurrentDevice(CDlgMain* a) => *(int*)((nint)a + 700);
+
+    /// <summary>A device's name; a deleted device, or none (-1), has an empty one.</summary>
+    internal static unsafe string DeviceName(CDlgMain* a, int device) => device >= 0 ? DeviceNames(a)[device] ?? "" : "";
+
+    internal static unsafe double[] DeviceLimits(CDlgMain* a, int device) => device >= 0 ? ((List<double[]>)Target(*(int*)((nint)a + 744)))[device] : new double[6];
+
+    static unsafe void DlgMainSetShowMode(CDlgMain* a, int mode, ushort year, ushort month, ushort day, ushort hour, ushort minute) {
+        ushort* date = (ushort*)((nint)a + 708);
+
+        *(int*)((nint)a + 704) = mode;
+        date[0] = year;
+        date[1] = month;
+        date[2] = day;
+        date[3] = hour;
+        date[4] = minute;
+    }
+
+    /// <summary>Lists the devices that are left in a combo box, item data the index, the current one selected.</summary>
+    internal static unsafe void FillDeviceCombo(CComboBox* combo) {
+        List<string> names = DeviceNames(g_pDlgMain);
+
+        for (int i = 0; i < names.Count; i++) {
+            if (names[i] != null) {
+                int index = ComboAddString(combo, names[i], i);
+                if (i == DlgMainCurrentDevice(g_pDlgMain)) {
+                    ComboSetCurSel(combo, index);
+                }
+            }
+        }
+    }
+
+    internal static unsafe void DlgMainDoDataExchange(CDlgMain* a, CDataExchange* pDX) {
+        dd* buttons = (dd*)((nint)a + 676);
+
+        DDX_Control(pDX, 1001, (CWnd*)((nint)a + 188));
+        DDX_Control(pDX, 1002, (CWnd*)((nint)a + 304));
+        DDX_Control(pDX, 1003, (CWnd*)((nint)a + 444));
+        DDX_Control(pDX, 1004, (CWnd*)((nint)a + 560));
+        for (int i = 0; i < fzv(buttons); i++) {
+            DDX_Control(pDX, 1200 + i, (CWnd*)*(int*)fzx(buttons, i));
+        }
+    }
+
+    static readonly string[] ListColumns = { "Time", "H (%)", "T (°C)", "P (hPa)" };
+
+    internal static unsafe int DlgMainOnInitDialog(CDlgMain* a) {
+        CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
+        CListCtrl* list = (CListCtrl*)((nint)a + 304);
+        dd* buttons = (dd*)((nint)a + 676);
+        int* parts = (int*)hts(20u);
+
+        hxs((CDialog*)a);
+        WndSetIcon((CWnd*)a, (HICON__*)*(int*)((nint)a + 696), 1);
+        WndSetIcon((CWnd*)a, (HICON__*)*(int*)((nint)a + 696), 0);
+        for (int i = 0; i < fzv(buttons); i++) {
+            *(int*)(*(int*)fzx(buttons, i) + 1920) = *(int*)((nint)a + 32);
+        }
+        ListSetExtendedStyle(list, ListGetExtendedStyle(list) | 33u);
+        for (int i = 0; i < ListColumns.Length; i++) {
+            ListInsertColumn(list, i, ListColumns[i], 0);
+            ListSetColumnWidth(list, i, i == 0 ? 160 : 90);
+        }
+        List<string> names = DeviceNames(a);
+        for (int i = 0; i < names.Count; i++) {
+            fixed (char* name = names[i]) {
+                _TREEITEM* item = TreeInsertItem(tree, name, null, (_TREEITEM*)0xFFFF0002);
+                TreeSetItemData(tree, item, (uint)i);
+                TreeExpand(tree, item, 2u);
+            }
+        }
+        parts[0] = 150;
+        parts[1] = 320;
+        parts[2] = 450;
+        parts[3] = 580;
+        parts[4] = -1;
+        StatusBarSetParts((CStatusBarCtrl*)((nint)a + 560), 5, parts);
+        delete(parts);
+        DlgMainShowDevice(a);
+        return 1;
+    }
+
+    static unsafe void SetStatus(CDlgMain* a, int part, string text) {
+        bw* s = NewCString(text);
+
+        StatusBarSetText((CStatusBarCtrl*)((nint)a + 560), huc((cr*)s), part, 0);
+        FreeCString(s);
+    }
+
+    /// <summary>Shows the paths, the show mode and the net info in the status bar.</summary>
+    internal static unsafe void DlgMainShowStatus(CDlgMain* a) {
+        ushort* date = (ushort*)((nint)a + 708);
+
+        SetStatus(a, 1, *(int*)((nint)a + 704) == 0 ? "Real time" : string.Format("History from {0:0000}-{1:00}-{2:00} {3:00}:{4:00}", date[0], date[1], date[2], date[3], date[4]));
+        SetStatus(a, 2, "Picture: " + new string(huc((cr*)((nint)a + 720))));
+        SetStatus(a, 3, "JPG: " + new string(huc((cr*)((nint)a + 724))));
+        SetStatus(a, 4, "Net: " + DeviceName(a, *(int*)((nint)a + 732)));
+    }
+
+    /// <summary>Refills the list, the latest reading and the status bar for the current device, and has an open CDlgShowSdz repaint.</summary>
+    internal static unsafe void DlgMainShowDevice(CDlgMain* a) {
+        CListCtrl* list = (CListCtrl*)((nint)a + 304);
+        int device = DlgMainCurrentDevice(a);
+        Reading last = null;
+
+        ListDeleteAllItems(list);
+        foreach (Reading r in DlgMainReadings(a).Where(r => r.Device == device)) {
+            int row = ListInsertItem(list, ListGetItemCount(list), r.Time.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
+            ListSetItemText(list, row, 1, r.H.ToString("0.0", CultureInfo.InvariantCulture));
+            ListSetItemText(list, row, 2, r.T.ToString("0.0", CultureInfo.InvariantCulture));
+            ListSetItemText(list, row, 3, r.P.ToString("0.0", CultureInfo.InvariantCulture));
+            last = r;
+        }
+        string latest = last == null ? "" : string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm}  H {1:0.0} %  T {2:0.0} °C  P {3:0.0} hPa  power {4} %", last.Time, last.H, last.T, last.P, last.Power);
+        fixed (char* text = latest) {
+            hvi((CWnd*)((nint)a + 444), text);
+        }
+        SetStatus(a, 0, DeviceName(a, device) + ": " + ListGetItemCount(list) + " readings");
+        DlgMainShowStatus(a);
+        if (*(int*)((nint)a + 728) != 0) {
+            SendMessageW(*(int*)(*(int*)((nint)a + 728) + 32), ShowSdzRepaintMessage, 1u, 0);
+        }
+    }
+
+    /// <summary>The tree item whose data is the device, found by walking the root items; null when none.</summary>
+    static unsafe _TREEITEM* DeviceItem(CDlgMain* a, int device) {
+        CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
+        _TREEITEM* item = TreeGetRootItem(tree);
+
+        while (item != null && TreeGetItemData(tree, item) != device) {
+            item = TreeGetNextSiblingItem(tree, item);
+        }
+        return item;
+    }
+
+    internal static unsafe AFX_MSGMAP* DlgMainGetThisMessageMap() => MessageMap(nameof(DlgMainGetThisMessageMap), DialogMap(), On(1124u, 0u, 0u, (p, w, l) => DlgMainOnButton((CDlgMain*)p, (int)w)), On(1224u, 0u, 0u, (p, w, l) => DlgMainOnShowSdzClosed((CDlgMain*)p)));
+
+    /// <summary>The modeless CDlgShowSdz has closed: it is destroyed and freed, so that it can be opened again.</summary>
+    internal static unsafe void DlgMainOnShowSdzClosed(CDlgMain* a) {
+        CWnd* sdz = (CWnd*)*(int*)((nint)a + 728);
+
+        if (sdz != null) {
+            WndDestroyWindow(sdz);
+            delete(sdz);
+            *(int*)((nint)a + 728) = 0;
+        }
+    }
+
+    /// <summary>Closing asks CDlgUserCloseBackup first; the dialog ends only when it answers 1.</summary>
+    internal static unsafe void DlgMainOnCancel(CDlgMain* a) {
+        CDlgUserCloseBackup* ask = UserCloseBackupConstruct((CDlgUserCloseBackup*)hts(192u), (CWnd*)a);
+
+        DoModal((CDialog*)ask);
+        if (fyd(ask) == 1) {
+            hxm((CWnd*)a, 2);
+        }
+        delete(ask);
+    }
+
+    static unsafe bw* NewCString(string text) {
+        bw* s = (bw*)hts(4u);
+
+        CStringAssign(s, text);
+        return s;
+    }
+
+    static unsafe void FreeCString(bw* s) {
+        CStringDestroy(s);
+        delete(s);
+    }
+
+    /// <summary>Message 1124 from a CButtonEx: runs the action whose number came in wParam.</summary>
+    internal static unsafe void DlgMainOnButton(CDlgMain* a, int action) {
+        CWnd* self = (CWnd*)a;
+        int device = DlgMainCurrentDevice(a);
+        ushort* date = (ushort*)((nint)a + 708);
+
+        switch (action) {
+        case 0: {
+            CDlgSelectDevice* dlg = SelectDeviceConstruct((CDlgSelectDevice*)hts(308u), self);
+            if (DoModal((CDialog*)dlg) == 1 && frs(dlg) >= 0) {
+                *(int*)((nint)a + 700) = frs(dlg);
+                DlgMainShowDevice(a);
+            }
+            delete(dlg);
+            break;
+        }
+        case 1: {
+            CDlgShowMode* dlg = ShowModeConstruct((CDlgShowMode*)hts(556u), self);
+            fvg(dlg, *(int*)((nint)a + 704), date[0], date[1], date[2], date[3], date[4], 0);
+            if (DoModal((CDialog*)dlg) == 1) {
+                DlgMainSetShowMode(a, fvh(dlg), fvi(dlg), fvj(dlg), fvk(dlg), fvl(dlg), fvm(dlg));
+                DlgMainShowStatus(a);
+            }
+            delete(dlg);
+            break;
+        }
+        case 2: {
+            CDlgShowZedGraphForTable* dlg = ShowZedGraphConstruct((CDlgShowZedGraphForTable*)hts(596u), self);
+            bw* name = NewCString(DeviceName(a, device));
+            fxo(dlg, device, name, (bw*)((nint)a + 720), DeviceColors[Math.Max(device, 0) % DeviceColors.Length], date[0], date[1], date[2], date[3], date[4]);
+            DoModal((CDialog*)dlg);
+            ShowZedGraphDestroy(dlg);
+            FreeCString(name);
+            delete(dlg);
+            break;
+        }
+        case 3: {
+            CDlgSetSensorLimit* dlg = SetSensorLimitConstruct((CDlgSetSensorLimit*)hts(960u), self);
+            double[] limits = DeviceLimits(a, device);
+            int[] texts = limits.Select(v => (int)NewCString(v.ToString(CultureInfo.InvariantCulture))).ToArray();
+            ftf(dlg, (bw*)texts[0], (bw*)texts[1], (bw*)texts[2], (bw*)texts[3], (bw*)texts[4], (bw*)texts[5]);
+            if (DoModal((CDialog*)dlg) == 1 && device >= 0) {
+                fixed (double* v = limits) {
+                    ftg(dlg, v, v + 1, v + 2, v + 3, v + 4, v + 5);
+                }
+            }
+            foreach (int text in texts) {
+                FreeCString((bw*)text);
+            }
+            SetSensorLimitDestroy(dlg);
+            delete(dlg);
+            break;
+        }
+        case 4: {
+            CDlgSetSensorName* dlg = SetSensorNameConstruct((CDlgSetSensorName*)hts(3536u), self);
+            if (DoModal((CDialog*)dlg) == 1 && fum(dlg) >= 0) {
+                string name = new string(huc((cr*)((nint)dlg + 188)));
+                DeviceNames(a)[fum(dlg)] = name;
+                double[] limits = DeviceLimits(a, fum(dlg));
+                limits[0] = fuc(dlg);
+                limits[1] = fud(dlg);
+                limits[2] = fue(dlg);
+                limits[3] = fuf(dlg);
+                limits[4] = fuq(dlg);
+                limits[5] = fur(dlg);
+                fixed (char* text = name) {
+                    TreeSetItemText((CTreeCtrl*)((nint)a + 188), DeviceItem(a, fum(dlg)), text);
+                }
+                DlgMainShowDevice(a);
+            }
+            CStringDestroy((bw*)((nint)dlg + 188));
+            delete(dlg);
+            break;
+        }
+        case 5: {
+            CDlgSetNetInfo* dlg = SetNetInfoConstruct((CDlgSetNetInfo*)hts(308u), self);
+            if (DoModal((CDialog*)dlg) == 1) {
+                *(int*)((nint)a + 732) = fsg(dlg);
+                DlgMainShowStatus(a);
+            }
+            delete(dlg);
+            break;
+        }
+        case 6:
+        case 7: {
+            bw* path = (bw*)((nint)a + (action == 6 ? 720 : 724));
+            CDialog* dlg = action == 6 ? (CDialog*)SetPicturePathConstruct((CDlgSetPicturePath*)hts(308u), self) : (CDialog*)SaveJpgPathConstruct((CDlgSaveJpgPath*)hts(308u), self);
+            htg((bw*)((nint)dlg + 188), path);
+            if (DoModal(dlg) == 1) {
+                htg(path, (bw*)((nint)dlg + 188));
+                DlgMainShowStatus(a);
+            }
+            CStringDestroy((bw*)((nint)dlg + 188));
+            delete(dlg);
+            break;
+        }
+        case 8: {
+            Reading last = DlgMainReadings(a).LastOrDefault(r => r.Device == device);
+            CDlgRemainPower* dlg = RemainPowerConstruct((CDlgRemainPower*)hts(192u), self, last == null ? 0 : last.Power);
+            DoModal((CDialog*)dlg);
+            delete(dlg);
+            break;
+        }
+        case 9: {
+            CDlgProgress* dlg = ProgressConstruct((CDlgProgress*)hts(304u), self);
+            DoModal((CDialog*)dlg);
+            delete(dlg);
+            break;
+        }
+        case 10: {
+            CDlgProgramSleep* dlg = ProgramSleepConstruct((CDlgProgramSleep*)hts(196u), self);
+            DoModal((CDialog*)dlg);
+            delete(dlg);
+            break;
+        }
+        case 11:
+            if (*(int*)((nint)a + 728) == 0) {
+                CDlgShowSdz* dlg = ShowSdzConstruct((CDlgShowSdz*)hts(200u), self);
+                *(int*)((nint)a + 728) = (int)dlg;
+                DialogCreate((CDialog*)dlg, 140u, self);
+            }
+            break;
+        case 12: {
+            CDlgWarningDeleteDevice* dlg = WarningDeleteDeviceConstruct((CDlgWarningDeleteDevice*)hts(188u), self);
+            if (DoModal((CDialog*)dlg) == 1 && device >= 0) {
+                CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
+                _TREEITEM* item = DeviceItem(a, device);
+                _TREEITEM* next = TreeGetNextSiblingItem(tree, item);
+                DlgMainReadings(a).RemoveAll(r => r.Device == device);
+                DeviceNames(a)[device] = null;
+                TreeDeleteItem(tree, item);
+                if (next == null) {
+                    next = TreeGetRootItem(tree);
+                }
+                *(int*)((nint)a + 700) = next == null ? -1 : TreeGetItemData(tree, next);
+                DlgMainShowDevice(a);
+            }
+            delete(dlg);
+            break;
+        }
+        }
+    }
+
+    /// <summary>
+    /// Adds to the H, T and P lists the device's readings at or after the date (mode 1, from the date
+    /// on) or all of them (mode 0, real time): x the reading's time as an XDate, y the value.
+    /// </summary>
+    internal static unsafe void ehy(CDlgMain* a, int nDevice, PointPairList listH, PointPairList listT, PointPairList listP, ushort wYear, ushort wMonth, ushort wDay, ushort wHour, ushort wMinute, int nMode) {
+        DateTime from = new DateTime(wYear, wMonth, wDay, wHour, wMinute, 0);
+
+        foreach (Reading r in DlgMainReadings(a)) {
+            if (r.Device == nDevice && (nMode == 0 || r.Time >= from)) {
+                double x = new XDate(r.Time);
+                listH.Add(x, r.H);
+                listT.Add(x, r.T);
+                listP.Add(x, r.P);
+            }
+        }
+    }
+}
