@@ -175,10 +175,10 @@ internal unsafe partial class Module1 {
                 TreeExpand(tree, item, 2u);
             }
         }
-        parts[0] = 150;
-        parts[1] = 320;
-        parts[2] = 450;
-        parts[3] = 580;
+        parts[0] = 140;
+        parts[1] = 340;
+        parts[2] = 470;
+        parts[3] = 590;
         parts[4] = -1;
         StatusBarSetParts((CStatusBarCtrl*)((nint)a + 560), 5, parts);
         delete(parts);

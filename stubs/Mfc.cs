@@ -225,7 +225,7 @@ internal unsafe partial class Module1 {
         if (block == null) {
             return null;
         }
-        Form form = new Form { FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = Units(block[0], 1).Size };
+        Form form = new Form { FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false, StartPosition = FormStartPosition.CenterScreen, ClientSize = Units(block[0], 1).Size };
         foreach (string[] statement in block) {
             string[] w = statement[0] == "EDITTEXT" || statement[0] == "COMBOBOX" ? Prepend(statement) : statement;
             if (w[0] == "CAPTION") {
@@ -249,7 +249,7 @@ internal unsafe partial class Module1 {
             case "SysListView32": c = new ListView { View = View.Details }; break;
             case "msctls_progress32": c = new ProgressBar(); break;
             case "msctls_statusbar32": c = new StatusBar(); break;
-            case "SysDateTimePick32": c = w[4].Contains("DTS_TIMEFORMAT") ? new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true } : new DateTimePicker(); break;
+            case "SysDateTimePick32": c = w[4].Contains("DTS_TIMEFORMAT") ? new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true } : new DateTimePicker { Format = DateTimePickerFormat.Short }; break;
             default: c = new System.Windows.Forms.Label(); break;
             }
             c.Text = w[1];
@@ -329,8 +329,12 @@ internal unsafe partial class Module1 {
         if (form == null) {
             return -1;
         }
-        form.ShowDialog(Window(ParentHandle((int)a)));
+        Form owner = Window(ParentHandle((int)a)) as Form;
+        Control focus = owner?.ActiveControl;
+
+        form.ShowDialog(owner);
         Destroy((int)a);
+        focus?.Focus();
         return *(int*)((nint)a + 72);
     }
 
