@@ -43,7 +43,6 @@ internal unsafe partial class Module1 {
 
     internal static unsafe AFX_MSGMAP* fqc() => MessageMap(nameof(fqc), DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
 
-    /// <summary>Timer 201 moves the bar one step.</summary>
     internal static unsafe void ProgressOnTimer(CDlgProgress* a, uint nIDEvent) {
         CProgressCtrl* bar = (CProgressCtrl*)((nint)a + 188);
 
@@ -57,7 +56,6 @@ internal unsafe partial class Module1 {
         GetMessageMap = p => (int)fqr((CDlgRemainPower*)p),
     });
 
-    /// <summary>The power in percent is at +188.</summary>
     internal static unsafe CDlgRemainPower* RemainPowerConstruct(CDlgRemainPower* a, CWnd* pParent, int nPower) {
         DialogConstruct(a, 132, pParent, RemainPowerVptr);
         *(int*)((nint)a + 188) = nPower;
@@ -95,7 +93,6 @@ internal unsafe partial class Module1 {
         OnOK = p => PathOnOK(p),
     });
 
-    /// <summary>The path is a CString at +188; its edit (1006) is bound at +192.</summary>
     internal static unsafe CDlgSaveJpgPath* SaveJpgPathConstruct(CDlgSaveJpgPath* a, CWnd* pParent) => (CDlgSaveJpgPath*)DialogConstruct(a, 133, pParent, SaveJpgPathVptr);
 
     internal static unsafe AFX_MSGMAP* fre() => MessageMap(nameof(fre), DialogMap());
@@ -162,7 +159,6 @@ internal unsafe partial class Module1 {
         PreTranslateMessage = (p, m) => fst((CDlgSetPicturePath*)p, (tagMSG*)m),
     });
 
-    /// <summary>The path is a CString at +188; its edit (1006) is bound at +192.</summary>
     internal static unsafe CDlgSetPicturePath* SetPicturePathConstruct(CDlgSetPicturePath* a, CWnd* pParent) => (CDlgSetPicturePath*)DialogConstruct(a, 136, pParent, SetPicturePathVptr);
 
     internal static unsafe AFX_MSGMAP* fsp() => MessageMap(nameof(fsp), DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
@@ -190,7 +186,6 @@ internal unsafe partial class Module1 {
 
     internal static unsafe AFX_MSGMAP* ftc() => MessageMap(nameof(ftc), DialogMap());
 
-    /// <summary>An edit's text as a number; text that is no number reads as 0.</summary>
     static unsafe double EditValue(int edit) {
         double.TryParse(Window(*(int*)(edit + 32)).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
         return value;
@@ -339,7 +334,6 @@ internal unsafe partial class Module1 {
         PreTranslateMessage = (p, m) => fxq((CDlgShowZedGraphForTable*)p, (tagMSG*)m),
     });
 
-    /// <summary>Allocates the six gcroot handles (+224..+244) that emo and enc retarget.</summary>
     internal static unsafe CDlgShowZedGraphForTable* ShowZedGraphConstruct(CDlgShowZedGraphForTable* a, CWnd* pParent) {
         DialogConstruct(a, 141, pParent, ShowZedGraphVptr);
         for (int i = 0; i < 6; i++) {
@@ -361,7 +355,6 @@ internal unsafe partial class Module1 {
 
     static readonly string[] GraphTitles = { "Humidity", "Temperature", "Pressure" };
 
-    /// <summary>The charts come (fxk), get their curves and data (fxp), then their scales; the title is the device's name.</summary>
     internal static unsafe int ShowZedGraphOnInitDialog(CDlgShowZedGraphForTable* a) {
         hxs((CDialog*)a);
         fxp(a);
@@ -416,7 +409,6 @@ internal unsafe partial class Module1 {
         PreTranslateMessage = (p, m) => fzr((CListCtrlEx*)p, (tagMSG*)m),
     });
 
-    /// <summary>The row height its measure-item handler gives is at +136.</summary>
     internal static unsafe CListCtrlEx* ListCtrlExConstruct(CListCtrlEx* a, int nRowHeight) {
         *(int*)a = ListCtrlExVptr;
         *(int*)((nint)a + 136) = nRowHeight;

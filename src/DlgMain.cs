@@ -36,7 +36,6 @@ internal unsafe partial class Module1 {
         return AppInitInstance(app, args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "history.csv"));
     }
 
-    /// <summary>Runs the main dialog modally; the program ends with it.</summary>
     internal static unsafe int AppInitInstance(CWinApp* a, string historyFile) {
         g_pDlgMain = DlgMainConstruct((CDlgMain*)hts(748u), null, historyFile);
         DoModal((CDialog*)g_pDlgMain);
@@ -106,7 +105,6 @@ internal unsafe partial class Module1 {
 
     internal static unsafe int DlgMainCurrentDevice(CDlgMain* a) => *(int*)((nint)a + 700);
 
-    /// <summary>A device's name; a deleted device, or none (-1), has an empty one.</summary>
     internal static unsafe string DeviceName(CDlgMain* a, int device) => device >= 0 ? DeviceNames(a)[device] ?? "" : "";
 
     internal static unsafe double[] DeviceLimits(CDlgMain* a, int device) => device >= 0 ? ((List<double[]>)Target(*(int*)((nint)a + 744)))[device] : new double[6];
@@ -122,7 +120,6 @@ internal unsafe partial class Module1 {
         date[4] = minute;
     }
 
-    /// <summary>Lists the devices that are left in a combo box, item data the index, the current one selected.</summary>
     internal static unsafe void FillDeviceCombo(CComboBox* combo) {
         List<string> names = DeviceNames(g_pDlgMain);
 
@@ -193,7 +190,6 @@ internal unsafe partial class Module1 {
         FreeCString(s);
     }
 
-    /// <summary>Shows the paths, the show mode and the net info in the status bar.</summary>
     internal static unsafe void DlgMainShowStatus(CDlgMain* a) {
         ushort* date = (ushort*)((nint)a + 708);
 
@@ -203,7 +199,6 @@ internal unsafe partial class Module1 {
         SetStatus(a, 4, "Net: " + DeviceName(a, *(int*)((nint)a + 732)));
     }
 
-    /// <summary>Refills the list, the latest reading and the status bar for the current device, and has an open CDlgShowSdz repaint.</summary>
     internal static unsafe void DlgMainShowDevice(CDlgMain* a) {
         CListCtrl* list = (CListCtrl*)((nint)a + 304);
         int device = DlgMainCurrentDevice(a);
@@ -228,7 +223,6 @@ internal unsafe partial class Module1 {
         }
     }
 
-    /// <summary>The tree item whose data is the device, found by walking the root items; null when none.</summary>
     static unsafe _TREEITEM* DeviceItem(CDlgMain* a, int device) {
         CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
         _TREEITEM* item = TreeGetRootItem(tree);
@@ -241,7 +235,6 @@ internal unsafe partial class Module1 {
 
     internal static unsafe AFX_MSGMAP* DlgMainGetThisMessageMap() => MessageMap(nameof(DlgMainGetThisMessageMap), DialogMap(), On(1124u, 0u, 0u, (p, w, l) => DlgMainOnButton((CDlgMain*)p, (int)w)), On(1224u, 0u, 0u, (p, w, l) => DlgMainOnShowSdzClosed((CDlgMain*)p)));
 
-    /// <summary>The modeless CDlgShowSdz has closed: it is destroyed and freed, so that it can be opened again.</summary>
     internal static unsafe void DlgMainOnShowSdzClosed(CDlgMain* a) {
         CWnd* sdz = (CWnd*)*(int*)((nint)a + 728);
 
@@ -275,7 +268,6 @@ internal unsafe partial class Module1 {
         delete(s);
     }
 
-    /// <summary>Message 1124 from a CButtonEx: runs the action whose number came in wParam.</summary>
     internal static unsafe void DlgMainOnButton(CDlgMain* a, int action) {
         CWnd* self = (CWnd*)a;
         int device = DlgMainCurrentDevice(a);

@@ -52,7 +52,6 @@ namespace Microsoft.VisualC.MFC {
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CWinFormsControlSite { }
 }
 
-/// <summary>The virtual functions a class overrides; an empty slot means the base's.</summary>
 internal sealed class VirtualTable {
     internal Action<int, int> DoDataExchange;
     internal Func<int, int> GetMessageMap, OnInitDialog;
@@ -464,7 +463,6 @@ internal unsafe partial class Module1 {
         return 0;
     }
 
-    /// <summary>UpdateData: runs DoDataExchange with a CDataExchange (+0 save flag, +4 the dialog).</summary>
     static unsafe void DataExchange(int dialog, int save) {
         int* dx = (int*)hts(8u);
 
@@ -559,7 +557,6 @@ internal unsafe partial class Module1 {
         return hObject != null ? 1 : 0;
     }
 
-    /// <summary>A temporary wrapper of the handle, one per handle, as MFC's handle map keeps.</summary>
     internal static unsafe CGdiObject* GdiFromHandle(int h) => (CGdiObject*)StaticBlock("GDI " + h, 8u, o => *(int*)(o + 4) = h);
 
     internal static unsafe CGdiObject* GdiFromHandle(void* h) => GdiFromHandle((int)h);
@@ -615,7 +612,6 @@ internal unsafe partial class Module1 {
 
     internal static unsafe int ComboSetCurSel(CComboBox* a, int nSelect) => SendMessageW(*(int*)((nint)a + 32), 334u, (uint)nSelect, 0);
 
-    /// <summary>CDateTimeCtrl::SetTime through COleDateTime: an invalid date sets nothing.</summary>
     internal static unsafe int DateTimeSetTime(CWnd* a, COleDateTime* pTime) {
         _SYSTEMTIME* time = (_SYSTEMTIME*)hts(16u);
         int result = fwd(pTime, time) ? SendMessageW(*(int*)((nint)a + 32), 4098u, 0u, time) : 0;

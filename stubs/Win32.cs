@@ -24,13 +24,11 @@ internal struct HDC__ { }
 internal struct HRGN__ { }
 internal struct _TREEITEM { }
 
-/// <summary>A device context: the Graphics it draws on and the brush selected into it.</summary>
 internal sealed class DeviceContext {
     internal Graphics Graphics;
     internal Brush Brush;
 }
 
-/// <summary>A combo box item: its text and the item data CB_SETITEMDATA attaches.</summary>
 internal sealed class ComboItem {
     internal string Text;
     internal int Data;
@@ -291,7 +289,6 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    /// <summary>By position with MF_BYPOSITION (0x400), else by command id.</summary>
     static MenuItem FindMenuItem(int hMenu, uint uId, uint uFlags) => ((Menu)HandleObject(hMenu)).MenuItems.Cast<MenuItem>().Where((item, i) => (uFlags & 1024u) != 0 ? i == uId : item.Tag is uint id && id == uId).FirstOrDefault();
 
     internal static int EnableMenuItem(int hMenu, uint uIDEnableItem, uint uEnable) {
@@ -384,7 +381,6 @@ internal unsafe partial class Module1 {
 
     internal static int CreateSolidBrush(uint color) => Handle(new SolidBrush(ColorOf(color)));
 
-    /// <summary>Fills with the selected brush (white when none) and outlines in black.</summary>
     internal static int Rectangle(int hdc, int left, int top, int right, int bottom) {
         DeviceContext dc = (DeviceContext)HandleObject(hdc);
 

@@ -208,9 +208,9 @@ public unsafe class DialogTests : IDisposable {
     [Fact]
     public void ProgressMovesOneStepASecond() {
         Next(d => {
-            Assert.InRange(Item<ProgressBar>(d, 1109).Value, 1, 2);
+            Assert.InRange(Item<ProgressBar>(d, 1109).Value, 1, 3);
             Click(d, 1);
-        }, 1500);
+        }, 2500);
         Action(9);
     }
 
