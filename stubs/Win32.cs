@@ -100,8 +100,6 @@ internal unsafe partial class Module1 {
         int i = (int)wParam;
 
         switch (control) {
-        case ComboBox c when msg == 323u:
-            return c.Items.Add(new ComboItem { Text = new string((char*)lParam) });
         case ComboBox c when msg == 326u:
             return c.Items.Count;
         case ComboBox c when msg == 327u:
@@ -111,9 +109,6 @@ internal unsafe partial class Module1 {
             return c.SelectedIndex;
         case ComboBox c when msg == 336u:
             return i >= 0 && i < c.Items.Count ? ((ComboItem)c.Items[i]).Data : -1;
-        case ComboBox c when msg == 337u:
-            ((ComboItem)c.Items[i]).Data = lParam;
-            return 0;
         case ProgressBar p when msg == 1025u:
             p.Minimum = (short)lParam;
             p.Maximum = lParam >> 16;
