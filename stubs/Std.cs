@@ -35,6 +35,7 @@ namespace std {
 }
 
 internal partial class Module1 {
+    // Not StringBegin: that keeps the text's address in an int, and strings on the stack sit above 2 GiB.
     internal static unsafe sbyte* StringPtr(std.co* a) => 16u <= *(uint*)((nint)a + 20) ? (sbyte*)*(int*)a : (sbyte*)a;
 
     static unsafe std.co* StringEndAt(std.co* a, uint size) {
