@@ -105,7 +105,7 @@ internal unsafe partial class Module1 {
 
     internal static unsafe int DlgMainCurrentDevice(CDlgMain* a) => *(int*)((nint)a + 700);
 
-    internal static unsafe string DeviceName(CDlgMain* a, int device) => device >= 0 ? DeviceNames(a)[device] ?? "" : "";
+    internal static unsafe string DeviceName(CDlgMain* a, int device) => DeviceNames(a).ElementAtOrDefault(device) ?? "";
 
     internal static unsafe double[] DeviceLimits(CDlgMain* a, int device) => device >= 0 ? ((List<double[]>)Target(*(int*)((nint)a + 744)))[device] : new double[6];
 
@@ -173,9 +173,9 @@ internal unsafe partial class Module1 {
             }
         }
         parts[0] = 140;
-        parts[1] = 340;
-        parts[2] = 470;
-        parts[3] = 590;
+        parts[1] = 345;
+        parts[2] = 485;
+        parts[3] = 615;
         parts[4] = -1;
         StatusBarSetParts((CStatusBarCtrl*)((nint)a + 560), 5, parts);
         delete(parts);

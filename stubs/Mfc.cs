@@ -522,14 +522,8 @@ internal unsafe partial class Module1 {
 
     internal static unsafe void WndGetWindowText(CWnd* a, bw* rString) => CStringAssign(rString, Window(*(int*)((nint)a + 32)).Text);
 
-    /// <summary>ModifyStyle: of the style bits, WS_HSCROLL | WS_VSCROLL (0x300000) have a counterpart, a list view's scroll bars.</summary>
-    internal static unsafe int hwd(CWnd* a, uint dwRemove, uint dwAdd, uint nFlags) {
-        if (Window(*(int*)((nint)a + 32)) is ListView list && ((dwRemove | dwAdd) & 3145728u) != 0) {
-            list.Scrollable = (dwAdd & 3145728u) != 0;
-            return 1;
-        }
-        return 0;
-    }
+    /// <summary>ModifyStyle: no style bit is changed. A Forms list view can't scroll without its scroll bars, so it keeps WS_HSCROLL | WS_VSCROLL.</summary>
+    internal static unsafe int hwd(CWnd* a, uint dwRemove, uint dwAdd, uint nFlags) => 0;
 
     /// <summary>CWnd::PreCreateWindow: no window class needs registering here, so creation goes on.</summary>
     internal static unsafe int hzk(CWnd* a, tagCREATESTRUCTW* cs) => 1;

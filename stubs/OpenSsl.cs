@@ -1,28 +1,17 @@
-// Stand-in for OpenSSL's teardown calls; no real TLS. The SSL_CTX and SSL handles (CSmtp +364, +368) are keys
-// of sslObjects, and sslLibrary holds the library-wide tables that the cleanup calls free.
-using System.Collections.Generic;
-
+// Stand-in for OpenSSL's teardown calls, with empty bodies: there is no TLS, and nothing in the program
+// creates an SSL_CTX or SSL handle (CSmtp +364, +368), so there is nothing to free.
 internal partial class Module1 {
-    static readonly Dictionary<uint, string> sslObjects = new Dictionary<uint, string>();
-    static readonly HashSet<string> sslLibrary = new HashSet<string> { "error state", "error strings", "ciphers and digests", "ex_data" };
+    internal static int SSL_shutdown(uint ssl) => 0;
 
-    internal static int SSL_shutdown(uint ssl) {
-        if (!sslObjects.ContainsKey(ssl)) {
-            return -1;
-        }
-        sslObjects[ssl] = "shut down";
-        return 1;
-    }
+    internal static void SSL_free(int ssl) { }
 
-    internal static void SSL_free(int ssl) => sslObjects.Remove((uint)ssl);
+    internal static void SSL_CTX_free(uint ctx) { }
 
-    internal static void SSL_CTX_free(uint ctx) => sslObjects.Remove(ctx);
+    internal static void ERR_remove_state(uint pid) { }
 
-    internal static void ERR_remove_state(uint pid) => sslLibrary.Remove("error state");
+    internal static void ERR_free_strings() { }
 
-    internal static void ERR_free_strings() => sslLibrary.Remove("error strings");
+    internal static void EVP_cleanup() { }
 
-    internal static void EVP_cleanup() => sslLibrary.Remove("ciphers and digests");
-
-    internal static void CRYPTO_cleanup_all_ex_data() => sslLibrary.Remove("ex_data");
+    internal static void CRYPTO_cleanup_all_ex_data() { }
 }

@@ -59,7 +59,32 @@ public unsafe class DialogTests : IDisposable {
         Assert.EndsWith("power 85 %", Item<TextBox>(form, 1003).Text);
         Assert.Equal("Device 1: 2 readings", Status(0));
         Assert.Equal(20, list.SmallImageList.ImageSize.Height);
-        Assert.False(list.Scrollable);
+    }
+
+    [Fact]
+    public void MainOnAMissingHistoryFileShowsItsStatusBar() {
+        Exception thrown = null;
+        void Record(object s, System.Threading.ThreadExceptionEventArgs e) => thrown = e.Exception;
+
+        Application.ThreadException += Record;
+        CDlgMain* empty = Module1.DlgMainConstruct((CDlgMain*)Module1.hts(748u), null, "missing.csv");
+        Module1.DialogCreate((CDialog*)empty, 102u, null);
+        Application.ThreadException -= Record;
+        Assert.Null(thrown);
+        StatusBar bar = Item<StatusBar>((Form)Module1.Window(*(int*)((nint)empty + 32)), 1004);
+        Assert.Equal(new[] { ": 0 readings", "Net: " }, new[] { bar.Panels[0].Text, bar.Panels[4].Text });
+        Module1.WndDestroyWindow((CWnd*)empty);
+        Module1.DlgMainDestroy(empty);
+    }
+
+    [Fact]
+    public void ListBringsTheLastReadingOfALongHistoryIntoView() {
+        ListView list = Item<ListView>(form, 1002);
+
+        Module1.DlgMainReadings(main).AddRange(Enumerable.Range(1, 30).Select(n => new Reading { Time = new DateTime(2026, 12, 12).AddHours(n) }));
+        Module1.DlgMainShowDevice(main);
+        list.Items[31].EnsureVisible();
+        Assert.True(list.ClientRectangle.Contains(list.Items[31].Bounds));
     }
 
     [Fact]
