@@ -172,8 +172,8 @@ internal unsafe partial class Module1 {
         if (c is Form form) {
             form.FormClosing += (s, e) => {
                 if (owners.TryGetValue(h, out int dialog) && DialogEnding(dialog) == 0) {
-                    e.Cancel = true;
                     Dispatch(h, 16u, 0u, 0);
+                    e.Cancel = DialogEnding(dialog) == 0;
                 }
             };
         }

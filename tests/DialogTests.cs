@@ -121,6 +121,21 @@ public unsafe class DialogTests : IDisposable {
     }
 
     [Fact]
+    public void ClosingAModalDialogOnceEndsItsDoModal() {
+        bool ended = false;
+
+        Next(d => {
+            d.Close();
+            ended = d.DialogResult != DialogResult.None;
+            if (!ended) {
+                d.Close();
+            }
+        });
+        Click(form, 1200);
+        Assert.True(ended);
+    }
+
+    [Fact]
     public void DeleteDeviceAsksThenDropsItsReadingsAndItem() {
         Next(d => Assert.True(Key(Item<Button>(d, 1), 256, 27)));
         Action(12);
