@@ -446,12 +446,19 @@ internal unsafe partial class Module1 {
         }
     }
 
-    /// <summary>CDialog::PreTranslateMessage: Enter sends IDOK, Esc IDCANCEL, Alt+F4 closes; each is then swallowed.</summary>
+    /// <summary>
+    /// CDialog::PreTranslateMessage: Enter presses the focused push button (the default one while it has
+    /// the focus), else sends IDOK; Esc sends IDCANCEL, Alt+F4 closes; each is then swallowed.
+    /// </summary>
     internal static unsafe int hxh(CDialogEx* a, tagMSG* pMsg) {
         int h = *(int*)((nint)a + 32);
         int message = *(int*)((nint)pMsg + 4);
         int key = *(int*)((nint)pMsg + 8);
 
+        if (message == 256 && key == 13 && Window(*(int*)pMsg) is Button button) {
+            button.PerformClick();
+            return 1;
+        }
         if (message == 256 && (key == 13 || key == 27)) {
             Dispatch(h, 273u, key == 13 ? 1u : 2u, 0);
             return 1;

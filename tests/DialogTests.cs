@@ -139,6 +139,8 @@ public unsafe class DialogTests : IDisposable {
     public void DeleteDeviceAsksThenDropsItsReadingsAndItem() {
         Next(d => Assert.True(Key(Item<Button>(d, 1), 256, 27)));
         Action(12);
+        Next(d => Assert.True(Key(Item<Button>(d, 2), 256, 13)));
+        Action(12);
         Assert.Equal(2, Item<TreeView>(form, 1001).Nodes.Count);
         Next(d => Click(d, 1));
         Action(12);
