@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using static ECSmtp.CSmtpError;
 
-// Fields at the offsets Module1.cs reads; free: +0, +176..199, +280..287, +356.
+// Fields at the offsets InlineMembers.cs reads; free: +0, +176..199, +280..287, +356.
 [StructLayout(LayoutKind.Sequential, Size = 372)]
 internal struct CSmtp {
     // name +0, mail +24
