@@ -23,7 +23,7 @@ using ZedGraph;
 [StructLayout(LayoutKind.Sequential, Size = 1924)] internal struct CButtonEx { }
 
 internal unsafe partial class Module1 {
-    static unsafe int DialogConstruct(void* a, int nIDTemplate, CWnd* pParentWnd, int vptr) {
+    static int DialogConstruct(void* a, int nIDTemplate, CWnd* pParentWnd, int vptr) {
         DialogConstruct((CDialog*)a, nIDTemplate, pParentWnd);
         *(int*)a = vptr;
         return (int)a;
@@ -31,7 +31,7 @@ internal unsafe partial class Module1 {
 
     static readonly int ProgramSleepVptr = Vptr(new VirtualTable { PreTranslateMessage = (p, m) => fpq((CDlgProgramSleep*)p, (tagMSG*)m) });
 
-    internal static unsafe CDlgProgramSleep* ProgramSleepConstruct(CDlgProgramSleep* a, CWnd* pParent) => (CDlgProgramSleep*)DialogConstruct(a, 130, pParent, ProgramSleepVptr);
+    internal static CDlgProgramSleep* ProgramSleepConstruct(CDlgProgramSleep* a, CWnd* pParent) => (CDlgProgramSleep*)DialogConstruct(a, 130, pParent, ProgramSleepVptr);
 
     static readonly int ProgressVptr = Vptr(new VirtualTable {
         DoDataExchange = (p, dx) => fqa((CDlgProgress*)p, (CDataExchange*)dx),
@@ -39,11 +39,11 @@ internal unsafe partial class Module1 {
         OnInitDialog = p => fqd((CDlgProgress*)p),
     });
 
-    internal static unsafe CDlgProgress* ProgressConstruct(CDlgProgress* a, CWnd* pParent) => (CDlgProgress*)DialogConstruct(a, 131, pParent, ProgressVptr);
+    internal static CDlgProgress* ProgressConstruct(CDlgProgress* a, CWnd* pParent) => (CDlgProgress*)DialogConstruct(a, 131, pParent, ProgressVptr);
 
-    internal static unsafe AFX_MSGMAP* fqc() => MessageMap(nameof(fqc), DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
+    internal static AFX_MSGMAP* fqc() => MessageMap(nameof(fqc), DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
 
-    internal static unsafe void ProgressOnTimer(CDlgProgress* a, uint nIDEvent) {
+    internal static void ProgressOnTimer(CDlgProgress* a, uint nIDEvent) {
         CProgressCtrl* bar = (CProgressCtrl*)((nint)a + 188);
 
         if (nIDEvent == 201u) {
@@ -56,16 +56,16 @@ internal unsafe partial class Module1 {
         GetMessageMap = p => (int)fqr((CDlgRemainPower*)p),
     });
 
-    internal static unsafe CDlgRemainPower* RemainPowerConstruct(CDlgRemainPower* a, CWnd* pParent, int nPower) {
+    internal static CDlgRemainPower* RemainPowerConstruct(CDlgRemainPower* a, CWnd* pParent, int nPower) {
         DialogConstruct(a, 132, pParent, RemainPowerVptr);
         *(int*)((nint)a + 188) = nPower;
         return a;
     }
 
-    internal static unsafe AFX_MSGMAP* fqs() => MessageMap(nameof(fqs), DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
+    internal static AFX_MSGMAP* fqs() => MessageMap(nameof(fqs), DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
 
     /// <summary>A battery 200 by 60 pixels: its outline, then the charged share of its width in green.</summary>
-    internal static unsafe void RemainPowerOnPaint(CDlgRemainPower* a) {
+    internal static void RemainPowerOnPaint(CDlgRemainPower* a) {
         CDC* dc = (CDC*)hts(12u);
         CBrush* brush = (CBrush*)hts(8u);
         int* rect = (int*)hts(16u);
@@ -93,17 +93,17 @@ internal unsafe partial class Module1 {
         OnOK = p => PathOnOK(p),
     });
 
-    internal static unsafe CDlgSaveJpgPath* SaveJpgPathConstruct(CDlgSaveJpgPath* a, CWnd* pParent) => (CDlgSaveJpgPath*)DialogConstruct(a, 133, pParent, SaveJpgPathVptr);
+    internal static CDlgSaveJpgPath* SaveJpgPathConstruct(CDlgSaveJpgPath* a, CWnd* pParent) => (CDlgSaveJpgPath*)DialogConstruct(a, 133, pParent, SaveJpgPathVptr);
 
-    internal static unsafe AFX_MSGMAP* fre() => MessageMap(nameof(fre), DialogMap());
+    internal static AFX_MSGMAP* fre() => MessageMap(nameof(fre), DialogMap());
 
-    static unsafe int PathOnInitDialog(int a) {
+    static int PathOnInitDialog(int a) {
         hxs((CDialog*)a);
         hvi((CWnd*)(a + 192), huc((cr*)(a + 188)));
         return 1;
     }
 
-    static unsafe void PathOnOK(int a) {
+    static void PathOnOK(int a) {
         WndGetWindowText((CWnd*)(a + 192), (bw*)(a + 188));
         DialogOnOK((CDialog*)a);
     }
@@ -115,18 +115,18 @@ internal unsafe partial class Module1 {
         OnOK = p => SelectDeviceOnOK((CDlgSelectDevice*)p),
     });
 
-    internal static unsafe CDlgSelectDevice* SelectDeviceConstruct(CDlgSelectDevice* a, CWnd* pParent) => (CDlgSelectDevice*)DialogConstruct(a, 134, pParent, SelectDeviceVptr);
+    internal static CDlgSelectDevice* SelectDeviceConstruct(CDlgSelectDevice* a, CWnd* pParent) => (CDlgSelectDevice*)DialogConstruct(a, 134, pParent, SelectDeviceVptr);
 
-    internal static unsafe AFX_MSGMAP* frp() => MessageMap(nameof(frp), DialogMap());
+    internal static AFX_MSGMAP* frp() => MessageMap(nameof(frp), DialogMap());
 
     /// <summary>The dialogs whose combo 1104 (at +192) lists the devices: item data the index, the current one selected.</summary>
-    static unsafe int DeviceComboOnInitDialog(int a) {
+    static int DeviceComboOnInitDialog(int a) {
         hxs((CDialog*)a);
         FillDeviceCombo((CComboBox*)(a + 192));
         return 1;
     }
 
-    internal static unsafe void SelectDeviceOnOK(CDlgSelectDevice* a) {
+    internal static void SelectDeviceOnOK(CDlgSelectDevice* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 192);
 
         *(int*)((nint)a + 188) = (int)frt(combo, fpt(combo));
@@ -141,11 +141,11 @@ internal unsafe partial class Module1 {
         OnOK = p => SetNetInfoOnOK((CDlgSetNetInfo*)p),
     });
 
-    internal static unsafe CDlgSetNetInfo* SetNetInfoConstruct(CDlgSetNetInfo* a, CWnd* pParent) => (CDlgSetNetInfo*)DialogConstruct(a, 135, pParent, SetNetInfoVptr);
+    internal static CDlgSetNetInfo* SetNetInfoConstruct(CDlgSetNetInfo* a, CWnd* pParent) => (CDlgSetNetInfo*)DialogConstruct(a, 135, pParent, SetNetInfoVptr);
 
-    internal static unsafe AFX_MSGMAP* fsc() => MessageMap(nameof(fsc), DialogMap());
+    internal static AFX_MSGMAP* fsc() => MessageMap(nameof(fsc), DialogMap());
 
-    internal static unsafe void SetNetInfoOnOK(CDlgSetNetInfo* a) {
+    internal static void SetNetInfoOnOK(CDlgSetNetInfo* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 192);
 
         *(byte*)((nint)a + 188) = (byte)frt(combo, fpt(combo));
@@ -159,11 +159,11 @@ internal unsafe partial class Module1 {
         PreTranslateMessage = (p, m) => fst((CDlgSetPicturePath*)p, (tagMSG*)m),
     });
 
-    internal static unsafe CDlgSetPicturePath* SetPicturePathConstruct(CDlgSetPicturePath* a, CWnd* pParent) => (CDlgSetPicturePath*)DialogConstruct(a, 136, pParent, SetPicturePathVptr);
+    internal static CDlgSetPicturePath* SetPicturePathConstruct(CDlgSetPicturePath* a, CWnd* pParent) => (CDlgSetPicturePath*)DialogConstruct(a, 136, pParent, SetPicturePathVptr);
 
-    internal static unsafe AFX_MSGMAP* fsp() => MessageMap(nameof(fsp), DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
+    internal static AFX_MSGMAP* fsp() => MessageMap(nameof(fsp), DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
 
-    internal static unsafe void fsq(CDlgSetPicturePath* pThis) {
+    internal static void fsq(CDlgSetPicturePath* pThis) {
         WndGetWindowText((CWnd*)((nint)pThis + 192), (bw*)((nint)pThis + 188));
         hxm((CWnd*)pThis, 1);
     }
@@ -176,23 +176,23 @@ internal unsafe partial class Module1 {
         OnOK = p => SensorLimitOnOK((CDlgSetSensorLimit*)p),
     });
 
-    internal static unsafe CDlgSetSensorLimit* SetSensorLimitConstruct(CDlgSetSensorLimit* a, CWnd* pParent) => (CDlgSetSensorLimit*)DialogConstruct(a, 137, pParent, SetSensorLimitVptr);
+    internal static CDlgSetSensorLimit* SetSensorLimitConstruct(CDlgSetSensorLimit* a, CWnd* pParent) => (CDlgSetSensorLimit*)DialogConstruct(a, 137, pParent, SetSensorLimitVptr);
 
-    internal static unsafe void SetSensorLimitDestroy(CDlgSetSensorLimit* a) {
+    internal static void SetSensorLimitDestroy(CDlgSetSensorLimit* a) {
         for (int i = 0; i < 6; i++) {
             CStringDestroy((bw*)((nint)a + 188 + i * 4));
         }
     }
 
-    internal static unsafe AFX_MSGMAP* ftc() => MessageMap(nameof(ftc), DialogMap());
+    internal static AFX_MSGMAP* ftc() => MessageMap(nameof(ftc), DialogMap());
 
-    static unsafe double EditValue(int edit) {
+    static double EditValue(int edit) {
         double.TryParse(Window(*(int*)(edit + 32)).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
         return value;
     }
 
     /// <summary>The six edits (264 up, 116 apart) into the doubles ftg reads (216 up, 8 apart).</summary>
-    internal static unsafe void SensorLimitOnOK(CDlgSetSensorLimit* a) {
+    internal static void SensorLimitOnOK(CDlgSetSensorLimit* a) {
         for (int i = 0; i < 6; i++) {
             *(double*)((nint)a + 216 + i * 8) = EditValue((int)a + 264 + i * 116);
         }
@@ -208,14 +208,14 @@ internal unsafe partial class Module1 {
         OnOK = p => SensorNameOnOK((CDlgSetSensorName*)p),
     });
 
-    internal static unsafe CDlgSetSensorName* SetSensorNameConstruct(CDlgSetSensorName* a, CWnd* pParent) => (CDlgSetSensorName*)DialogConstruct(a, 138, pParent, SetSensorNameVptr);
+    internal static CDlgSetSensorName* SetSensorNameConstruct(CDlgSetSensorName* a, CWnd* pParent) => (CDlgSetSensorName*)DialogConstruct(a, 138, pParent, SetSensorNameVptr);
 
-    internal static unsafe AFX_MSGMAP* ftr() => MessageMap(nameof(ftr), DialogMap(), On(1u, 0u, 0u, (p, w, l) => fuk((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
+    internal static AFX_MSGMAP* ftr() => MessageMap(nameof(ftr), DialogMap(), On(1u, 0u, 0u, (p, w, l) => fuk((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
 
     /// <summary>The limit edits in fuc..fur's order: H max, H min, T max, T min, P max, P min.</summary>
     static readonly int[] SensorNameLimitEdits = { 504, 620, 736, 852, 3304, 3420 };
 
-    internal static unsafe int SensorNameOnInitDialog(CDlgSetSensorName* a) {
+    internal static int SensorNameOnInitDialog(CDlgSetSensorName* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 1200);
         int device = DlgMainCurrentDevice(g_pDlgMain);
 
@@ -236,7 +236,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>The chosen device at +192, the name (a CString) at +188, the limits at +224 up.</summary>
-    internal static unsafe void SensorNameOnOK(CDlgSetSensorName* a) {
+    internal static void SensorNameOnOK(CDlgSetSensorName* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 1200);
 
         *(int*)((nint)a + 192) = (int)frt(combo, fpt(combo));
@@ -255,15 +255,15 @@ internal unsafe partial class Module1 {
         OnOK = p => ShowModeOnOK((CDlgShowMode*)p),
     });
 
-    internal static unsafe CDlgShowMode* ShowModeConstruct(CDlgShowMode* a, CWnd* pParent) => (CDlgShowMode*)DialogConstruct(a, 139, pParent, ShowModeVptr);
+    internal static CDlgShowMode* ShowModeConstruct(CDlgShowMode* a, CWnd* pParent) => (CDlgShowMode*)DialogConstruct(a, 139, pParent, ShowModeVptr);
 
-    internal static unsafe AFX_MSGMAP* fvc() => MessageMap(nameof(fvc), DialogMap(), On(273u, 0u, 1019u, (p, w, l) => fvo((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => fvp((CDlgShowMode*)p)));
+    internal static AFX_MSGMAP* fvc() => MessageMap(nameof(fvc), DialogMap(), On(273u, 0u, 1019u, (p, w, l) => fvo((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => fvp((CDlgShowMode*)p)));
 
     /// <summary>
     /// Puts the mode into the radios and the combo of history modes (mode = selection + 1), shows or
     /// hides them as fvo does, and sets both pickers to the stored date.
     /// </summary>
-    internal static unsafe void fvf(CDlgShowMode* pThis) {
+    internal static void fvf(CDlgShowMode* pThis) {
         CComboBox* combo = (CComboBox*)((nint)pThis + 208);
         int mode = fvh(pThis);
         _SYSTEMTIME time;
@@ -290,7 +290,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>In history mode, the date picker's day and the time picker's time go into fvg's fields.</summary>
-    internal static unsafe void ShowModeOnOK(CDlgShowMode* a) {
+    internal static void ShowModeOnOK(CDlgShowMode* a) {
         _SYSTEMTIME day;
         _SYSTEMTIME time;
         COleDateTime date;
@@ -318,7 +318,7 @@ internal unsafe partial class Module1 {
     });
 
     /// <summary>The owner window, which takes message 1224 when this modeless dialog closes, is at +196.</summary>
-    internal static unsafe CDlgShowSdz* ShowSdzConstruct(CDlgShowSdz* a, CWnd* pOwner) {
+    internal static CDlgShowSdz* ShowSdzConstruct(CDlgShowSdz* a, CWnd* pOwner) {
         DialogConstruct(a, 140, pOwner, ShowSdzVptr);
         *(int*)((nint)a + 196) = (int)pOwner;
         return a;
@@ -326,7 +326,7 @@ internal unsafe partial class Module1 {
 
     internal const uint ShowSdzRepaintMessage = 1225u;
 
-    internal static unsafe AFX_MSGMAP* fwr() => MessageMap(nameof(fwr), DialogMap(), On(16u, 0u, 0u, (p, w, l) => fwt((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => fwy((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => fwz((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => fxb((CDlgShowSdz*)p, w, l)));
+    internal static AFX_MSGMAP* fwr() => MessageMap(nameof(fwr), DialogMap(), On(16u, 0u, 0u, (p, w, l) => fwt((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => fwy((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => fwz((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => fxb((CDlgShowSdz*)p, w, l)));
 
     static readonly int ShowZedGraphVptr = Vptr(new VirtualTable {
         DoDataExchange = (p, dx) => fxk((CDlgShowZedGraphForTable*)p, (CDataExchange*)dx),
@@ -334,7 +334,7 @@ internal unsafe partial class Module1 {
         PreTranslateMessage = (p, m) => fxq((CDlgShowZedGraphForTable*)p, (tagMSG*)m),
     });
 
-    internal static unsafe CDlgShowZedGraphForTable* ShowZedGraphConstruct(CDlgShowZedGraphForTable* a, CWnd* pParent) {
+    internal static CDlgShowZedGraphForTable* ShowZedGraphConstruct(CDlgShowZedGraphForTable* a, CWnd* pParent) {
         DialogConstruct(a, 141, pParent, ShowZedGraphVptr);
         for (int i = 0; i < 6; i++) {
             *(int*)((nint)a + 224 + i * 4) = GcrootAlloc();
@@ -342,7 +342,7 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static unsafe void ShowZedGraphDestroy(CDlgShowZedGraphForTable* a) {
+    internal static void ShowZedGraphDestroy(CDlgShowZedGraphForTable* a) {
         for (int i = 0; i < 6; i++) {
             GcrootFree(*(int*)((nint)a + 224 + i * 4));
         }
@@ -355,7 +355,7 @@ internal unsafe partial class Module1 {
 
     static readonly string[] GraphTitles = { "Humidity", "Temperature", "Pressure" };
 
-    internal static unsafe int ShowZedGraphOnInitDialog(CDlgShowZedGraphForTable* a) {
+    internal static int ShowZedGraphOnInitDialog(CDlgShowZedGraphForTable* a) {
         hxs((CDialog*)a);
         fxp(a);
         for (int i = 0; i < 3; i++) {
@@ -375,12 +375,12 @@ internal unsafe partial class Module1 {
         PreTranslateMessage = (p, m) => fya((CDlgUserCloseBackup*)p, (tagMSG*)m),
     });
 
-    internal static unsafe CDlgUserCloseBackup* UserCloseBackupConstruct(CDlgUserCloseBackup* a, CWnd* pParent) => (CDlgUserCloseBackup*)DialogConstruct(a, 142, pParent, UserCloseBackupVptr);
+    internal static CDlgUserCloseBackup* UserCloseBackupConstruct(CDlgUserCloseBackup* a, CWnd* pParent) => (CDlgUserCloseBackup*)DialogConstruct(a, 142, pParent, UserCloseBackupVptr);
 
     /// <summary>Each button puts its answer at +188 (1 for OK, 0 for Cancel) and ends the dialog.</summary>
-    internal static unsafe AFX_MSGMAP* fxz() => MessageMap(nameof(fxz), DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
+    internal static AFX_MSGMAP* fxz() => MessageMap(nameof(fxz), DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
 
-    static unsafe int UserCloseBackupAnswer(int a, int answer) {
+    static int UserCloseBackupAnswer(int a, int answer) {
         *(int*)(a + 188) = answer;
         hxm((CWnd*)a, answer == 1 ? 1 : 2);
         return 0;
@@ -391,40 +391,40 @@ internal unsafe partial class Module1 {
         GetMessageMap = p => (int)fyl((CDlgWarningDeleteDevice*)p),
     });
 
-    internal static unsafe CDlgWarningDeleteDevice* WarningDeleteDeviceConstruct(CDlgWarningDeleteDevice* a, CWnd* pParent) => (CDlgWarningDeleteDevice*)DialogConstruct(a, 143, pParent, WarningDeleteDeviceVptr);
+    internal static CDlgWarningDeleteDevice* WarningDeleteDeviceConstruct(CDlgWarningDeleteDevice* a, CWnd* pParent) => (CDlgWarningDeleteDevice*)DialogConstruct(a, 143, pParent, WarningDeleteDeviceVptr);
 
-    internal static unsafe AFX_MSGMAP* fym() => MessageMap(nameof(fym), DialogMap());
+    internal static AFX_MSGMAP* fym() => MessageMap(nameof(fym), DialogMap());
 
     static readonly int DoNotInputEditVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)fyv((CDoNotInputEdit*)p) });
 
-    internal static unsafe CDoNotInputEdit* DoNotInputEditConstruct(CDoNotInputEdit* a) {
+    internal static CDoNotInputEdit* DoNotInputEditConstruct(CDoNotInputEdit* a) {
         *(int*)a = DoNotInputEditVptr;
         return a;
     }
 
-    internal static unsafe AFX_MSGMAP* fyw() => MessageMap(nameof(fyw), null, On(258u, 0u, 0u, (p, w, l) => fyx((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
+    internal static AFX_MSGMAP* fyw() => MessageMap(nameof(fyw), null, On(258u, 0u, 0u, (p, w, l) => fyx((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
 
     static readonly int ListCtrlExVptr = Vptr(new VirtualTable {
         GetMessageMap = p => (int)fze((CListCtrlEx*)p),
         PreTranslateMessage = (p, m) => fzr((CListCtrlEx*)p, (tagMSG*)m),
     });
 
-    internal static unsafe CListCtrlEx* ListCtrlExConstruct(CListCtrlEx* a, int nRowHeight) {
+    internal static CListCtrlEx* ListCtrlExConstruct(CListCtrlEx* a, int nRowHeight) {
         *(int*)a = ListCtrlExVptr;
         *(int*)((nint)a + 136) = nRowHeight;
         return a;
     }
 
-    internal static unsafe AFX_MSGMAP* fzf() => MessageMap(nameof(fzf), null, On(8236u, 0u, 0u, (p, w, l) => fzp((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => fzt((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => fzn((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
+    internal static AFX_MSGMAP* fzf() => MessageMap(nameof(fzf), null, On(8236u, 0u, 0u, (p, w, l) => fzp((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => fzt((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => fzn((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
 
     static readonly int ButtonExVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)ButtonExGetMessageMap((CButtonEx*)p) });
 
     /// <summary>A click sends 1124 with its action number (+1896) and lParam (+1900) to the window at +1920, which its owner sets.</summary>
-    internal static unsafe CButtonEx* ButtonExConstruct(CButtonEx* a, int nAction) {
+    internal static CButtonEx* ButtonExConstruct(CButtonEx* a, int nAction) {
         *(int*)a = ButtonExVptr;
         *(int*)((nint)a + 1896) = nAction;
         return a;
     }
 
-    internal static unsafe AFX_MSGMAP* ButtonExGetThisMessageMap() => MessageMap(nameof(ButtonExGetThisMessageMap), null, On(8465u, 0u, 0u, (p, w, l) => ButtonExSendNotify((CButtonEx*)p)));
+    internal static AFX_MSGMAP* ButtonExGetThisMessageMap() => MessageMap(nameof(ButtonExGetThisMessageMap), null, On(8465u, 0u, 0u, (p, w, l) => ButtonExSendNotify((CButtonEx*)p)));
 }

@@ -23,20 +23,20 @@ internal sealed class Reading {
 }
 
 internal unsafe partial class Module1 {
-    internal static unsafe CDlgMain* g_pDlgMain;
+    internal static CDlgMain* g_pDlgMain;
 
     const int ButtonCount = 13;
 
     static readonly uint[] DeviceColors = { 0x0000FFu, 0xFF0000u, 0x008000u, 0x0080FFu };
 
     [STAThread]
-    internal static unsafe int Main(string[] args) {
+    internal static int Main(string[] args) {
         CWinApp* app = WinAppConstruct((CWinApp*)hts(4u));
 
         return AppInitInstance(app, args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "history.csv"));
     }
 
-    internal static unsafe int AppInitInstance(CWinApp* a, string historyFile) {
+    internal static int AppInitInstance(CWinApp* a, string historyFile) {
         g_pDlgMain = DlgMainConstruct((CDlgMain*)hts(748u), null, historyFile);
         DoModal((CDialog*)g_pDlgMain);
         DlgMainDestroy(g_pDlgMain);
@@ -53,7 +53,7 @@ internal unsafe partial class Module1 {
         OnCancel = p => DlgMainOnCancel((CDlgMain*)p),
     });
 
-    internal static unsafe CDlgMain* DlgMainConstruct(CDlgMain* a, CWnd* pParent, string historyFile) {
+    internal static CDlgMain* DlgMainConstruct(CDlgMain* a, CWnd* pParent, string historyFile) {
         List<Reading> readings = new List<Reading>();
 
         DialogConstruct(a, 102, pParent, DlgMainVptr);
@@ -85,7 +85,7 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static unsafe void DlgMainDestroy(CDlgMain* a) {
+    internal static void DlgMainDestroy(CDlgMain* a) {
         dd* buttons = (dd*)((nint)a + 676);
 
         for (int i = 0; i < fzv(buttons); i++) {
@@ -99,17 +99,17 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static unsafe List<Reading> DlgMainReadings(CDlgMain* a) => (List<Reading>)Target(*(int*)((nint)a + 736));
+    internal static List<Reading> DlgMainReadings(CDlgMain* a) => (List<Reading>)Target(*(int*)((nint)a + 736));
 
-    static unsafe List<string> DeviceNames(CDlgMain* a) => (List<string>)Target(*(int*)((nint)a + 740));
+    static List<string> DeviceNames(CDlgMain* a) => (List<string>)Target(*(int*)((nint)a + 740));
 
-    internal static unsafe int DlgMainCurrentDevice(CDlgMain* a) => *(int*)((nint)a + 700);
+    internal static int DlgMainCurrentDevice(CDlgMain* a) => *(int*)((nint)a + 700);
 
-    internal static unsafe string DeviceName(CDlgMain* a, int device) => DeviceNames(a).ElementAtOrDefault(device) ?? "";
+    internal static string DeviceName(CDlgMain* a, int device) => DeviceNames(a).ElementAtOrDefault(device) ?? "";
 
-    internal static unsafe double[] DeviceLimits(CDlgMain* a, int device) => device >= 0 ? ((List<double[]>)Target(*(int*)((nint)a + 744)))[device] : new double[6];
+    internal static double[] DeviceLimits(CDlgMain* a, int device) => device >= 0 ? ((List<double[]>)Target(*(int*)((nint)a + 744)))[device] : new double[6];
 
-    static unsafe void DlgMainSetShowMode(CDlgMain* a, int mode, ushort year, ushort month, ushort day, ushort hour, ushort minute) {
+    static void DlgMainSetShowMode(CDlgMain* a, int mode, ushort year, ushort month, ushort day, ushort hour, ushort minute) {
         ushort* date = (ushort*)((nint)a + 708);
 
         *(int*)((nint)a + 704) = mode;
@@ -120,7 +120,7 @@ internal unsafe partial class Module1 {
         date[4] = minute;
     }
 
-    internal static unsafe void FillDeviceCombo(CComboBox* combo) {
+    internal static void FillDeviceCombo(CComboBox* combo) {
         List<string> names = DeviceNames(g_pDlgMain);
 
         for (int i = 0; i < names.Count; i++) {
@@ -133,7 +133,7 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static unsafe void DlgMainDoDataExchange(CDlgMain* a, CDataExchange* pDX) {
+    internal static void DlgMainDoDataExchange(CDlgMain* a, CDataExchange* pDX) {
         dd* buttons = (dd*)((nint)a + 676);
 
         DDX_Control(pDX, 1001, (CWnd*)((nint)a + 188));
@@ -147,7 +147,7 @@ internal unsafe partial class Module1 {
 
     static readonly string[] ListColumns = { "Time", "H (%)", "T (°C)", "P (hPa)" };
 
-    internal static unsafe int DlgMainOnInitDialog(CDlgMain* a) {
+    internal static int DlgMainOnInitDialog(CDlgMain* a) {
         CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
         CListCtrl* list = (CListCtrl*)((nint)a + 304);
         dd* buttons = (dd*)((nint)a + 676);
@@ -183,14 +183,14 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    static unsafe void SetStatus(CDlgMain* a, int part, string text) {
+    static void SetStatus(CDlgMain* a, int part, string text) {
         bw* s = NewCString(text);
 
         StatusBarSetText((CStatusBarCtrl*)((nint)a + 560), huc((cr*)s), part, 0);
         FreeCString(s);
     }
 
-    internal static unsafe void DlgMainShowStatus(CDlgMain* a) {
+    internal static void DlgMainShowStatus(CDlgMain* a) {
         ushort* date = (ushort*)((nint)a + 708);
 
         SetStatus(a, 1, *(int*)((nint)a + 704) == 0 ? "Real time" : string.Format("History from {0:0000}-{1:00}-{2:00} {3:00}:{4:00}", date[0], date[1], date[2], date[3], date[4]));
@@ -199,7 +199,7 @@ internal unsafe partial class Module1 {
         SetStatus(a, 4, "Net: " + DeviceName(a, *(int*)((nint)a + 732)));
     }
 
-    internal static unsafe void DlgMainShowDevice(CDlgMain* a) {
+    internal static void DlgMainShowDevice(CDlgMain* a) {
         CListCtrl* list = (CListCtrl*)((nint)a + 304);
         int device = DlgMainCurrentDevice(a);
         Reading last = null;
@@ -223,7 +223,7 @@ internal unsafe partial class Module1 {
         }
     }
 
-    static unsafe _TREEITEM* DeviceItem(CDlgMain* a, int device) {
+    static _TREEITEM* DeviceItem(CDlgMain* a, int device) {
         CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
         _TREEITEM* item = TreeGetRootItem(tree);
 
@@ -233,9 +233,9 @@ internal unsafe partial class Module1 {
         return item;
     }
 
-    internal static unsafe AFX_MSGMAP* DlgMainGetThisMessageMap() => MessageMap(nameof(DlgMainGetThisMessageMap), DialogMap(), On(1124u, 0u, 0u, (p, w, l) => DlgMainOnButton((CDlgMain*)p, (int)w)), On(1224u, 0u, 0u, (p, w, l) => DlgMainOnShowSdzClosed((CDlgMain*)p)));
+    internal static AFX_MSGMAP* DlgMainGetThisMessageMap() => MessageMap(nameof(DlgMainGetThisMessageMap), DialogMap(), On(1124u, 0u, 0u, (p, w, l) => DlgMainOnButton((CDlgMain*)p, (int)w)), On(1224u, 0u, 0u, (p, w, l) => DlgMainOnShowSdzClosed((CDlgMain*)p)));
 
-    internal static unsafe void DlgMainOnShowSdzClosed(CDlgMain* a) {
+    internal static void DlgMainOnShowSdzClosed(CDlgMain* a) {
         CWnd* sdz = (CWnd*)*(int*)((nint)a + 728);
 
         if (sdz != null) {
@@ -246,7 +246,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>Closing asks CDlgUserCloseBackup first; the dialog ends only when it answers 1.</summary>
-    internal static unsafe void DlgMainOnCancel(CDlgMain* a) {
+    internal static void DlgMainOnCancel(CDlgMain* a) {
         CDlgUserCloseBackup* ask = UserCloseBackupConstruct((CDlgUserCloseBackup*)hts(192u), (CWnd*)a);
 
         DoModal((CDialog*)ask);
@@ -256,19 +256,19 @@ internal unsafe partial class Module1 {
         delete(ask);
     }
 
-    static unsafe bw* NewCString(string text) {
+    static bw* NewCString(string text) {
         bw* s = (bw*)hts(4u);
 
         CStringAssign(s, text);
         return s;
     }
 
-    static unsafe void FreeCString(bw* s) {
+    static void FreeCString(bw* s) {
         CStringDestroy(s);
         delete(s);
     }
 
-    internal static unsafe void DlgMainOnButton(CDlgMain* a, int action) {
+    internal static void DlgMainOnButton(CDlgMain* a, int action) {
         CWnd* self = (CWnd*)a;
         int device = DlgMainCurrentDevice(a);
         ushort* date = (ushort*)((nint)a + 708);
@@ -414,7 +414,7 @@ internal unsafe partial class Module1 {
     /// Adds to the H, T and P lists the device's readings at or after the date (mode 1, from the date
     /// on) or all of them (mode 0, real time): x the reading's time as an XDate, y the value.
     /// </summary>
-    internal static unsafe void ehy(CDlgMain* a, int nDevice, PointPairList listH, PointPairList listT, PointPairList listP, ushort wYear, ushort wMonth, ushort wDay, ushort wHour, ushort wMinute, int nMode) {
+    internal static void ehy(CDlgMain* a, int nDevice, PointPairList listH, PointPairList listT, PointPairList listP, ushort wYear, ushort wMonth, ushort wDay, ushort wHour, ushort wMinute, int nMode) {
         DateTime from = new DateTime(wYear, wMonth, wDay, wHour, wMinute, 0);
 
         foreach (Reading r in DlgMainReadings(a)) {

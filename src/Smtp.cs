@@ -35,10 +35,10 @@ internal class SmtpException : Exception {
     }
 }
 
-internal partial class Module1 {
+internal unsafe partial class Module1 {
     static readonly int[] SmtpStrings = { 4, 28, 52, 76, 100, 124, 148, 200, 224, 248 };
 
-    static unsafe SmtpException SmtpError(ECSmtp.CSmtpError error) {
+    static SmtpException SmtpError(ECSmtp.CSmtpError error) {
         ECSmtp value;
 
         SmtpErrorConstruct(&value, error);
@@ -46,7 +46,7 @@ internal partial class Module1 {
     }
 
     // Zeroed first: vectors empty, no OpenSSL handles, NO_SECURITY, no read receipt, not connected.
-    internal static unsafe CSmtp* SmtpConstruct(CSmtp* a) {
+    internal static CSmtp* SmtpConstruct(CSmtp* a) {
         for (int offset = 0; offset < 372; offset += 4) {
             *(int*)((nint)a + offset) = 0;
         }
@@ -64,7 +64,7 @@ internal partial class Module1 {
     }
 
     // A failed QUIT does not escape the destructor; the socket is closed all the same.
-    internal static unsafe void SmtpDestroy(CSmtp* a) {
+    internal static void SmtpDestroy(CSmtp* a) {
         try {
             SmtpDisconnectRemoteServer(a);
         } catch (SmtpException) {
@@ -84,7 +84,7 @@ internal partial class Module1 {
     }
 
     // flags bit 0 also deletes it, as a scalar deleting destructor does.
-    internal static unsafe void RecipientDestroy(CSmtp.Recipient* a, uint flags) {
+    internal static void RecipientDestroy(CSmtp.Recipient* a, uint flags) {
         StringTidy((std.co*)((nint)a + 24), true, 0u);
         StringTidy((std.co*)a, true, 0u);
 
@@ -93,7 +93,7 @@ internal partial class Module1 {
         }
     }
 
-    static unsafe void SmtpAddTo(CSmtp* a, int offset, sbyte* mail, sbyte* name) {
+    static void SmtpAddTo(CSmtp* a, int offset, sbyte* mail, sbyte* name) {
         CSmtp.Recipient recipient;
         std.mm end;
         std.ml* list = (std.ml*)((nint)a + offset);
@@ -111,13 +111,13 @@ internal partial class Module1 {
         RecipientDestroy(&recipient, 0u);
     }
 
-    internal static unsafe void SmtpAddRecipient(CSmtp* a, sbyte* mail, sbyte* name) => SmtpAddTo(a, 296, mail, name);
+    internal static void SmtpAddRecipient(CSmtp* a, sbyte* mail, sbyte* name) => SmtpAddTo(a, 296, mail, name);
 
-    internal static unsafe void SmtpAddCCRecipient(CSmtp* a, sbyte* mail, sbyte* name) => SmtpAddTo(a, 308, mail, name);
+    internal static void SmtpAddCCRecipient(CSmtp* a, sbyte* mail, sbyte* name) => SmtpAddTo(a, 308, mail, name);
 
-    internal static unsafe void SmtpAddBCCRecipient(CSmtp* a, sbyte* mail, sbyte* name) => SmtpAddTo(a, 320, mail, name);
+    internal static void SmtpAddBCCRecipient(CSmtp* a, sbyte* mail, sbyte* name) => SmtpAddTo(a, 320, mail, name);
 
-    internal static unsafe void SmtpAddMsgLine(CSmtp* a, sbyte* text) {
+    internal static void SmtpAddMsgLine(CSmtp* a, sbyte* text) {
         std.co line;
         std.mk end;
         std.mn* lines = (std.mn*)((nint)a + 344);
@@ -133,7 +133,7 @@ internal partial class Module1 {
     /// Sends command (null: only reads, as for the greeting), then reads the reply a byte at a time:
     /// "ddd-" lines go on until a "ddd " (or bare "ddd") line, whose code must be expected, else error.
     /// </summary>
-    static unsafe void SmtpCommand(CSmtp* a, string command, int expected, ECSmtp.CSmtpError error) {
+    static void SmtpCommand(CSmtp* a, string command, int expected, ECSmtp.CSmtpError error) {
         uint socket = (uint)*(int*)((nint)a + 288);
         sbyte* line = stackalloc sbyte[513];
 
@@ -160,7 +160,7 @@ internal partial class Module1 {
         }
     }
 
-    static unsafe string SmtpBase64(CSmtp* a, int offset) {
+    static string SmtpBase64(CSmtp* a, int offset) {
         byte* bytes = CharToUnsignedChar(StringPtr((std.co*)((nint)a + offset)));
         byte[] data = new byte[*(int*)((nint)a + offset + 16)];
 
@@ -173,7 +173,7 @@ internal partial class Module1 {
     /// To the server (+248) and port (+272) SmtpSetSMTPServer stored: 220, EHLO 250, then when +274 is
     /// set AUTH LOGIN 334, login 334, password 235. A failure closes the socket and throws.
     /// </summary>
-    internal static unsafe void SmtpConnectRemoteServer(CSmtp* a) {
+    internal static void SmtpConnectRemoteServer(CSmtp* a) {
         uint handle = socket(2, 1, 6);
 
         if (handle == 0xFFFFFFFFu) {
@@ -202,7 +202,7 @@ internal partial class Module1 {
     }
 
     // The connected flag is cleared first, so a failed QUIT is not tried again.
-    internal static unsafe void SmtpSayQuit(CSmtp* a) {
+    internal static void SmtpSayQuit(CSmtp* a) {
         *(byte*)((nint)a + 292) = 0;
         SmtpCommand(a, "QUIT\r\n", 221, COMMAND_QUIT);
     }

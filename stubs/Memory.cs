@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-internal partial class Module1 {
+internal unsafe partial class Module1 {
     [DllImport("libc", EntryPoint = "mmap")]
     static extern IntPtr Mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
 
@@ -16,7 +16,7 @@ internal partial class Module1 {
     /// operator new: a zeroed block of at least size bytes. Its rounded size sits in the 8 bytes before
     /// it, so delete can put the block back on the free list of that size.
     /// </summary>
-    internal static unsafe void* hts(uint size) {
+    internal static void* hts(uint size) {
         lock (freeBlocks) {
             if (arenaTop == 0) {
                 // PROT_READ | PROT_WRITE; MAP_PRIVATE | MAP_ANONYMOUS | MAP_NORESERVE | MAP_FIXED_NOREPLACE
@@ -45,7 +45,7 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void delete(void* block) {
+    internal static void delete(void* block) {
         if (block == null) {
             return;
         }

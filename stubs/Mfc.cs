@@ -75,11 +75,11 @@ internal unsafe partial class Module1 {
 
     internal static int Vptr(VirtualTable table) => (int)GCHandle.ToIntPtr(GCHandle.Alloc(table));
 
-    static unsafe VirtualTable Virtuals(int obj) => obj == 0 || *(int*)obj == 0 ? null : (VirtualTable)GCHandle.FromIntPtr((IntPtr)(*(int*)obj)).Target;
+    static VirtualTable Virtuals(int obj) => obj == 0 || *(int*)obj == 0 ? null : (VirtualTable)GCHandle.FromIntPtr((IntPtr)(*(int*)obj)).Target;
 
     static object Target(int gcHandle) => GCHandle.FromIntPtr((IntPtr)gcHandle).Target;
 
-    static unsafe int StaticBlock(string name, uint size, Action<int> fill) {
+    static int StaticBlock(string name, uint size, Action<int> fill) {
         if (!staticBlocks.TryGetValue(name, out int block)) {
             staticBlocks[name] = block = (int)hts(size);
             fill(block);
@@ -95,17 +95,17 @@ internal unsafe partial class Module1 {
     });
 
     /// <summary>A class's AFX_MSGMAP, built on first use: +0 the base class's map, +4 the entries.</summary>
-    internal static unsafe AFX_MSGMAP* MessageMap(string name, AFX_MSGMAP* baseMap, params MapEntry[] entries) => (AFX_MSGMAP*)StaticBlock(name, 8u, map => {
+    internal static AFX_MSGMAP* MessageMap(string name, AFX_MSGMAP* baseMap, params MapEntry[] entries) => (AFX_MSGMAP*)StaticBlock(name, 8u, map => {
         *(int*)map = (int)baseMap;
         *(int*)(map + 4) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(entries));
     });
 
     /// <summary>CDialog's map: IDOK and IDCANCEL run the virtual OnOK and OnCancel.</summary>
-    internal static unsafe AFX_MSGMAP* DialogMap() => MessageMap("CDialog", null,
+    internal static AFX_MSGMAP* DialogMap() => MessageMap("CDialog", null,
         On(273u, 0u, 1u, (p, w, l) => (Virtuals(p)?.OnOK ?? (d => DialogOnOK((CDialog*)d)))(p)),
         On(273u, 0u, 2u, (p, w, l) => (Virtuals(p)?.OnCancel ?? (d => hxm((CWnd*)d, 2)))(p)));
 
-    internal static unsafe void DialogOnOK(CDialog* a) {
+    internal static void DialogOnOK(CDialog* a) {
         DataExchange((int)a, 1);
         hxm((CWnd*)a, 1);
     }
@@ -114,7 +114,7 @@ internal unsafe partial class Module1 {
     /// Calls the handler the owner's message map names for the message, walking to the base maps; what
     /// no entry takes gets the default. passedOn tells the caller whether default processing should go on.
     /// </summary>
-    internal static unsafe int Dispatch(int hWnd, uint message, uint wParam, int lParam) {
+    internal static int Dispatch(int hWnd, uint message, uint wParam, int lParam) {
         int owner = owners.TryGetValue(hWnd, out int o) ? o : 0;
         VirtualTable table = Virtuals(owner);
         bool command = message == 273u || message == 8465u;
@@ -138,7 +138,7 @@ internal unsafe partial class Module1 {
     /// <summary>A dialog takes WM_CLOSE as IDCANCEL; WM_CREATE goes on (0); nothing else needs more.</summary>
     static int DefaultAction(int hWnd, uint message) => message == 16u && Window(hWnd) is Form ? Dispatch(hWnd, 273u, 2u, 0) : 0;
 
-    internal static unsafe int WndDefault(CWnd* a) {
+    internal static int WndDefault(CWnd* a) {
         passedOn = true;
         return DefaultAction(*(int*)((nint)a + 32), currentMessage);
     }
@@ -179,7 +179,7 @@ internal unsafe partial class Module1 {
         }
     }
 
-    static unsafe int DialogEnding(int dialog) => *(int*)(dialog + 76);
+    static int DialogEnding(int dialog) => *(int*)(dialog + 76);
 
     static List<string[]> ResourceBlock(int id, string type) {
         if (resources == null) {
@@ -268,13 +268,13 @@ internal unsafe partial class Module1 {
         return withText;
     }
 
-    internal static unsafe CDialog* DialogConstruct(CDialog* a, int nIDTemplate, CWnd* pParentWnd) {
+    internal static CDialog* DialogConstruct(CDialog* a, int nIDTemplate, CWnd* pParentWnd) {
         *(int*)((nint)a + 64) = nIDTemplate;
         *(int*)((nint)a + 68) = (int)pParentWnd;
         return a;
     }
 
-    static unsafe int ParentHandle(int dialog) {
+    static int ParentHandle(int dialog) {
         int parent = *(int*)(dialog + 68);
 
         return parent == 0 ? 0 : *(int*)(parent + 32);
@@ -284,7 +284,7 @@ internal unsafe partial class Module1 {
     /// Creates the dialog's window from its template: PreCreateWindow may refuse, WM_CREATE may fail
     /// (-1); OnInitDialog runs when the form loads, before it is first shown.
     /// </summary>
-    static unsafe Form CreateDialogWindow(CDialog* a) {
+    static Form CreateDialogWindow(CDialog* a) {
         int dialog = (int)a;
         VirtualTable table = Virtuals(dialog);
         tagCREATESTRUCTW* cs = (tagCREATESTRUCTW*)hts(48u);
@@ -322,7 +322,7 @@ internal unsafe partial class Module1 {
         return form;
     }
 
-    internal static unsafe int DoModal(CDialog* a) {
+    internal static int DoModal(CDialog* a) {
         Form form = CreateDialogWindow(a);
 
         if (form == null) {
@@ -337,7 +337,7 @@ internal unsafe partial class Module1 {
         return *(int*)((nint)a + 72);
     }
 
-    internal static unsafe int DialogCreate(CDialog* a, char* lpszTemplateName, CWnd* pParentWnd) {
+    internal static int DialogCreate(CDialog* a, char* lpszTemplateName, CWnd* pParentWnd) {
         DialogConstruct(a, (int)lpszTemplateName, pParentWnd);
         Form form = CreateDialogWindow(a);
 
@@ -349,7 +349,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>EndDialog: keeps the result; a modal dialog's loop ends, a modeless one is hidden.</summary>
-    internal static unsafe void hxm(CWnd* a, int nResult) {
+    internal static void hxm(CWnd* a, int nResult) {
         Form form = Window(*(int*)((nint)a + 32)) as Form;
 
         *(int*)((nint)a + 72) = nResult;
@@ -364,10 +364,10 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static unsafe void WndDestroyWindow(CWnd* a) => Destroy((int)a);
+    internal static void WndDestroyWindow(CWnd* a) => Destroy((int)a);
 
     /// <summary>Drops the window and its controls from the handle table, with their timers; the members bound to them are cleared.</summary>
-    static unsafe void Destroy(int wnd) {
+    static void Destroy(int wnd) {
         Form form = Window(*(int*)(wnd + 32)) as Form;
 
         if (form == null) {
@@ -398,7 +398,7 @@ internal unsafe partial class Module1 {
         }
     }
 
-    static unsafe void Forget(Control c) {
+    static void Forget(Control c) {
         int h = Handle(c);
 
         if (owners.TryGetValue(h, out int owner) && owner != 0) {
@@ -415,7 +415,7 @@ internal unsafe partial class Module1 {
     /// parents up to the dialog, as a tagMSG in arena memory; a nonzero answer swallows the key.
     /// </summary>
     sealed class KeyFilter : IMessageFilter {
-        public unsafe bool PreFilterMessage(ref Message m) {
+        public bool PreFilterMessage(ref Message m) {
             if (m.Msg != 256 && m.Msg != 260) {
                 return false;
             }
@@ -450,7 +450,7 @@ internal unsafe partial class Module1 {
     /// CDialog::PreTranslateMessage: Enter presses the focused push button (the default one while it has
     /// the focus), else sends IDOK; Esc sends IDCANCEL, Alt+F4 closes; each is then swallowed.
     /// </summary>
-    internal static unsafe int hxh(CDialogEx* a, tagMSG* pMsg) {
+    internal static int hxh(CDialogEx* a, tagMSG* pMsg) {
         int h = *(int*)((nint)a + 32);
         int message = *(int*)((nint)pMsg + 4);
         int key = *(int*)((nint)pMsg + 8);
@@ -470,7 +470,7 @@ internal unsafe partial class Module1 {
         return 0;
     }
 
-    static unsafe void DataExchange(int dialog, int save) {
+    static void DataExchange(int dialog, int save) {
         int* dx = (int*)hts(8u);
 
         dx[0] = save;
@@ -479,7 +479,7 @@ internal unsafe partial class Module1 {
         delete(dx);
     }
 
-    internal static unsafe int hxs(CDialog* a) {
+    internal static int hxs(CDialog* a) {
         DataExchange((int)a, 0);
         return 1;
     }
@@ -494,7 +494,7 @@ internal unsafe partial class Module1 {
     /// Binds a member window to the dialog's control of that id, once. A list control then gets the
     /// reflected WM_MEASUREITEM (its row height) and WM_NCCALCSIZE.
     /// </summary>
-    internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl) {
+    internal static void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl) {
         if (*(int*)((nint)rControl + 32) != 0) {
             return;
         }
@@ -515,9 +515,9 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static unsafe int hzj(CWnd* a, int nIDButton) => DialogControl(*(int*)((nint)a + 32), nIDButton) is RadioButton r && r.Checked ? 1 : 0;
+    internal static int hzj(CWnd* a, int nIDButton) => DialogControl(*(int*)((nint)a + 32), nIDButton) is RadioButton r && r.Checked ? 1 : 0;
 
-    internal static unsafe int hwa(CWnd* a, int nCmdShow) {
+    internal static int hwa(CWnd* a, int nCmdShow) {
         Control c = Window(*(int*)((nint)a + 32));
         int wasVisible = c.Visible ? 1 : 0;
 
@@ -525,52 +525,52 @@ internal unsafe partial class Module1 {
         return wasVisible;
     }
 
-    internal static unsafe void hvi(CWnd* a, char* lpszString) => Window(*(int*)((nint)a + 32)).Text = new string(lpszString);
+    internal static void hvi(CWnd* a, char* lpszString) => Window(*(int*)((nint)a + 32)).Text = new string(lpszString);
 
-    internal static unsafe void WndGetWindowText(CWnd* a, bw* rString) => CStringAssign(rString, Window(*(int*)((nint)a + 32)).Text);
+    internal static void WndGetWindowText(CWnd* a, bw* rString) => CStringAssign(rString, Window(*(int*)((nint)a + 32)).Text);
 
     /// <summary>ModifyStyle: no style bit is changed. A Forms list view can't scroll without its scroll bars, so it keeps WS_HSCROLL | WS_VSCROLL.</summary>
-    internal static unsafe int hwd(CWnd* a, uint dwRemove, uint dwAdd, uint nFlags) => 0;
+    internal static int hwd(CWnd* a, uint dwRemove, uint dwAdd, uint nFlags) => 0;
 
     /// <summary>CWnd::PreCreateWindow: no window class needs registering here, so creation goes on.</summary>
-    internal static unsafe int hzk(CWnd* a, tagCREATESTRUCTW* cs) => 1;
+    internal static int hzk(CWnd* a, tagCREATESTRUCTW* cs) => 1;
 
     /// <summary>CWnd::PreTranslateMessage: there are no tooltips to relay, so the message goes on.</summary>
-    internal static unsafe int hzw(CWnd* a, tagMSG* pMsg) => 0;
+    internal static int hzw(CWnd* a, tagMSG* pMsg) => 0;
 
-    internal static unsafe int WndShowMessageBox(CWnd* a, char* lpszText, char* lpszCaption, uint nType) =>
+    internal static int WndShowMessageBox(CWnd* a, char* lpszText, char* lpszCaption, uint nType) =>
         (int)MessageBox.Show(Window(*(int*)((nint)a + 32)), new string(lpszText), lpszCaption == null ? "" : new string(lpszCaption), (MessageBoxButtons)(nType & 15u), (MessageBoxIcon)(nType & 240u));
 
-    internal static unsafe void PaintDcConstruct(CDC* a, CWnd* pWnd) => *(int*)((nint)a + 4) = paintDc;
+    internal static void PaintDcConstruct(CDC* a, CWnd* pWnd) => *(int*)((nint)a + 4) = paintDc;
 
-    internal static unsafe void DcSelectObject(CDC* a, CGdiObject* pObject) => ((DeviceContext)HandleObject(*(int*)((nint)a + 4))).Brush = HandleObject(*(int*)((nint)pObject + 4)) as Brush;
+    internal static void DcSelectObject(CDC* a, CGdiObject* pObject) => ((DeviceContext)HandleObject(*(int*)((nint)a + 4))).Brush = HandleObject(*(int*)((nint)pObject + 4)) as Brush;
 
-    internal static unsafe void GdiDeleteObject(CGdiObject* a) {
+    internal static void GdiDeleteObject(CGdiObject* a) {
         (HandleObject(*(int*)((nint)a + 4)) as IDisposable)?.Dispose();
         Release(*(int*)((nint)a + 4));
         *(int*)((nint)a + 4) = 0;
     }
 
-    internal static unsafe void WndCheckDlgButton(CWnd* a, int nIDButton, uint nCheck) => ((RadioButton)DialogControl(*(int*)((nint)a + 32), nIDButton)).Checked = nCheck != 0;
+    internal static void WndCheckDlgButton(CWnd* a, int nIDButton, uint nCheck) => ((RadioButton)DialogControl(*(int*)((nint)a + 32), nIDButton)).Checked = nCheck != 0;
 
-    internal static unsafe int GdiAttach(CGdiObject* a, void* hObject) {
+    internal static int GdiAttach(CGdiObject* a, void* hObject) {
         *(int*)((nint)a + 4) = (int)hObject;
         return hObject != null ? 1 : 0;
     }
 
-    internal static unsafe CGdiObject* GdiFromHandle(int h) => (CGdiObject*)StaticBlock("GDI " + h, 8u, o => *(int*)(o + 4) = h);
+    internal static CGdiObject* GdiFromHandle(int h) => (CGdiObject*)StaticBlock("GDI " + h, 8u, o => *(int*)(o + 4) = h);
 
-    internal static unsafe CGdiObject* GdiFromHandle(void* h) => GdiFromHandle((int)h);
+    internal static CGdiObject* GdiFromHandle(void* h) => GdiFromHandle((int)h);
 
-    internal static unsafe int MenuAttach(CMenu* a, int hMenu) {
+    internal static int MenuAttach(CMenu* a, int hMenu) {
         *(int*)((nint)a + 4) = hMenu;
         return hMenu != 0 ? 1 : 0;
     }
 
-    internal static unsafe CMenu* MenuFromHandle(int hMenu) => hMenu == 0 ? null : (CMenu*)StaticBlock("MENU " + hMenu, 8u, o => *(int*)(o + 4) = hMenu);
+    internal static CMenu* MenuFromHandle(int hMenu) => hMenu == 0 ? null : (CMenu*)StaticBlock("MENU " + hMenu, 8u, o => *(int*)(o + 4) = hMenu);
 
     /// <summary>Mask 1 sets the text, 4 the item data; the image and state arguments have no Forms counterpart.</summary>
-    internal static unsafe int TreeSetItem(CTreeCtrl* a, _TREEITEM* hItem, uint nMask, char* lpszItem, int nImage, int nSelectedImage, uint nState, uint nStateMask, int lParam) {
+    internal static int TreeSetItem(CTreeCtrl* a, _TREEITEM* hItem, uint nMask, char* lpszItem, int nImage, int nSelectedImage, uint nState, uint nStateMask, int lParam) {
         TreeNode node = (TreeNode)HandleObject((int)hItem);
 
         if ((nMask & 1u) != 0) {
@@ -582,10 +582,10 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    internal static unsafe int TreeGetItemData(CTreeCtrl* a, _TREEITEM* hItem) => (int)((TreeNode)HandleObject((int)hItem)).Tag;
+    internal static int TreeGetItemData(CTreeCtrl* a, _TREEITEM* hItem) => (int)((TreeNode)HandleObject((int)hItem)).Tag;
 
     /// <summary>Inserts under hParent (root when null) after hInsertAfter: TVI_FIRST (0xFFFF0001) first, any other special value last.</summary>
-    internal static unsafe _TREEITEM* TreeInsertItem(CTreeCtrl* a, uint nMask, char* lpszItem, int nImage, int nSelectedImage, uint nState, uint nStateMask, int lParam, _TREEITEM* hParent, _TREEITEM* hInsertAfter) {
+    internal static _TREEITEM* TreeInsertItem(CTreeCtrl* a, uint nMask, char* lpszItem, int nImage, int nSelectedImage, uint nState, uint nStateMask, int lParam, _TREEITEM* hParent, _TREEITEM* hInsertAfter) {
         TreeNodeCollection nodes = HandleObject((int)hParent) is TreeNode parent ? parent.Nodes : ((TreeView)Window(*(int*)((nint)a + 32))).Nodes;
         TreeNode after = HandleObject((int)hInsertAfter) as TreeNode;
         TreeNode node = new TreeNode((nMask & 1u) != 0 ? new string(lpszItem) : "") { Tag = (nMask & 4u) != 0 ? lParam : 0 };
@@ -594,11 +594,11 @@ internal unsafe partial class Module1 {
         return (_TREEITEM*)Handle(node);
     }
 
-    internal static unsafe void ListInsertColumn(CListCtrl* a, int nCol, string lpszColumnHeading, int nWidth) => ((ListView)Window(*(int*)((nint)a + 32))).Columns.Insert(nCol, lpszColumnHeading, nWidth);
+    internal static void ListInsertColumn(CListCtrl* a, int nCol, string lpszColumnHeading, int nWidth) => ((ListView)Window(*(int*)((nint)a + 32))).Columns.Insert(nCol, lpszColumnHeading, nWidth);
 
-    internal static unsafe int ListInsertItem(CListCtrl* a, int nItem, string lpszItem) => ((ListView)Window(*(int*)((nint)a + 32))).Items.Insert(nItem, lpszItem).Index;
+    internal static int ListInsertItem(CListCtrl* a, int nItem, string lpszItem) => ((ListView)Window(*(int*)((nint)a + 32))).Items.Insert(nItem, lpszItem).Index;
 
-    internal static unsafe void ListSetItemText(CListCtrl* a, int nItem, int nSubItem, string lpszText) {
+    internal static void ListSetItemText(CListCtrl* a, int nItem, int nSubItem, string lpszText) {
         ListViewItem item = ((ListView)Window(*(int*)((nint)a + 32))).Items[nItem];
 
         while (item.SubItems.Count <= nSubItem) {
@@ -607,13 +607,13 @@ internal unsafe partial class Module1 {
         item.SubItems[nSubItem].Text = lpszText;
     }
 
-    internal static unsafe void ListDeleteAllItems(CListCtrl* a) => ((ListView)Window(*(int*)((nint)a + 32))).Items.Clear();
+    internal static void ListDeleteAllItems(CListCtrl* a) => ((ListView)Window(*(int*)((nint)a + 32))).Items.Clear();
 
-    internal static unsafe int ComboAddString(CComboBox* a, string lpszString, int itemData) => ((ComboBox)Window(*(int*)((nint)a + 32))).Items.Add(new ComboItem { Text = lpszString, Data = itemData });
+    internal static int ComboAddString(CComboBox* a, string lpszString, int itemData) => ((ComboBox)Window(*(int*)((nint)a + 32))).Items.Add(new ComboItem { Text = lpszString, Data = itemData });
 
-    internal static unsafe int ComboSetCurSel(CComboBox* a, int nSelect) => SendMessageW(*(int*)((nint)a + 32), 334u, (uint)nSelect, 0);
+    internal static int ComboSetCurSel(CComboBox* a, int nSelect) => SendMessageW(*(int*)((nint)a + 32), 334u, (uint)nSelect, 0);
 
-    internal static unsafe int DateTimeSetTime(CWnd* a, COleDateTime* pTime) {
+    internal static int DateTimeSetTime(CWnd* a, COleDateTime* pTime) {
         _SYSTEMTIME* time = (_SYSTEMTIME*)hts(16u);
         int result = fwd(pTime, time) ? SendMessageW(*(int*)((nint)a + 32), 4098u, 0u, time) : 0;
 
@@ -621,7 +621,7 @@ internal unsafe partial class Module1 {
         return result;
     }
 
-    internal static unsafe void DateTimeGetTime(CWnd* a, COleDateTime* pTime) {
+    internal static void DateTimeGetTime(CWnd* a, COleDateTime* pTime) {
         _SYSTEMTIME* time = (_SYSTEMTIME*)hts(16u);
 
         fwf(pTime);
@@ -630,11 +630,11 @@ internal unsafe partial class Module1 {
         delete(time);
     }
 
-    internal static unsafe void* AfxGetModuleState() => (void*)StaticBlock("module state", 12u, state => *(int*)(state + 8) = Handle(AppDomain.CurrentDomain));
+    internal static void* AfxGetModuleState() => (void*)StaticBlock("module state", 12u, state => *(int*)(state + 8) = Handle(AppDomain.CurrentDomain));
 
-    internal static unsafe HINSTANCE__* AfxFindResourceHandle(int lpszName, int lpszType) => AfxGetInstanceHandle();
+    internal static HINSTANCE__* AfxFindResourceHandle(int lpszName, int lpszType) => AfxGetInstanceHandle();
 
-    internal static unsafe CWinApp* WinAppConstruct(CWinApp* a) {
+    internal static CWinApp* WinAppConstruct(CWinApp* a) {
         *(int*)((nint)AfxGetModuleState() + 4) = (int)a;
         return a;
     }
@@ -648,7 +648,7 @@ internal unsafe partial class Module1 {
     internal static void AfxThrowOleException(int sc) => throw new COMException(null, sc);
 
     /// <summary>A CRuntimeClass made once per class: +0 its name (ASCII), +4 the object size, unknown here (0).</summary>
-    static unsafe CRuntimeClass* RuntimeClass(string name) => (CRuntimeClass*)StaticBlock("CLASS " + name, 24u, rc => {
+    static CRuntimeClass* RuntimeClass(string name) => (CRuntimeClass*)StaticBlock("CLASS " + name, 24u, rc => {
         byte* text = (byte*)hts((uint)name.Length + 1u);
         for (int i = 0; i < name.Length; i++) {
             text[i] = (byte)name[i];
@@ -656,20 +656,20 @@ internal unsafe partial class Module1 {
         *(int*)rc = (int)text;
     });
 
-    internal static unsafe CRuntimeClass* hym() => RuntimeClass("CDialogEx");
+    internal static CRuntimeClass* hym() => RuntimeClass("CDialogEx");
 
-    internal static unsafe CRuntimeClass* hzo() => RuntimeClass("CEdit");
+    internal static CRuntimeClass* hzo() => RuntimeClass("CEdit");
 
-    internal static unsafe CRuntimeClass* hzx() => RuntimeClass("CListCtrl");
+    internal static CRuntimeClass* hzx() => RuntimeClass("CListCtrl");
 
-    internal static unsafe CRuntimeClass* GetThisRuntimeClass() => RuntimeClass("CButton");
+    internal static CRuntimeClass* GetThisRuntimeClass() => RuntimeClass("CButton");
 
-    static unsafe char* EmptyText => (char*)StaticBlock("empty text", 2u, t => { });
+    static char* EmptyText => (char*)StaticBlock("empty text", 2u, t => { });
 
     /// <summary>CString's text: UTF-16, NUL-ended, in the arena; a CString that never held text reads as empty.</summary>
-    internal static unsafe char* huc(cr* a) => *(int*)a == 0 ? EmptyText : (char*)*(int*)a;
+    internal static char* huc(cr* a) => *(int*)a == 0 ? EmptyText : (char*)*(int*)a;
 
-    internal static unsafe void CStringAssign(bw* a, string text) {
+    internal static void CStringAssign(bw* a, string text) {
         char* copy = (char*)hts((uint)text.Length * 2u + 2u);
 
         for (int i = 0; i < text.Length; i++) {
@@ -679,20 +679,20 @@ internal unsafe partial class Module1 {
         *(int*)a = (int)copy;
     }
 
-    internal static unsafe bw* htg(bw* a, bw* stringSrc) {
+    internal static bw* htg(bw* a, bw* stringSrc) {
         if (a != stringSrc) {
             CStringAssign(a, new string(huc((cr*)stringSrc)));
         }
         return a;
     }
 
-    internal static unsafe void CStringDestroy(bw* a) {
+    internal static void CStringDestroy(bw* a) {
         delete((void*)*(int*)a);
         *(int*)a = 0;
     }
 
     /// <summary>CArray::SetSize: grows into a new block (new slots zeroed), keeps the block when shrinking, frees it at 0.</summary>
-    internal static unsafe void gad(dd* a, int nNewSize, int nGrowBy) {
+    internal static void gad(dd* a, int nNewSize, int nGrowBy) {
         int* fields = (int*)a;
 
         if (nGrowBy != -1) {
@@ -718,19 +718,19 @@ internal unsafe partial class Module1 {
         fields[2] = nNewSize;
     }
 
-    internal static unsafe int GcrootAlloc() => (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
+    internal static int GcrootAlloc() => (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
 
-    internal static unsafe void GcrootFree(int h) => GCHandle.FromIntPtr((IntPtr)h).Free();
+    internal static void GcrootFree(int h) => GCHandle.FromIntPtr((IntPtr)h).Free();
 
-    internal static unsafe PointPairList ekt(dk* a) => (PointPairList)Target(*(int*)a);
+    internal static PointPairList ekt(dk* a) => (PointPairList)Target(*(int*)a);
 
-    internal static unsafe void* hvd(CWnd* a) => (void*)*(int*)((nint)a + 108);
+    internal static void* hvd(CWnd* a) => (void*)*(int*)((nint)a + 108);
 
     /// <summary>
     /// CWinFormsControl::CreateManagedControl: a ZedGraphControl takes the place and id of the
     /// parent's template control; the site (+108) holds a GCHandle of it.
     /// </summary>
-    internal static unsafe int emt(cq* a, uint dwStyle, int nID, int pParentWnd) {
+    internal static int emt(cq* a, uint dwStyle, int nID, int pParentWnd) {
         Control placeholder = DialogControl(*(int*)(pParentWnd + 32), nID);
 
         if (placeholder == null) {
@@ -749,7 +749,7 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    internal static unsafe void WinFormsControlDestroy(cq* a) {
+    internal static void WinFormsControlDestroy(cq* a) {
         int* site = (int*)*(int*)((nint)a + 108);
 
         if (site != null) {
@@ -759,5 +759,5 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static unsafe Control ens(CWinFormsControlSite* a) => (Control)Target(*(int*)a);
+    internal static Control ens(CWinFormsControlSite* a) => (Control)Target(*(int*)a);
 }

@@ -34,11 +34,11 @@ namespace std {
     [StructLayout(Sequential, Size = 8)] internal struct error_condition { }
 }
 
-internal partial class Module1 {
+internal unsafe partial class Module1 {
     // Not StringBegin: that keeps the text's address in an int, and strings on the stack sit above 2 GiB.
-    internal static unsafe sbyte* StringPtr(std.co* a) => 16u <= *(uint*)((nint)a + 20) ? (sbyte*)*(int*)a : (sbyte*)a;
+    internal static sbyte* StringPtr(std.co* a) => 16u <= *(uint*)((nint)a + 20) ? (sbyte*)*(int*)a : (sbyte*)a;
 
-    static unsafe std.co* StringEndAt(std.co* a, uint size) {
+    static std.co* StringEndAt(std.co* a, uint size) {
         *(int*)((nint)a + 16) = (int)size;
         StringPtr(a)[size] = 0;
         return a;
@@ -46,7 +46,7 @@ internal partial class Module1 {
 
     // Room for newSize chars, text kept. Capacity grows by half at least: past 15 it is 16+ (heap).
     // Up to 15 chars always fit inline, so zeroed memory (capacity 0) works as an empty string too.
-    static unsafe sbyte* StringGrow(std.co* a, uint newSize) {
+    static sbyte* StringGrow(std.co* a, uint newSize) {
         uint capacity = *(uint*)((nint)a + 20);
 
         if (capacity < newSize && 16u <= newSize) {
@@ -63,7 +63,7 @@ internal partial class Module1 {
         return StringPtr(a);
     }
 
-    internal static unsafe std.co* StringAppendChars(std.co* a, uint count, sbyte ch) {
+    internal static std.co* StringAppendChars(std.co* a, uint count, sbyte ch) {
         uint size = *(uint*)((nint)a + 16);
         sbyte* data = StringGrow(a, size + count);
 
@@ -74,12 +74,12 @@ internal partial class Module1 {
     }
 
     // text may lie in a's own buffer (then a does not grow), so it is moved.
-    internal static unsafe std.co* StringAssign(std.co* a, sbyte* text, uint length) {
+    internal static std.co* StringAssign(std.co* a, sbyte* text, uint length) {
         Buffer.MemoryCopy(text, StringGrow(a, length), length, length);
         return StringEndAt(a, length);
     }
 
-    internal static unsafe std.co* StringAssign(std.co* a, sbyte* text) {
+    internal static std.co* StringAssign(std.co* a, sbyte* text) {
         uint length = 0u;
 
         while (text[length] != 0) {
@@ -88,7 +88,7 @@ internal partial class Module1 {
         return StringAssign(a, text, length);
     }
 
-    internal static unsafe std.co* StringAssign(std.co* a, std.co* right, uint offset, uint count) {
+    internal static std.co* StringAssign(std.co* a, std.co* right, uint offset, uint count) {
         uint size = *(uint*)((nint)right + 16);
 
         if (size < offset) {
@@ -98,7 +98,7 @@ internal partial class Module1 {
     }
 
     // a must be empty: it takes right's 24 bytes, inline text or heap pointer.
-    internal static unsafe void StringAssignRvalue(std.co* a, std.co* right) {
+    internal static void StringAssignRvalue(std.co* a, std.co* right) {
         Buffer.MemoryCopy(right, a, 24, 24);
         StringTidy(right, false, 0u);
     }
@@ -107,7 +107,7 @@ internal partial class Module1 {
     /// Leaves an inline string (capacity 15) of the first newSize chars; when built, a heap buffer is
     /// freed after they are copied inline.
     /// </summary>
-    internal static unsafe void StringTidy(std.co* a, [MarshalAs(UnmanagedType.U1)] bool built, uint newSize) {
+    internal static void StringTidy(std.co* a, [MarshalAs(UnmanagedType.U1)] bool built, uint newSize) {
         if (built && 16u <= *(uint*)((nint)a + 20)) {
             sbyte* heap = (sbyte*)*(int*)a;
 
@@ -118,7 +118,7 @@ internal partial class Module1 {
         StringEndAt(a, newSize);
     }
 
-    static unsafe bool StringMatches(std.co* a, uint at, sbyte* ptr, uint count) {
+    static bool StringMatches(std.co* a, uint at, sbyte* ptr, uint count) {
         uint i = 0u;
 
         while (i < count && StringPtr(a)[at + i] == ptr[i]) {
@@ -131,7 +131,7 @@ internal partial class Module1 {
     /// npos (0xFFFFFFFF) when nothing matches. An empty pattern matches at off if off is not past the
     /// size; in StringRFind at min(off, size).
     /// </summary>
-    internal static unsafe uint StringFind(std.co* a, sbyte* ptr, uint off, uint count) {
+    internal static uint StringFind(std.co* a, sbyte* ptr, uint off, uint count) {
         uint size = *(uint*)((nint)a + 16);
 
         for (uint at = off; at <= size && count <= size - at; at++) {
@@ -142,7 +142,7 @@ internal partial class Module1 {
         return 0xFFFFFFFFu;
     }
 
-    internal static unsafe uint StringRFind(std.co* a, sbyte* ptr, uint off, uint count) {
+    internal static uint StringRFind(std.co* a, sbyte* ptr, uint off, uint count) {
         uint size = *(uint*)((nint)a + 16);
 
         for (uint at = count <= size ? Math.Min(off, size - count) : 0xFFFFFFFFu; at != 0xFFFFFFFFu; at--) {
@@ -157,7 +157,7 @@ internal partial class Module1 {
     /// Opens a gap of count elements of size bytes before where. Storage doubles; elements move
     /// bytewise, a valid move for std::string (inline text is in its 24 bytes, a heap buffer by pointer).
     /// </summary>
-    static unsafe byte* VectorOpenGap(void* a, int where, uint count, uint size) {
+    static byte* VectorOpenGap(void* a, int where, uint count, uint size) {
         int first = *(int*)a, last = *(int*)((nint)a + 4), offset = where - first;
         uint gap = count * size;
 
@@ -179,13 +179,13 @@ internal partial class Module1 {
         return at;
     }
 
-    static unsafe void StringCopy(std.co* a, std.co* right) {
+    static void StringCopy(std.co* a, std.co* right) {
         StringTidy(a, false, 0u);
         StringAssign(a, StringPtr(right), *(uint*)((nint)right + 16));
     }
 
     // val is copied before the gap opens, as it may be an element; so in RecipientVectorInsertN.
-    internal static unsafe void StringVectorInsertValue(std.mn* a, std.mk* result, std.lx where, std.co* val) {
+    internal static void StringVectorInsertValue(std.mn* a, std.mk* result, std.lx where, std.co* val) {
         std.co copy;
 
         StringCopy(&copy, val);
@@ -195,7 +195,7 @@ internal partial class Module1 {
         *(int*)result = (int)at;
     }
 
-    internal static unsafe void RecipientVectorInsertN(std.ml* a, std.mm* result, std.ly where, uint count, CSmtp.Recipient* val) {
+    internal static void RecipientVectorInsertN(std.ml* a, std.mm* result, std.ly where, uint count, CSmtp.Recipient* val) {
         CSmtp.Recipient copy;
         std.co* name = (std.co*)&copy;
 
@@ -211,9 +211,9 @@ internal partial class Module1 {
     }
 
     // Release builds have no iterator debugging, so there are no iterators to orphan.
-    internal static unsafe void ContainerOrphanAll(std._Container_base0* a) { }
+    internal static void ContainerOrphanAll(std._Container_base0* a) { }
 
-    internal static unsafe void ExceptionDestroy(std.exception* a) {
+    internal static void ExceptionDestroy(std.exception* a) {
         if (*(byte*)((nint)a + 8) != 0) {
             delete((void*)*(int*)((nint)a + 4));
         }

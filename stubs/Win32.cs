@@ -63,22 +63,22 @@ internal unsafe partial class Module1 {
 
     internal static Control Window(int h) => HandleObject(h) as Control;
 
-    static unsafe System.Drawing.Rectangle RectOf(tagRECT* r) => System.Drawing.Rectangle.FromLTRB(*(int*)r, ((int*)r)[1], ((int*)r)[2], ((int*)r)[3]);
+    static System.Drawing.Rectangle RectOf(tagRECT* r) => System.Drawing.Rectangle.FromLTRB(*(int*)r, ((int*)r)[1], ((int*)r)[2], ((int*)r)[3]);
 
-    static unsafe void PutRect(tagRECT* r, System.Drawing.Rectangle b) {
+    static void PutRect(tagRECT* r, System.Drawing.Rectangle b) {
         ((int*)r)[0] = b.Left;
         ((int*)r)[1] = b.Top;
         ((int*)r)[2] = b.Right;
         ((int*)r)[3] = b.Bottom;
     }
 
-    internal static unsafe DateTime FromSystemTime(_SYSTEMTIME* s) {
+    internal static DateTime FromSystemTime(_SYSTEMTIME* s) {
         ushort* w = (ushort*)s;
 
         return new DateTime(w[0], w[1], w[3], w[4], w[5], w[6]);
     }
 
-    internal static unsafe void ToSystemTime(DateTime d, _SYSTEMTIME* s) {
+    internal static void ToSystemTime(DateTime d, _SYSTEMTIME* s) {
         ushort* w = (ushort*)s;
 
         w[0] = (ushort)d.Year;
@@ -91,11 +91,11 @@ internal unsafe partial class Module1 {
         w[7] = 0;
     }
 
-    internal static unsafe int SendMessageW(void* hWnd, uint msg, uint wParam, int lParam) => SendMessageW((int)hWnd, msg, wParam, lParam);
+    internal static int SendMessageW(void* hWnd, uint msg, uint wParam, int lParam) => SendMessageW((int)hWnd, msg, wParam, lParam);
 
-    internal static unsafe int SendMessageW(int hWnd, uint msg, uint wParam, void* lParam) => SendMessageW(hWnd, msg, wParam, (int)lParam);
+    internal static int SendMessageW(int hWnd, uint msg, uint wParam, void* lParam) => SendMessageW(hWnd, msg, wParam, (int)lParam);
 
-    internal static unsafe int SendMessageW(int hWnd, uint msg, uint wParam, int lParam) {
+    internal static int SendMessageW(int hWnd, uint msg, uint wParam, int lParam) {
         Control control = Window(hWnd);
         int i = (int)wParam;
 
@@ -196,7 +196,7 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    internal static unsafe int InvalidateRect(int hWnd, tagRECT* lpRect, int bErase) {
+    internal static int InvalidateRect(int hWnd, tagRECT* lpRect, int bErase) {
         if (lpRect == null) {
             Window(hWnd).Invalidate();
         } else {
@@ -205,7 +205,7 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    internal static unsafe int InvalidateRect(int hWnd, int lpRect, int bErase) => InvalidateRect(hWnd, (tagRECT*)lpRect, bErase);
+    internal static int InvalidateRect(int hWnd, int lpRect, int bErase) => InvalidateRect(hWnd, (tagRECT*)lpRect, bErase);
 
     internal static int UpdateWindow(int hWnd) {
         Window(hWnd).Update();
@@ -216,7 +216,7 @@ internal unsafe partial class Module1 {
     /// Invalidates the region, else the rectangle, else the whole window; RDW_UPDATENOW (0x100) also
     /// paints at once.
     /// </summary>
-    internal static unsafe int RedrawWindow(int hWnd, tagRECT* lprcUpdate, HRGN__* hrgnUpdate, uint flags) {
+    internal static int RedrawWindow(int hWnd, tagRECT* lprcUpdate, HRGN__* hrgnUpdate, uint flags) {
         Control c = Window(hWnd);
 
         if (HandleObject((int)hrgnUpdate) is Region region) {
@@ -230,19 +230,19 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    internal static unsafe int GetClientRect(int hWnd, tagRECT* lpRect) {
+    internal static int GetClientRect(int hWnd, tagRECT* lpRect) {
         PutRect(lpRect, Window(hWnd).ClientRectangle);
         return 1;
     }
 
-    internal static unsafe int GetWindowRect(int hWnd, tagRECT* lpRect) {
+    internal static int GetWindowRect(int hWnd, tagRECT* lpRect) {
         Control c = Window(hWnd);
 
         PutRect(lpRect, c.Parent == null ? c.Bounds : c.Parent.RectangleToScreen(c.Bounds));
         return 1;
     }
 
-    internal static unsafe int ScreenToClient(int hWnd, tagPOINT* lpPoint) {
+    internal static int ScreenToClient(int hWnd, tagPOINT* lpPoint) {
         Point p = Window(hWnd).PointToClient(new Point(lpPoint->x, lpPoint->y));
 
         lpPoint->x = p.X;
@@ -260,7 +260,7 @@ internal unsafe partial class Module1 {
         return wasDisabled;
     }
 
-    internal static unsafe int PtInRect(tagRECT* lprc, tagPOINT pt) => RectOf(lprc).Contains(pt.x, pt.y) ? 1 : 0;
+    internal static int PtInRect(tagRECT* lprc, tagPOINT pt) => RectOf(lprc).Contains(pt.x, pt.y) ? 1 : 0;
 
     /// <summary>
     /// A window's system menu is the shortcut menu of its form (Tag: the window); a chosen item reaches
@@ -275,7 +275,7 @@ internal unsafe partial class Module1 {
         return bRevert != 0 ? 0 : Handle(c.ContextMenu);
     }
 
-    internal static unsafe int AppendMenuW(int hMenu, uint uFlags, uint uIDNewItem, char* lpNewItem) {
+    internal static int AppendMenuW(int hMenu, uint uFlags, uint uIDNewItem, char* lpNewItem) {
         ContextMenu menu = (ContextMenu)HandleObject(hMenu);
         MenuItem item = new MenuItem((uFlags & 2048u) != 0 ? "-" : new string(lpNewItem)) { Tag = uIDNewItem, Enabled = (uFlags & 3u) == 0 };
 
@@ -304,7 +304,7 @@ internal unsafe partial class Module1 {
     internal static int GetSubMenu(int hMenu, int nPos) => FindMenuItem(hMenu, (uint)nPos, 1024u) is MenuItem item && item.IsParent ? Handle(item) : 0;
 
     /// <summary>The MENU resource of that id from the resource script, its MENUITEM lines; 0 when there is none.</summary>
-    internal static unsafe int LoadMenuW(HINSTANCE__* hInstance, ushort id) {
+    internal static int LoadMenuW(HINSTANCE__* hInstance, ushort id) {
         List<string[]> lines = ResourceBlock(id, "MENU");
         int menu = lines == null ? 0 : Handle(new ContextMenu());
 
@@ -320,7 +320,7 @@ internal unsafe partial class Module1 {
     /// The program's icon art is missing, so an ICON the resource script names loads as a blank
     /// placeholder of 32 by 32 pixels.
     /// </summary>
-    internal static unsafe HICON__* LoadIconW(HINSTANCE__* hInstance, ushort id) {
+    internal static HICON__* LoadIconW(HINSTANCE__* hInstance, ushort id) {
         string key = "ICON " + id;
 
         if (ResourceBlock(id, "ICON") == null) {
@@ -334,12 +334,12 @@ internal unsafe partial class Module1 {
 
     static readonly Dictionary<string, object> resourceObjects = new Dictionary<string, object>();
 
-    internal static unsafe int DrawIcon(int hDC, int x, int y, HICON__* hIcon) {
+    internal static int DrawIcon(int hDC, int x, int y, HICON__* hIcon) {
         ((DeviceContext)HandleObject(hDC)).Graphics.DrawIcon((Icon)HandleObject((int)hIcon), x, y);
         return 1;
     }
 
-    internal static unsafe int CreateFontIndirectW(tagLOGFONTW* lplf) {
+    internal static int CreateFontIndirectW(tagLOGFONTW* lplf) {
         int* words = (int*)lplf;
         byte* flags = (byte*)lplf;
         FontStyle style = (words[4] >= 700 ? FontStyle.Bold : 0) | (flags[20] != 0 ? FontStyle.Italic : 0) | (flags[21] != 0 ? FontStyle.Underline : 0);
@@ -352,7 +352,7 @@ internal unsafe partial class Module1 {
     /// Fills a LOGFONTW (92 bytes) for a font handle: height in pixels as a negative em height,
     /// weight, italic, underline and face name. Returns the bytes written, 0 for other handles.
     /// </summary>
-    internal static unsafe int GetObjectW(int h, int c, void* pv) {
+    internal static int GetObjectW(int h, int c, void* pv) {
         if (!(HandleObject(h) is Font font) || c < 92) {
             return 0;
         }
@@ -370,7 +370,7 @@ internal unsafe partial class Module1 {
         return 92;
     }
 
-    internal static unsafe int GetObjectW(void* h, int c, void* pv) => GetObjectW((int)h, c, pv);
+    internal static int GetObjectW(void* h, int c, void* pv) => GetObjectW((int)h, c, pv);
 
     internal static Color ColorOf(uint colorRef) => Color.FromArgb((int)(colorRef & 255u), (int)(colorRef >> 8 & 255u), (int)(colorRef >> 16 & 255u));
 
@@ -384,7 +384,7 @@ internal unsafe partial class Module1 {
         return 1;
     }
 
-    internal static unsafe int VariantTimeToSystemTime(double vtime, _SYSTEMTIME* lpSystemTime) {
+    internal static int VariantTimeToSystemTime(double vtime, _SYSTEMTIME* lpSystemTime) {
         if (vtime < -657434.0 || vtime >= 2958466.0) {
             return 0;
         }
@@ -393,7 +393,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>SYSTEMTIME to a variant date; 0 and the date untouched when the fields are no date.</summary>
-    internal static unsafe int fvt(_SYSTEMTIME* systime, double* pDate) {
+    internal static int fvt(_SYSTEMTIME* systime, double* pDate) {
         try {
             *pDate = FromSystemTime(systime).ToOADate();
             return 1;

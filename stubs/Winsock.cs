@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
-internal partial class Module1 {
+internal unsafe partial class Module1 {
     static readonly Dictionary<uint, Socket> sockets = new Dictionary<uint, Socket>();
     static uint lastSocket;
 
@@ -17,7 +17,7 @@ internal partial class Module1 {
 
     static Socket SocketOf(uint s) => sockets.TryGetValue(s, out Socket socket) ? socket : throw new SocketException(10038);
 
-    internal static unsafe int connect(uint s, sbyte* name, ushort port) {
+    internal static int connect(uint s, sbyte* name, ushort port) {
         try {
             SocketOf(s).Connect(new string(name), port);
             return 0;
@@ -26,7 +26,7 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int send(uint s, sbyte* buf, int len, int flags) {
+    internal static int send(uint s, sbyte* buf, int len, int flags) {
         byte[] bytes = new byte[len];
 
         Marshal.Copy((IntPtr)buf, bytes, 0, len);
@@ -37,7 +37,7 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int recv(uint s, sbyte* buf, int len, int flags) {
+    internal static int recv(uint s, sbyte* buf, int len, int flags) {
         byte[] bytes = new byte[len];
 
         try {
