@@ -35,12 +35,12 @@ internal partial class Module1
 
   internal static unsafe int fpr(CDlgProgramSleep* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 192);
+    return *(int*) ((nint) pThis + 192);
   }
 
   internal static unsafe int fps(CDlgProgramSleep* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 188);
+    return *(int*) ((nint) pThis + 188);
   }
 
   /// <summary>
@@ -49,14 +49,14 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int fpt(CComboBox* pThis)
   {
-    return Module1.SendMessageW(*(int*) ((IntPtr) pThis + 32), 327U, 0U, 0);
+    return Module1.SendMessageW(*(int*) ((nint) pThis + 32), 327U, 0U, 0);
   }
 
   internal static unsafe CRuntimeClass* fpu() => Module1.hym();
 
   internal static unsafe void fqa(CDlgProgress* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1109, (CWnd*) ((IntPtr) pThis + 188));
+    Module1.DDX_Control(pDX, 1109, (CWnd*) ((nint) pThis + 188));
   }
 
   internal static unsafe AFX_MSGMAP* fqb(CDlgProgress* pThis) => Module1.fqc();
@@ -69,10 +69,10 @@ internal partial class Module1
     Module1.hxs((CDialog*) pThis);
     // PBM_SETRANGE (1025) packs the lower bound in the low word and the upper bound in the high
     // word. 393216 is 6 << 16, so the range is 0..6.
-    Module1.SendMessageW(*(int*) ((IntPtr) pThis + 220), 1025U, 0U, 393216);
+    Module1.SendMessageW(*(int*) ((nint) pThis + 220), 1025U, 0U, 393216);
     // Timer id 201 fires every 1000 ms. The timer handler is expected to advance the bar, and it
     // uses the same id.
-    Module1.SetTimer(*(int*) ((IntPtr) pThis + 32), 201U, 1000U, 0);
+    Module1.SetTimer(*(int*) ((nint) pThis + 32), 201U, 1000U, 0);
     return 1;
   }
 
@@ -81,7 +81,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int fqf(CProgressCtrl* pThis, int nPos)
   {
-    return Module1.SendMessageW(*(int*) ((IntPtr) pThis + 32), 1026U, (uint) nPos, 0);
+    return Module1.SendMessageW(*(int*) ((nint) pThis + 32), 1026U, (uint) nPos, 0);
   }
 
   /// <summary>
@@ -89,7 +89,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int fqg(CProgressCtrl* pThis)
   {
-    return Module1.SendMessageW(*(int*) ((IntPtr) pThis + 32), 1032U, 0U, 0);
+    return Module1.SendMessageW(*(int*) ((nint) pThis + 32), 1032U, 0U, 0);
   }
 
   /// <summary>
@@ -98,7 +98,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fqh(CProgressCtrl* pThis, short nLower, short nUpper)
   {
-    Module1.SendMessageW(*(int*) ((IntPtr) pThis + 32), 1025U, 0U, (ushort) nUpper << 16 | (ushort) nLower);
+    Module1.SendMessageW(*(int*) ((nint) pThis + 32), 1025U, 0U, (ushort) nUpper << 16 | (ushort) nLower);
   }
 
   internal static unsafe CRuntimeClass* fqk() => Module1.hym();
@@ -111,7 +111,7 @@ internal partial class Module1
 
   internal static unsafe int ffg(CDC* pThis, tagRECT* lpRect)
   {
-    return Module1.Rectangle(*(int*) ((IntPtr) pThis + 4), *(int*) lpRect, *(int*) ((IntPtr) lpRect + 4), *(int*) ((IntPtr) lpRect + 8), *(int*) ((IntPtr) lpRect + 12));
+    return Module1.Rectangle(*(int*) ((nint) pThis + 4), *(int*) lpRect, *(int*) ((nint) lpRect + 4), *(int*) ((nint) lpRect + 8), *(int*) ((nint) lpRect + 12));
   }
 
   internal static unsafe int fqu(CBrush* pThis, uint crColor)
@@ -123,7 +123,7 @@ internal partial class Module1
 
   internal static unsafe void frc(CDlgSaveJpgPath* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1006, (CWnd*) ((IntPtr) pThis + 192));
+    Module1.DDX_Control(pDX, 1006, (CWnd*) ((nint) pThis + 192));
   }
 
   internal static unsafe AFX_MSGMAP* frd(CDlgSaveJpgPath* pThis) => Module1.fre();
@@ -132,14 +132,14 @@ internal partial class Module1
 
   internal static unsafe void frn(CDlgSelectDevice* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1104, (CWnd*) ((IntPtr) pThis + 192));
+    Module1.DDX_Control(pDX, 1104, (CWnd*) ((nint) pThis + 192));
   }
 
   internal static unsafe AFX_MSGMAP* fro(CDlgSelectDevice* pThis) => Module1.frp();
 
   internal static unsafe int frs(CDlgSelectDevice* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 188);
+    return *(int*) ((nint) pThis + 188);
   }
 
   /// <summary>
@@ -148,14 +148,14 @@ internal partial class Module1
   /// </summary>
   internal static unsafe uint frt(CComboBox* pThis, int nIndex)
   {
-    return (uint) Module1.SendMessageW(*(int*) ((IntPtr) pThis + 32), 336U, (uint) nIndex, 0);
+    return (uint) Module1.SendMessageW(*(int*) ((nint) pThis + 32), 336U, (uint) nIndex, 0);
   }
 
   internal static unsafe CRuntimeClass* fru() => Module1.hym();
 
   internal static unsafe void fsa(CDlgSetNetInfo* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1104, (CWnd*) ((IntPtr) pThis + 192));
+    Module1.DDX_Control(pDX, 1104, (CWnd*) ((nint) pThis + 192));
   }
 
   internal static unsafe AFX_MSGMAP* fsb(CDlgSetNetInfo* pThis) => Module1.fsc();
@@ -176,14 +176,14 @@ internal partial class Module1
 
   internal static unsafe byte fsg(CDlgSetNetInfo* pThis)
   {
-    return *(byte*) ((IntPtr) pThis + 188);
+    return *(byte*) ((nint) pThis + 188);
   }
 
   internal static unsafe CRuntimeClass* fsh() => Module1.hym();
 
   internal static unsafe void fsn(CDlgSetPicturePath* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1006, (CWnd*) ((IntPtr) pThis + 192));
+    Module1.DDX_Control(pDX, 1006, (CWnd*) ((nint) pThis + 192));
   }
 
   internal static unsafe AFX_MSGMAP* fso(CDlgSetPicturePath* pThis) => Module1.fsp();
@@ -220,12 +220,12 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fta(CDlgSetSensorLimit* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1051, (CWnd*) ((IntPtr) pThis + 264));
-    Module1.DDX_Control(pDX, 1052, (CWnd*) ((IntPtr) pThis + 380));
-    Module1.DDX_Control(pDX, 1045, (CWnd*) ((IntPtr) pThis + 496));
-    Module1.DDX_Control(pDX, 1046, (CWnd*) ((IntPtr) pThis + 612));
-    Module1.DDX_Control(pDX, 1047, (CWnd*) ((IntPtr) pThis + 728));
-    Module1.DDX_Control(pDX, 1048, (CWnd*) ((IntPtr) pThis + 844));
+    Module1.DDX_Control(pDX, 1051, (CWnd*) ((nint) pThis + 264));
+    Module1.DDX_Control(pDX, 1052, (CWnd*) ((nint) pThis + 380));
+    Module1.DDX_Control(pDX, 1045, (CWnd*) ((nint) pThis + 496));
+    Module1.DDX_Control(pDX, 1046, (CWnd*) ((nint) pThis + 612));
+    Module1.DDX_Control(pDX, 1047, (CWnd*) ((nint) pThis + 728));
+    Module1.DDX_Control(pDX, 1048, (CWnd*) ((nint) pThis + 844));
   }
 
   internal static unsafe AFX_MSGMAP* ftb(CDlgSetSensorLimit* pThis) => Module1.ftc();
@@ -243,12 +243,12 @@ internal partial class Module1
     bw* strPMax,
     bw* strPMin)
   {
-    Module1.htg((bw*) ((IntPtr) pThis + 188), strHMax);
-    Module1.htg((bw*) ((IntPtr) pThis + 192), strHMin);
-    Module1.htg((bw*) ((IntPtr) pThis + 196), strTMax);
-    Module1.htg((bw*) ((IntPtr) pThis + 200), strTMin);
-    Module1.htg((bw*) ((IntPtr) pThis + 204), strPMax);
-    Module1.htg((bw*) ((IntPtr) pThis + 208), strPMin);
+    Module1.htg((bw*) ((nint) pThis + 188), strHMax);
+    Module1.htg((bw*) ((nint) pThis + 192), strHMin);
+    Module1.htg((bw*) ((nint) pThis + 196), strTMax);
+    Module1.htg((bw*) ((nint) pThis + 200), strTMin);
+    Module1.htg((bw*) ((nint) pThis + 204), strPMax);
+    Module1.htg((bw*) ((nint) pThis + 208), strPMin);
   }
 
   /// <summary>
@@ -264,12 +264,12 @@ internal partial class Module1
     double* lfPMax,
     double* lfPMin)
   {
-    *lfHMax = *(double*) ((IntPtr) pThis + 216);
-    *lfHMin = *(double*) ((IntPtr) pThis + 224);
-    *lfTMax = *(double*) ((IntPtr) pThis + 232);
-    *lfTMin = *(double*) ((IntPtr) pThis + 240);
-    *lfPMax = *(double*) ((IntPtr) pThis + 248);
-    *lfPMin = *(double*) ((IntPtr) pThis + 256);
+    *lfHMax = *(double*) ((nint) pThis + 216);
+    *lfHMin = *(double*) ((nint) pThis + 224);
+    *lfTMax = *(double*) ((nint) pThis + 232);
+    *lfTMin = *(double*) ((nint) pThis + 240);
+    *lfPMax = *(double*) ((nint) pThis + 248);
+    *lfPMin = *(double*) ((nint) pThis + 256);
   }
 
   /// <summary>
@@ -279,12 +279,12 @@ internal partial class Module1
   internal static unsafe int fth(CDlgSetSensorLimit* pThis)
   {
     Module1.hxs((CDialog*) pThis);
-    Module1.hvi((CWnd*) ((IntPtr) pThis + 264), Module1.huc((cr*) ((IntPtr) pThis + 188)));
-    Module1.hvi((CWnd*) ((IntPtr) pThis + 380), Module1.huc((cr*) ((IntPtr) pThis + 192)));
-    Module1.hvi((CWnd*) ((IntPtr) pThis + 496), Module1.huc((cr*) ((IntPtr) pThis + 196)));
-    Module1.hvi((CWnd*) ((IntPtr) pThis + 612), Module1.huc((cr*) ((IntPtr) pThis + 200)));
-    Module1.hvi((CWnd*) ((IntPtr) pThis + 728), Module1.huc((cr*) ((IntPtr) pThis + 204)));
-    Module1.hvi((CWnd*) ((IntPtr) pThis + 844), Module1.huc((cr*) ((IntPtr) pThis + 208)));
+    Module1.hvi((CWnd*) ((nint) pThis + 264), Module1.huc((cr*) ((nint) pThis + 188)));
+    Module1.hvi((CWnd*) ((nint) pThis + 380), Module1.huc((cr*) ((nint) pThis + 192)));
+    Module1.hvi((CWnd*) ((nint) pThis + 496), Module1.huc((cr*) ((nint) pThis + 196)));
+    Module1.hvi((CWnd*) ((nint) pThis + 612), Module1.huc((cr*) ((nint) pThis + 200)));
+    Module1.hvi((CWnd*) ((nint) pThis + 728), Module1.huc((cr*) ((nint) pThis + 204)));
+    Module1.hvi((CWnd*) ((nint) pThis + 844), Module1.huc((cr*) ((nint) pThis + 208)));
     return 1;
   }
 
@@ -310,18 +310,18 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void ftp(CDlgSetSensorName* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1010, (CWnd*) ((IntPtr) pThis + 272));
-    Module1.DDX_Control(pDX, 1037, (CWnd*) ((IntPtr) pThis + 388));
-    Module1.DDX_Control(pDX, 1038, (CWnd*) ((IntPtr) pThis + 968));
-    Module1.DDX_Control(pDX, 1051, (CWnd*) ((IntPtr) pThis + 504));
-    Module1.DDX_Control(pDX, 1052, (CWnd*) ((IntPtr) pThis + 620));
-    Module1.DDX_Control(pDX, 1045, (CWnd*) ((IntPtr) pThis + 736));
-    Module1.DDX_Control(pDX, 1046, (CWnd*) ((IntPtr) pThis + 852));
-    Module1.DDX_Control(pDX, 1059, (CWnd*) ((IntPtr) pThis + 1316));
-    Module1.DDX_Control(pDX, 1104, (CWnd*) ((IntPtr) pThis + 1200));
-    Module1.DDX_Control(pDX, 1130, (CWnd*) ((IntPtr) pThis + 1084));
-    Module1.DDX_Control(pDX, 1047, (CWnd*) ((IntPtr) pThis + 3304));
-    Module1.DDX_Control(pDX, 1048, (CWnd*) ((IntPtr) pThis + 3420));
+    Module1.DDX_Control(pDX, 1010, (CWnd*) ((nint) pThis + 272));
+    Module1.DDX_Control(pDX, 1037, (CWnd*) ((nint) pThis + 388));
+    Module1.DDX_Control(pDX, 1038, (CWnd*) ((nint) pThis + 968));
+    Module1.DDX_Control(pDX, 1051, (CWnd*) ((nint) pThis + 504));
+    Module1.DDX_Control(pDX, 1052, (CWnd*) ((nint) pThis + 620));
+    Module1.DDX_Control(pDX, 1045, (CWnd*) ((nint) pThis + 736));
+    Module1.DDX_Control(pDX, 1046, (CWnd*) ((nint) pThis + 852));
+    Module1.DDX_Control(pDX, 1059, (CWnd*) ((nint) pThis + 1316));
+    Module1.DDX_Control(pDX, 1104, (CWnd*) ((nint) pThis + 1200));
+    Module1.DDX_Control(pDX, 1130, (CWnd*) ((nint) pThis + 1084));
+    Module1.DDX_Control(pDX, 1047, (CWnd*) ((nint) pThis + 3304));
+    Module1.DDX_Control(pDX, 1048, (CWnd*) ((nint) pThis + 3420));
   }
 
   internal static unsafe AFX_MSGMAP* ftq(CDlgSetSensorName* pThis) => Module1.ftr();
@@ -342,32 +342,32 @@ internal partial class Module1
 
   internal static unsafe double fuc(CDlgSetSensorName* pThis)
   {
-    return *(double*) ((IntPtr) pThis + 224);
+    return *(double*) ((nint) pThis + 224);
   }
 
   internal static unsafe double fud(CDlgSetSensorName* pThis)
   {
-    return *(double*) ((IntPtr) pThis + 232);
+    return *(double*) ((nint) pThis + 232);
   }
 
   internal static unsafe double fue(CDlgSetSensorName* pThis)
   {
-    return *(double*) ((IntPtr) pThis + 240);
+    return *(double*) ((nint) pThis + 240);
   }
 
   internal static unsafe double fuf(CDlgSetSensorName* pThis)
   {
-    return *(double*) ((IntPtr) pThis + 248);
+    return *(double*) ((nint) pThis + 248);
   }
 
   internal static unsafe uint fug(CDlgSetSensorName* pThis)
   {
-    return (uint) *(int*) ((IntPtr) pThis + 204);
+    return (uint) *(int*) ((nint) pThis + 204);
   }
 
   internal static unsafe int fuh(CDlgSetSensorName* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 200);
+    return *(int*) ((nint) pThis + 200);
   }
 
   internal static unsafe int fuj(CDlgSetSensorName* pThis, tagCREATESTRUCTW* cs)
@@ -389,22 +389,22 @@ internal partial class Module1
 
   internal static unsafe int ful(CDlgSetSensorName* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 212);
+    return *(int*) ((nint) pThis + 212);
   }
 
   internal static unsafe int fum(CDlgSetSensorName* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 192);
+    return *(int*) ((nint) pThis + 192);
   }
 
   internal static unsafe double fuq(CDlgSetSensorName* pThis)
   {
-    return *(double*) ((IntPtr) pThis + 256);
+    return *(double*) ((nint) pThis + 256);
   }
 
   internal static unsafe double fur(CDlgSetSensorName* pThis)
   {
-    return *(double*) ((IntPtr) pThis + 264);
+    return *(double*) ((nint) pThis + 264);
   }
 
   internal static unsafe int fus(CWnd* pThis, tagCREATESTRUCTW* lpCreateStruct)
@@ -417,16 +417,16 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int fut(CComboBox* pThis)
   {
-    return Module1.SendMessageW(*(int*) ((IntPtr) pThis + 32), 326U, 0U, 0);
+    return Module1.SendMessageW(*(int*) ((nint) pThis + 32), 326U, 0U, 0);
   }
 
   internal static unsafe CRuntimeClass* fuu() => Module1.hym();
 
   internal static unsafe void fva(CDlgShowMode* pThis, CDataExchange* pDX)
   {
-    Module1.DDX_Control(pDX, 1021, (CWnd*) ((IntPtr) pThis + 208));
-    Module1.DDX_Control(pDX, 1022, (CWnd*) ((IntPtr) pThis + 324));
-    Module1.DDX_Control(pDX, 1023, (CWnd*) ((IntPtr) pThis + 440));
+    Module1.DDX_Control(pDX, 1021, (CWnd*) ((nint) pThis + 208));
+    Module1.DDX_Control(pDX, 1022, (CWnd*) ((nint) pThis + 324));
+    Module1.DDX_Control(pDX, 1023, (CWnd*) ((nint) pThis + 440));
   }
 
   internal static unsafe AFX_MSGMAP* fvb(CDlgShowMode* pThis) => Module1.fvc();
@@ -452,48 +452,48 @@ internal partial class Module1
     ushort wMinute,
     ushort wSecond)
   {
-    *(int*) ((IntPtr) pThis + 192) = nMode;
-    *(ushort*) ((IntPtr) pThis + 196) = wYear;
-    *(ushort*) ((IntPtr) pThis + 198) = wMonth;
-    *(ushort*) ((IntPtr) pThis + 200) = wDay;
-    *(ushort*) ((IntPtr) pThis + 202) = wHour;
-    *(ushort*) ((IntPtr) pThis + 204) = wMinute;
-    *(ushort*) ((IntPtr) pThis + 206) = wSecond;
+    *(int*) ((nint) pThis + 192) = nMode;
+    *(ushort*) ((nint) pThis + 196) = wYear;
+    *(ushort*) ((nint) pThis + 198) = wMonth;
+    *(ushort*) ((nint) pThis + 200) = wDay;
+    *(ushort*) ((nint) pThis + 202) = wHour;
+    *(ushort*) ((nint) pThis + 204) = wMinute;
+    *(ushort*) ((nint) pThis + 206) = wSecond;
   }
 
   internal static unsafe int fvh(CDlgShowMode* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 192);
+    return *(int*) ((nint) pThis + 192);
   }
 
   internal static unsafe ushort fvi(CDlgShowMode* pThis)
   {
-    return *(ushort*) ((IntPtr) pThis + 196);
+    return *(ushort*) ((nint) pThis + 196);
   }
 
   internal static unsafe ushort fvj(CDlgShowMode* pThis)
   {
-    return *(ushort*) ((IntPtr) pThis + 198);
+    return *(ushort*) ((nint) pThis + 198);
   }
 
   internal static unsafe ushort fvk(CDlgShowMode* pThis)
   {
-    return *(ushort*) ((IntPtr) pThis + 200);
+    return *(ushort*) ((nint) pThis + 200);
   }
 
   internal static unsafe ushort fvl(CDlgShowMode* pThis)
   {
-    return *(ushort*) ((IntPtr) pThis + 202);
+    return *(ushort*) ((nint) pThis + 202);
   }
 
   internal static unsafe ushort fvm(CDlgShowMode* pThis)
   {
-    return *(ushort*) ((IntPtr) pThis + 204);
+    return *(ushort*) ((nint) pThis + 204);
   }
 
   internal static unsafe ushort fvn(CDlgShowMode* pThis)
   {
-    return *(ushort*) ((IntPtr) pThis + 206);
+    return *(ushort*) ((nint) pThis + 206);
   }
 
   /// <summary>
@@ -505,22 +505,22 @@ internal partial class Module1
   {
     if (1U == Module1.hzj((CWnd*) pThis, 1019))
     {
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 208), 0);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 324), 0);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 440), 0);
-      *(int*) ((IntPtr) pThis + 192) = 0;
+      Module1.hwa((CWnd*) ((nint) pThis + 208), 0);
+      Module1.hwa((CWnd*) ((nint) pThis + 324), 0);
+      Module1.hwa((CWnd*) ((nint) pThis + 440), 0);
+      *(int*) ((nint) pThis + 192) = 0;
     }
     else
     {
       if (1U != Module1.hzj((CWnd*) pThis, 1020))
         return;
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 208), 5);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 324), 5);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 440), 5);
+      Module1.hwa((CWnd*) ((nint) pThis + 208), 5);
+      Module1.hwa((CWnd*) ((nint) pThis + 324), 5);
+      Module1.hwa((CWnd*) ((nint) pThis + 440), 5);
       // The selection is shifted by one so that mode 0 stays reserved for the first radio. For
       // example, index 0 gives mode 1. With no selection, CB_ERR (-1) also yields 0.
-      int mode = Module1.SendMessageW(*(int*) ((IntPtr) pThis + 240), 327U, 0U, 0) + 1;
-      *(int*) ((IntPtr) pThis + 192) = mode;
+      int mode = Module1.SendMessageW(*(int*) ((nint) pThis + 240), 327U, 0U, 0) + 1;
+      *(int*) ((nint) pThis + 192) = mode;
     }
   }
 
@@ -531,26 +531,26 @@ internal partial class Module1
   {
     if (1U == Module1.hzj((CWnd*) pThis, 1019))
     {
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 208), 0);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 324), 0);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 440), 0);
-      *(int*) ((IntPtr) pThis + 192) = 0;
+      Module1.hwa((CWnd*) ((nint) pThis + 208), 0);
+      Module1.hwa((CWnd*) ((nint) pThis + 324), 0);
+      Module1.hwa((CWnd*) ((nint) pThis + 440), 0);
+      *(int*) ((nint) pThis + 192) = 0;
     }
     else
     {
       if (1U != Module1.hzj((CWnd*) pThis, 1020))
         return;
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 208), 5);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 324), 5);
-      Module1.hwa((CWnd*) ((IntPtr) pThis + 440), 5);
-      int mode = Module1.SendMessageW(*(int*) ((IntPtr) pThis + 240), 327U, 0U, 0) + 1;
-      *(int*) ((IntPtr) pThis + 192) = mode;
+      Module1.hwa((CWnd*) ((nint) pThis + 208), 5);
+      Module1.hwa((CWnd*) ((nint) pThis + 324), 5);
+      Module1.hwa((CWnd*) ((nint) pThis + 440), 5);
+      int mode = Module1.SendMessageW(*(int*) ((nint) pThis + 240), 327U, 0U, 0) + 1;
+      *(int*) ((nint) pThis + 192) = mode;
     }
   }
 
   internal static unsafe void fvq(CDlgShowMode* pThis, int nValue)
   {
-    *(int*) ((IntPtr) pThis + 188) = nValue;
+    *(int*) ((nint) pThis + 188) = nValue;
   }
 
   internal static unsafe int fvr(CDlgShowMode* pThis, tagMSG* pMsg)
@@ -578,7 +578,7 @@ internal partial class Module1
 
   internal static unsafe COleDateTime.DateTimeStatus fwc(COleDateTime* pThis)
   {
-    return (COleDateTime.DateTimeStatus) (*(int*) ((IntPtr) pThis + 8));
+    return (COleDateTime.DateTimeStatus) (*(int*) ((nint) pThis + 8));
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -586,7 +586,7 @@ internal partial class Module1
   {
     // A conversion is attempted only when the status at +8 is 0 (valid). An invalid or null date
     // always returns false without touching sysTime.
-    return *(int*) ((IntPtr) pThis + 8) == 0 && Module1.VariantTimeToSystemTime(*(double*) pThis, sysTime) == 1;
+    return *(int*) ((nint) pThis + 8) == 0 && Module1.VariantTimeToSystemTime(*(double*) pThis, sysTime) == 1;
   }
 
   /// <summary>
@@ -595,7 +595,7 @@ internal partial class Module1
   internal static unsafe COleDateTime* fwf(COleDateTime* pThis)
   {
     *(double*) pThis = 0.0;
-    *(int*) ((IntPtr) pThis + 8) = 0;
+    *(int*) ((nint) pThis + 8) = 0;
     return pThis;
   }
 
@@ -630,12 +630,12 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fwt(CDlgShowSdz* pThis)
   {
-    CWnd* pWnd = (CWnd*) *(int*) ((IntPtr) pThis + 196);
+    CWnd* pWnd = (CWnd*) *(int*) ((nint) pThis + 196);
     int hWnd;
     if (pWnd == null)
       hWnd = 0;
     else
-      hWnd = *(int*) ((IntPtr) pWnd + 32);
+      hWnd = *(int*) ((nint) pWnd + 32);
     Module1.SendMessageW(hWnd, 1224U, 0U, 0);
     Module1.hxm((CWnd*) pThis, 0);
   }
@@ -658,8 +658,8 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fwy(CDlgShowSdz* pThis, uint nFlags, CPoint point)
   {
-    Module1.InvalidateRect(*(int*) ((IntPtr) pThis + 32), 0, 1);
-    Module1.UpdateWindow(*(int*) ((IntPtr) pThis + 32));
+    Module1.InvalidateRect(*(int*) ((nint) pThis + 32), 0, 1);
+    Module1.UpdateWindow(*(int*) ((nint) pThis + 32));
     Module1.WndDefault((CWnd*) pThis);
   }
 
@@ -676,8 +676,8 @@ internal partial class Module1
   {
     if (wParam == 1U)
     {
-      Module1.InvalidateRect(*(int*) ((IntPtr) pThis + 32), 0, 1);
-      Module1.UpdateWindow(*(int*) ((IntPtr) pThis + 32));
+      Module1.InvalidateRect(*(int*) ((nint) pThis + 32), 0, 1);
+      Module1.UpdateWindow(*(int*) ((nint) pThis + 32));
     }
     return 0;
   }
@@ -705,14 +705,14 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fxk(CDlgShowZedGraphForTable* pThis, CDataExchange* pDX)
   {
-    cq* pSite1 = (cq*) ((IntPtr) pThis + 248);
-    if (*(int*) ((IntPtr) pSite1 + 32) == 0 && Module1.hvd((CWnd*) pSite1) == null && Module1.emt(pSite1, 0U, 1055, *(int*) ((IntPtr) pDX + 4)) == 0)
+    cq* pSite1 = (cq*) ((nint) pThis + 248);
+    if (*(int*) ((nint) pSite1 + 32) == 0 && Module1.hvd((CWnd*) pSite1) == null && Module1.emt(pSite1, 0U, 1055, *(int*) ((nint) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
-    cq* pSite2 = (cq*) ((IntPtr) pThis + 364);
-    if (*(int*) ((IntPtr) pSite2 + 32) == 0 && Module1.hvd((CWnd*) pSite2) == null && Module1.emt(pSite2, 0U, 1056, *(int*) ((IntPtr) pDX + 4)) == 0)
+    cq* pSite2 = (cq*) ((nint) pThis + 364);
+    if (*(int*) ((nint) pSite2 + 32) == 0 && Module1.hvd((CWnd*) pSite2) == null && Module1.emt(pSite2, 0U, 1056, *(int*) ((nint) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
-    cq* pSite3 = (cq*) ((IntPtr) pThis + 480);
-    if (*(int*) ((IntPtr) pSite3 + 32) == 0 && Module1.hvd((CWnd*) pSite3) == null && Module1.emt(pSite3, 0U, 1057, *(int*) ((IntPtr) pDX + 4)) == 0)
+    cq* pSite3 = (cq*) ((nint) pThis + 480);
+    if (*(int*) ((nint) pSite3 + 32) == 0 && Module1.hvd((CWnd*) pSite3) == null && Module1.emt(pSite3, 0U, 1057, *(int*) ((nint) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
   }
 
@@ -732,15 +732,15 @@ internal partial class Module1
     uint ulHour,
     uint ulMinute)
   {
-    Module1.htg((bw*) ((IntPtr) pThis + 212), strName);
-    Module1.htg((bw*) ((IntPtr) pThis + 208), strPath);
-    *(int*) ((IntPtr) pThis + 188) = (int) ulYear;
-    *(int*) ((IntPtr) pThis + 192) = (int) ulMonth;
-    *(int*) ((IntPtr) pThis + 196) = (int) ulDay;
-    *(int*) ((IntPtr) pThis + 200) = (int) ulHour;
-    *(int*) ((IntPtr) pThis + 204) = (int) ulMinute;
-    *(int*) ((IntPtr) pThis + 220) = (int) dwColor;
-    *(int*) ((IntPtr) pThis + 216) = nIndex;
+    Module1.htg((bw*) ((nint) pThis + 212), strName);
+    Module1.htg((bw*) ((nint) pThis + 208), strPath);
+    *(int*) ((nint) pThis + 188) = (int) ulYear;
+    *(int*) ((nint) pThis + 192) = (int) ulMonth;
+    *(int*) ((nint) pThis + 196) = (int) ulDay;
+    *(int*) ((nint) pThis + 200) = (int) ulHour;
+    *(int*) ((nint) pThis + 204) = (int) ulMinute;
+    *(int*) ((nint) pThis + 220) = (int) dwColor;
+    *(int*) ((nint) pThis + 216) = nIndex;
   }
 
   /// <summary>
@@ -749,42 +749,42 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fxp(CDlgShowZedGraphForTable* pThis)
   {
-    CWinFormsControlSite* pSite1 = (CWinFormsControlSite*) *(int*) ((IntPtr) pThis + 356);
+    CWinFormsControlSite* pSite1 = (CWinFormsControlSite*) *(int*) ((nint) pThis + 356);
     Control control1 = null;
     if (pSite1 != null)
       control1 = Module1.ens(pSite1);
     GraphPane pane1 = ((ZedGraphControl) control1).GraphPane;
-    CWinFormsControlSite* pSite2 = (CWinFormsControlSite*) *(int*) ((IntPtr) pThis + 472);
+    CWinFormsControlSite* pSite2 = (CWinFormsControlSite*) *(int*) ((nint) pThis + 472);
     Control control2 = null;
     if (pSite2 != null)
       control2 = Module1.ens(pSite2);
     GraphPane pane2 = ((ZedGraphControl) control2).GraphPane;
-    CWinFormsControlSite* pSite3 = (CWinFormsControlSite*) *(int*) ((IntPtr) pThis + 588);
+    CWinFormsControlSite* pSite3 = (CWinFormsControlSite*) *(int*) ((nint) pThis + 588);
     Control control3 = null;
     if (pSite3 != null)
       control3 = Module1.ens(pSite3);
     GraphPane pane3 = ((ZedGraphControl) control3).GraphPane;
     // Each list is replaced in its existing handle. The handles must already be allocated.
-    Module1.emo((dk*) ((IntPtr) pThis + 224), new PointPairList());
-    Module1.emo((dk*) ((IntPtr) pThis + 232), new PointPairList());
-    Module1.emo((dk*) ((IntPtr) pThis + 240), new PointPairList());
+    Module1.emo((dk*) ((nint) pThis + 224), new PointPairList());
+    Module1.emo((dk*) ((nint) pThis + 232), new PointPairList());
+    Module1.emo((dk*) ((nint) pThis + 240), new PointPairList());
     string curveLabel = "123";
-    uint num1 = (uint) *(int*) ((IntPtr) pThis + 220);
+    uint num1 = (uint) *(int*) ((nint) pThis + 220);
     // This unpacks the COLORREF: red is the low byte, green is bits 8-15, and blue is the byte at
     // +222. For example, 0x00FF8000 gives R 0, G 0x80, B 0xFF.
-    Color color1 = Color.FromArgb((byte) num1, (byte) ((ushort) num1 >> 8), *(byte*) ((IntPtr) pThis + 222));
+    Color color1 = Color.FromArgb((byte) num1, (byte) ((ushort) num1 >> 8), *(byte*) ((nint) pThis + 222));
     // The panes are not paired with lists in offset order: pane1 uses the list at +232, pane2 the
     // list at +224, pane3 the list at +240. The fill call below passes them in that same order.
-    Module1.enc((dl*) ((IntPtr) pThis + 236), pane1.AddCurve(curveLabel, Module1.ekt((dk*) ((IntPtr) pThis + 232)), color1, SymbolType.Diamond));
-    uint num2 = (uint) *(int*) ((IntPtr) pThis + 220);
-    Color color2 = Color.FromArgb((byte) num2, (byte) ((ushort) num2 >> 8), *(byte*) ((IntPtr) pThis + 222));
-    Module1.enc((dl*) ((IntPtr) pThis + 228), pane2.AddCurve(curveLabel, Module1.ekt((dk*) ((IntPtr) pThis + 224)), color2, SymbolType.Diamond));
-    uint num3 = (uint) *(int*) ((IntPtr) pThis + 220);
-    Color color3 = Color.FromArgb((byte) num3, (byte) ((ushort) num3 >> 8), *(byte*) ((IntPtr) pThis + 222));
-    Module1.enc((dl*) ((IntPtr) pThis + 244), pane3.AddCurve(curveLabel, Module1.ekt((dk*) ((IntPtr) pThis + 240)), color3, SymbolType.Diamond));
+    Module1.enc((dl*) ((nint) pThis + 236), pane1.AddCurve(curveLabel, Module1.ekt((dk*) ((nint) pThis + 232)), color1, SymbolType.Diamond));
+    uint num2 = (uint) *(int*) ((nint) pThis + 220);
+    Color color2 = Color.FromArgb((byte) num2, (byte) ((ushort) num2 >> 8), *(byte*) ((nint) pThis + 222));
+    Module1.enc((dl*) ((nint) pThis + 228), pane2.AddCurve(curveLabel, Module1.ekt((dk*) ((nint) pThis + 224)), color2, SymbolType.Diamond));
+    uint num3 = (uint) *(int*) ((nint) pThis + 220);
+    Color color3 = Color.FromArgb((byte) num3, (byte) ((ushort) num3 >> 8), *(byte*) ((nint) pThis + 222));
+    Module1.enc((dl*) ((nint) pThis + 244), pane3.AddCurve(curveLabel, Module1.ekt((dk*) ((nint) pThis + 240)), color3, SymbolType.Diamond));
     // The lists are filled only after the curves are attached to them, so the data shows through
     // the LineItems already added.
-    Module1.ehy(Module1.g_pDlgMain, *(int*) ((IntPtr) pThis + 216), Module1.ekt((dk*) ((IntPtr) pThis + 232)), Module1.ekt((dk*) ((IntPtr) pThis + 224)), Module1.ekt((dk*) ((IntPtr) pThis + 240)), (ushort) *(int*) ((IntPtr) pThis + 188), (ushort) *(int*) ((IntPtr) pThis + 192), (ushort) *(int*) ((IntPtr) pThis + 196), (ushort) *(int*) ((IntPtr) pThis + 200), (ushort) *(int*) ((IntPtr) pThis + 204), 1);
+    Module1.ehy(Module1.g_pDlgMain, *(int*) ((nint) pThis + 216), Module1.ekt((dk*) ((nint) pThis + 232)), Module1.ekt((dk*) ((nint) pThis + 224)), Module1.ekt((dk*) ((nint) pThis + 240)), (ushort) *(int*) ((nint) pThis + 188), (ushort) *(int*) ((nint) pThis + 192), (ushort) *(int*) ((nint) pThis + 196), (ushort) *(int*) ((nint) pThis + 200), (ushort) *(int*) ((nint) pThis + 204), 1);
   }
 
   internal static unsafe int fxq(CDlgShowZedGraphForTable* pThis, tagMSG* pMsg)
@@ -847,7 +847,7 @@ internal partial class Module1
 
   internal static unsafe int fyd(CDlgUserCloseBackup* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 188);
+    return *(int*) ((nint) pThis + 188);
   }
 
   internal static unsafe CRuntimeClass* fye() => Module1.hym();
@@ -885,10 +885,10 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void fzp(CListCtrlEx* pThis, tagMEASUREITEMSTRUCT* lpMeasureItemStruct)
   {
-    int rowHeight = *(int*) ((IntPtr) pThis + 136);
+    int rowHeight = *(int*) ((nint) pThis + 136);
     if (rowHeight <= 0)
       return;
-    *(int*) ((IntPtr) lpMeasureItemStruct + 16) = rowHeight;
+    *(int*) ((nint) lpMeasureItemStruct + 16) = rowHeight;
   }
 
   internal static unsafe int fzr(CListCtrlEx* pThis, tagMSG* pMsg) => Module1.hzw((CWnd*) pThis, pMsg);
@@ -906,7 +906,7 @@ internal partial class Module1
 
   internal static unsafe int fzv(dd* pThis)
   {
-    return *(int*) ((IntPtr) pThis + 8);
+    return *(int*) ((nint) pThis + 8);
   }
 
   internal static unsafe void fzw(dd* pThis)
@@ -921,8 +921,8 @@ internal partial class Module1
   /// </summary>
   internal static unsafe CButtonEx** fzx(dd* pThis, int nIndex)
   {
-    if (nIndex >= 0 && nIndex < *(int*) ((IntPtr) pThis + 8))
-      return (CButtonEx**) (nIndex * 4 + *(int*) ((IntPtr) pThis + 4));
+    if (nIndex >= 0 && nIndex < *(int*) ((nint) pThis + 8))
+      return (CButtonEx**) (nIndex * 4 + *(int*) ((nint) pThis + 4));
     Module1.AfxThrowInvalidArgException();
     return (CButtonEx**) null;
   }

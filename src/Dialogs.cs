@@ -3,24 +3,25 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using ATL;
 using ZedGraph;
+using static System.Runtime.InteropServices.LayoutKind;
 
-[StructLayout(LayoutKind.Sequential, Size = 196)] internal struct CDlgProgramSleep { }
-[StructLayout(LayoutKind.Sequential, Size = 304)] internal struct CDlgProgress { }
-[StructLayout(LayoutKind.Sequential, Size = 192)] internal struct CDlgRemainPower { }
-[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSaveJpgPath { }
-[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSelectDevice { }
-[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSetNetInfo { }
-[StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CDlgSetPicturePath { }
-[StructLayout(LayoutKind.Sequential, Size = 960)] internal struct CDlgSetSensorLimit { }
-[StructLayout(LayoutKind.Sequential, Size = 3536)] internal struct CDlgSetSensorName { }
-[StructLayout(LayoutKind.Sequential, Size = 556)] internal struct CDlgShowMode { }
-[StructLayout(LayoutKind.Sequential, Size = 200)] internal struct CDlgShowSdz { }
-[StructLayout(LayoutKind.Sequential, Size = 596)] internal struct CDlgShowZedGraphForTable { }
-[StructLayout(LayoutKind.Sequential, Size = 192)] internal struct CDlgUserCloseBackup { }
-[StructLayout(LayoutKind.Sequential, Size = 188)] internal struct CDlgWarningDeleteDevice { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CDoNotInputEdit { }
-[StructLayout(LayoutKind.Sequential, Size = 140)] internal struct CListCtrlEx { }
-[StructLayout(LayoutKind.Sequential, Size = 1924)] internal struct CButtonEx { }
+[StructLayout(Sequential, Size = 196)] internal struct CDlgProgramSleep { }
+[StructLayout(Sequential, Size = 304)] internal struct CDlgProgress { }
+[StructLayout(Sequential, Size = 192)] internal struct CDlgRemainPower { }
+[StructLayout(Sequential, Size = 308)] internal struct CDlgSaveJpgPath { }
+[StructLayout(Sequential, Size = 308)] internal struct CDlgSelectDevice { }
+[StructLayout(Sequential, Size = 308)] internal struct CDlgSetNetInfo { }
+[StructLayout(Sequential, Size = 308)] internal struct CDlgSetPicturePath { }
+[StructLayout(Sequential, Size = 960)] internal struct CDlgSetSensorLimit { }
+[StructLayout(Sequential, Size = 3536)] internal struct CDlgSetSensorName { }
+[StructLayout(Sequential, Size = 556)] internal struct CDlgShowMode { }
+[StructLayout(Sequential, Size = 200)] internal struct CDlgShowSdz { }
+[StructLayout(Sequential, Size = 596)] internal struct CDlgShowZedGraphForTable { }
+[StructLayout(Sequential, Size = 192)] internal struct CDlgUserCloseBackup { }
+[StructLayout(Sequential, Size = 188)] internal struct CDlgWarningDeleteDevice { }
+[StructLayout(Sequential, Size = 116)] internal struct CDoNotInputEdit { }
+[StructLayout(Sequential, Size = 140)] internal struct CListCtrlEx { }
+[StructLayout(Sequential, Size = 1924)] internal struct CButtonEx { }
 
 internal unsafe partial class Module1 {
     static int DialogConstruct(void* a, int nIDTemplate, CWnd* pParentWnd, int vptr) {
@@ -41,7 +42,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgProgress* ProgressConstruct(CDlgProgress* a, CWnd* pParent) => (CDlgProgress*)DialogConstruct(a, 131, pParent, ProgressVptr);
 
-    internal static AFX_MSGMAP* fqc() => MessageMap(nameof(fqc), DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
+    internal static AFX_MSGMAP* fqc() => MessageMap("CDlgProgress", DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
 
     internal static void ProgressOnTimer(CDlgProgress* a, uint nIDEvent) {
         CProgressCtrl* bar = (CProgressCtrl*)((nint)a + 188);
@@ -62,7 +63,7 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static AFX_MSGMAP* fqs() => MessageMap(nameof(fqs), DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
+    internal static AFX_MSGMAP* fqs() => MessageMap("CDlgRemainPower", DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
 
     /// <summary>A battery 200 by 60 pixels: its outline, then the charged share of its width in green.</summary>
     internal static void RemainPowerOnPaint(CDlgRemainPower* a) {
@@ -95,7 +96,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgSaveJpgPath* SaveJpgPathConstruct(CDlgSaveJpgPath* a, CWnd* pParent) => (CDlgSaveJpgPath*)DialogConstruct(a, 133, pParent, SaveJpgPathVptr);
 
-    internal static AFX_MSGMAP* fre() => MessageMap(nameof(fre), DialogMap());
+    internal static AFX_MSGMAP* fre() => MessageMap("CDlgSaveJpgPath", DialogMap());
 
     static int PathOnInitDialog(int a) {
         hxs((CDialog*)a);
@@ -117,7 +118,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgSelectDevice* SelectDeviceConstruct(CDlgSelectDevice* a, CWnd* pParent) => (CDlgSelectDevice*)DialogConstruct(a, 134, pParent, SelectDeviceVptr);
 
-    internal static AFX_MSGMAP* frp() => MessageMap(nameof(frp), DialogMap());
+    internal static AFX_MSGMAP* frp() => MessageMap("CDlgSelectDevice", DialogMap());
 
     /// <summary>The dialogs whose combo 1104 (at +192) lists the devices: item data the index, the current one selected.</summary>
     static int DeviceComboOnInitDialog(int a) {
@@ -143,7 +144,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgSetNetInfo* SetNetInfoConstruct(CDlgSetNetInfo* a, CWnd* pParent) => (CDlgSetNetInfo*)DialogConstruct(a, 135, pParent, SetNetInfoVptr);
 
-    internal static AFX_MSGMAP* fsc() => MessageMap(nameof(fsc), DialogMap());
+    internal static AFX_MSGMAP* fsc() => MessageMap("CDlgSetNetInfo", DialogMap());
 
     internal static void SetNetInfoOnOK(CDlgSetNetInfo* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 192);
@@ -161,7 +162,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgSetPicturePath* SetPicturePathConstruct(CDlgSetPicturePath* a, CWnd* pParent) => (CDlgSetPicturePath*)DialogConstruct(a, 136, pParent, SetPicturePathVptr);
 
-    internal static AFX_MSGMAP* fsp() => MessageMap(nameof(fsp), DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
+    internal static AFX_MSGMAP* fsp() => MessageMap("CDlgSetPicturePath", DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
 
     internal static void fsq(CDlgSetPicturePath* pThis) {
         WndGetWindowText((CWnd*)((nint)pThis + 192), (bw*)((nint)pThis + 188));
@@ -184,7 +185,7 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static AFX_MSGMAP* ftc() => MessageMap(nameof(ftc), DialogMap());
+    internal static AFX_MSGMAP* ftc() => MessageMap("CDlgSetSensorLimit", DialogMap());
 
     static double EditValue(int edit) {
         double.TryParse(Window(*(int*)(edit + 32)).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
@@ -210,7 +211,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgSetSensorName* SetSensorNameConstruct(CDlgSetSensorName* a, CWnd* pParent) => (CDlgSetSensorName*)DialogConstruct(a, 138, pParent, SetSensorNameVptr);
 
-    internal static AFX_MSGMAP* ftr() => MessageMap(nameof(ftr), DialogMap(), On(1u, 0u, 0u, (p, w, l) => fuk((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
+    internal static AFX_MSGMAP* ftr() => MessageMap("CDlgSetSensorName", DialogMap(), On(1u, 0u, 0u, (p, w, l) => fuk((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
 
     /// <summary>The limit edits in fuc..fur's order: H max, H min, T max, T min, P max, P min.</summary>
     static readonly int[] SensorNameLimitEdits = { 504, 620, 736, 852, 3304, 3420 };
@@ -257,7 +258,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgShowMode* ShowModeConstruct(CDlgShowMode* a, CWnd* pParent) => (CDlgShowMode*)DialogConstruct(a, 139, pParent, ShowModeVptr);
 
-    internal static AFX_MSGMAP* fvc() => MessageMap(nameof(fvc), DialogMap(), On(273u, 0u, 1019u, (p, w, l) => fvo((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => fvp((CDlgShowMode*)p)));
+    internal static AFX_MSGMAP* fvc() => MessageMap("CDlgShowMode", DialogMap(), On(273u, 0u, 1019u, (p, w, l) => fvo((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => fvp((CDlgShowMode*)p)));
 
     /// <summary>
     /// Puts the mode into the radios and the combo of history modes (mode = selection + 1), shows or
@@ -326,7 +327,7 @@ internal unsafe partial class Module1 {
 
     internal const uint ShowSdzRepaintMessage = 1225u;
 
-    internal static AFX_MSGMAP* fwr() => MessageMap(nameof(fwr), DialogMap(), On(16u, 0u, 0u, (p, w, l) => fwt((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => fwy((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => fwz((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => fxb((CDlgShowSdz*)p, w, l)));
+    internal static AFX_MSGMAP* fwr() => MessageMap("CDlgShowSdz", DialogMap(), On(16u, 0u, 0u, (p, w, l) => fwt((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => fwy((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => fwz((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => fxb((CDlgShowSdz*)p, w, l)));
 
     static readonly int ShowZedGraphVptr = Vptr(new VirtualTable {
         DoDataExchange = (p, dx) => fxk((CDlgShowZedGraphForTable*)p, (CDataExchange*)dx),
@@ -378,7 +379,7 @@ internal unsafe partial class Module1 {
     internal static CDlgUserCloseBackup* UserCloseBackupConstruct(CDlgUserCloseBackup* a, CWnd* pParent) => (CDlgUserCloseBackup*)DialogConstruct(a, 142, pParent, UserCloseBackupVptr);
 
     /// <summary>Each button puts its answer at +188 (1 for OK, 0 for Cancel) and ends the dialog.</summary>
-    internal static AFX_MSGMAP* fxz() => MessageMap(nameof(fxz), DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
+    internal static AFX_MSGMAP* fxz() => MessageMap("CDlgUserCloseBackup", DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
 
     static int UserCloseBackupAnswer(int a, int answer) {
         *(int*)(a + 188) = answer;
@@ -393,7 +394,7 @@ internal unsafe partial class Module1 {
 
     internal static CDlgWarningDeleteDevice* WarningDeleteDeviceConstruct(CDlgWarningDeleteDevice* a, CWnd* pParent) => (CDlgWarningDeleteDevice*)DialogConstruct(a, 143, pParent, WarningDeleteDeviceVptr);
 
-    internal static AFX_MSGMAP* fym() => MessageMap(nameof(fym), DialogMap());
+    internal static AFX_MSGMAP* fym() => MessageMap("CDlgWarningDeleteDevice", DialogMap());
 
     static readonly int DoNotInputEditVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)fyv((CDoNotInputEdit*)p) });
 
@@ -402,7 +403,7 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static AFX_MSGMAP* fyw() => MessageMap(nameof(fyw), null, On(258u, 0u, 0u, (p, w, l) => fyx((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
+    internal static AFX_MSGMAP* fyw() => MessageMap("CDoNotInputEdit", null, On(258u, 0u, 0u, (p, w, l) => fyx((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
 
     static readonly int ListCtrlExVptr = Vptr(new VirtualTable {
         GetMessageMap = p => (int)fze((CListCtrlEx*)p),
@@ -415,7 +416,7 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static AFX_MSGMAP* fzf() => MessageMap(nameof(fzf), null, On(8236u, 0u, 0u, (p, w, l) => fzp((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => fzt((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => fzn((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
+    internal static AFX_MSGMAP* fzf() => MessageMap("CListCtrlEx", null, On(8236u, 0u, 0u, (p, w, l) => fzp((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => fzt((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => fzn((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
 
     static readonly int ButtonExVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)ButtonExGetMessageMap((CButtonEx*)p) });
 
@@ -426,5 +427,5 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static AFX_MSGMAP* ButtonExGetThisMessageMap() => MessageMap(nameof(ButtonExGetThisMessageMap), null, On(8465u, 0u, 0u, (p, w, l) => ButtonExSendNotify((CButtonEx*)p)));
+    internal static AFX_MSGMAP* ButtonExGetThisMessageMap() => MessageMap("CButtonEx", null, On(8465u, 0u, 0u, (p, w, l) => ButtonExSendNotify((CButtonEx*)p)));
 }

@@ -233,7 +233,7 @@ internal unsafe partial class Module1 {
         return item;
     }
 
-    internal static AFX_MSGMAP* DlgMainGetThisMessageMap() => MessageMap(nameof(DlgMainGetThisMessageMap), DialogMap(), On(1124u, 0u, 0u, (p, w, l) => DlgMainOnButton((CDlgMain*)p, (int)w)), On(1224u, 0u, 0u, (p, w, l) => DlgMainOnShowSdzClosed((CDlgMain*)p)));
+    internal static AFX_MSGMAP* DlgMainGetThisMessageMap() => MessageMap("CDlgMain", DialogMap(), On(1124u, 0u, 0u, (p, w, l) => DlgMainOnButton((CDlgMain*)p, (int)w)), On(1224u, 0u, 0u, (p, w, l) => DlgMainOnShowSdzClosed((CDlgMain*)p)));
 
     internal static void DlgMainOnShowSdzClosed(CDlgMain* a) {
         CWnd* sdz = (CWnd*)*(int*)((nint)a + 728);

@@ -12,44 +12,45 @@ using System.Windows.Forms;
 using ATL;
 using Microsoft.VisualC.MFC;
 using ZedGraph;
+using static System.Runtime.InteropServices.LayoutKind;
 
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CObject { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CWnd { }
-[StructLayout(LayoutKind.Sequential, Size = 188)] internal struct CDialog { }
-[StructLayout(LayoutKind.Sequential, Size = 188)] internal struct CDialogEx { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CComboBox { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CProgressCtrl { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CListCtrl { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CTreeCtrl { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct CStatusBarCtrl { }
-[StructLayout(LayoutKind.Sequential, Size = 116)] internal struct cq { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CMenu { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CGdiObject { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CFont { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CBrush { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CRgn { }
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CDC { }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CRect { }
+[StructLayout(Sequential, Size = 4)] internal struct CObject { }
+[StructLayout(Sequential, Size = 116)] internal struct CWnd { }
+[StructLayout(Sequential, Size = 188)] internal struct CDialog { }
+[StructLayout(Sequential, Size = 188)] internal struct CDialogEx { }
+[StructLayout(Sequential, Size = 116)] internal struct CComboBox { }
+[StructLayout(Sequential, Size = 116)] internal struct CProgressCtrl { }
+[StructLayout(Sequential, Size = 116)] internal struct CListCtrl { }
+[StructLayout(Sequential, Size = 116)] internal struct CTreeCtrl { }
+[StructLayout(Sequential, Size = 116)] internal struct CStatusBarCtrl { }
+[StructLayout(Sequential, Size = 116)] internal struct cq { }
+[StructLayout(Sequential, Size = 8)] internal struct CMenu { }
+[StructLayout(Sequential, Size = 8)] internal struct CGdiObject { }
+[StructLayout(Sequential, Size = 8)] internal struct CFont { }
+[StructLayout(Sequential, Size = 8)] internal struct CBrush { }
+[StructLayout(Sequential, Size = 8)] internal struct CRgn { }
+[StructLayout(Sequential, Size = 12)] internal struct CDC { }
+[StructLayout(Sequential, Size = 16)] internal struct CRect { }
 internal struct CPoint { internal int x, y; }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CDataExchange { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CRuntimeClass { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct AFX_MSGMAP { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CWinApp { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct dk { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct dl { }
-[StructLayout(LayoutKind.Sequential, Size = 20)] internal struct dd { }
+[StructLayout(Sequential, Size = 8)] internal struct CDataExchange { }
+[StructLayout(Sequential, Size = 24)] internal struct CRuntimeClass { }
+[StructLayout(Sequential, Size = 8)] internal struct AFX_MSGMAP { }
+[StructLayout(Sequential, Size = 4)] internal struct CWinApp { }
+[StructLayout(Sequential, Size = 4)] internal struct dk { }
+[StructLayout(Sequential, Size = 4)] internal struct dl { }
+[StructLayout(Sequential, Size = 20)] internal struct dd { }
 
 namespace ATL {
-    [StructLayout(LayoutKind.Sequential, Size = 16)]
+    [StructLayout(Sequential, Size = 16)]
     internal struct COleDateTime {
         internal enum DateTimeStatus { error = -1, valid = 0, invalid = 1, @null = 2 }
     }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bw { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cr { }
+    [StructLayout(Sequential, Size = 4)] internal struct bw { }
+    [StructLayout(Sequential, Size = 4)] internal struct cr { }
 }
 
 namespace Microsoft.VisualC.MFC {
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CWinFormsControlSite { }
+    [StructLayout(Sequential, Size = 4)] internal struct CWinFormsControlSite { }
 }
 
 internal sealed class VirtualTable {

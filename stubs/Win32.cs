@@ -7,15 +7,16 @@ using System.Linq;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using static System.Runtime.InteropServices.LayoutKind;
 
-[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct tagMSG { }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct tagRECT { }
+[StructLayout(Sequential, Size = 28)] internal struct tagMSG { }
+[StructLayout(Sequential, Size = 16)] internal struct tagRECT { }
 internal struct tagPOINT { internal int x, y; }
-[StructLayout(LayoutKind.Sequential, Size = 92)] internal struct tagLOGFONTW { }
-[StructLayout(LayoutKind.Sequential, Size = 48)] internal struct tagCREATESTRUCTW { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct tagMEASUREITEMSTRUCT { }
-[StructLayout(LayoutKind.Sequential, Size = 52)] internal struct tagNCCALCSIZE_PARAMS { }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _SYSTEMTIME { }
+[StructLayout(Sequential, Size = 92)] internal struct tagLOGFONTW { }
+[StructLayout(Sequential, Size = 48)] internal struct tagCREATESTRUCTW { }
+[StructLayout(Sequential, Size = 24)] internal struct tagMEASUREITEMSTRUCT { }
+[StructLayout(Sequential, Size = 52)] internal struct tagNCCALCSIZE_PARAMS { }
+[StructLayout(Sequential, Size = 16)] internal struct _SYSTEMTIME { }
 internal struct HWND__ { }
 internal struct HINSTANCE__ { }
 internal struct HICON__ { }
