@@ -30,31 +30,31 @@ internal unsafe partial class Module1 {
         return (int)a;
     }
 
-    static readonly int ProgramSleepVptr = Vptr(new VirtualTable { PreTranslateMessage = (p, m) => fpq((CDlgProgramSleep*)p, (tagMSG*)m) });
+    static readonly int ProgramSleepVptr = Vptr(new VirtualTable { PreTranslateMessage = (p, m) => ProgramSleepPreTranslateMessage((CDlgProgramSleep*)p, (tagMSG*)m) });
 
     internal static CDlgProgramSleep* ProgramSleepConstruct(CDlgProgramSleep* a, CWnd* pParent) => (CDlgProgramSleep*)DialogConstruct(a, 130, pParent, ProgramSleepVptr);
 
     static readonly int ProgressVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fqa((CDlgProgress*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fqb((CDlgProgress*)p),
-        OnInitDialog = p => fqd((CDlgProgress*)p),
+        DoDataExchange = (p, dx) => ProgressDoDataExchange((CDlgProgress*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)ProgressGetMessageMap((CDlgProgress*)p),
+        OnInitDialog = p => ProgressOnInitDialog((CDlgProgress*)p),
     });
 
     internal static CDlgProgress* ProgressConstruct(CDlgProgress* a, CWnd* pParent) => (CDlgProgress*)DialogConstruct(a, 131, pParent, ProgressVptr);
 
-    internal static AFX_MSGMAP* fqc() => MessageMap("CDlgProgress", DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
+    internal static AFX_MSGMAP* ProgressGetThisMessageMap() => MessageMap("CDlgProgress", DialogMap(), On(275u, 0u, 0u, (p, w, l) => ProgressOnTimer((CDlgProgress*)p, w)));
 
     internal static void ProgressOnTimer(CDlgProgress* a, uint nIDEvent) {
         CProgressCtrl* bar = (CProgressCtrl*)((nint)a + 188);
 
         if (nIDEvent == 201u) {
-            fqf(bar, fqg(bar) + 1);
+            ProgressCtrlSetPos(bar, ProgressCtrlGetPos(bar) + 1);
         }
     }
 
     static readonly int RemainPowerVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fqq((CDlgRemainPower*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fqr((CDlgRemainPower*)p),
+        DoDataExchange = (p, dx) => RemainPowerDoDataExchange((CDlgRemainPower*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)RemainPowerGetMessageMap((CDlgRemainPower*)p),
     });
 
     internal static CDlgRemainPower* RemainPowerConstruct(CDlgRemainPower* a, CWnd* pParent, int nPower) {
@@ -63,24 +63,24 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static AFX_MSGMAP* fqs() => MessageMap("CDlgRemainPower", DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
+    internal static AFX_MSGMAP* RemainPowerGetThisMessageMap() => MessageMap("CDlgRemainPower", DialogMap(), On(15u, 0u, 0u, (p, w, l) => RemainPowerOnPaint((CDlgRemainPower*)p)));
 
     /// <summary>A battery 200 by 60 pixels: its outline, then the charged share of its width in green.</summary>
     internal static void RemainPowerOnPaint(CDlgRemainPower* a) {
-        CDC* dc = (CDC*)hts(12u);
-        CBrush* brush = (CBrush*)hts(8u);
-        int* rect = (int*)hts(16u);
+        CDC* dc = (CDC*)@new(12u);
+        CBrush* brush = (CBrush*)@new(8u);
+        int* rect = (int*)@new(16u);
 
         PaintDcConstruct(dc, (CWnd*)a);
         rect[0] = 25;
         rect[1] = 20;
         rect[2] = 225;
         rect[3] = 80;
-        ffg(dc, (tagRECT*)rect);
+        DcRectangle(dc, (tagRECT*)rect);
         rect[2] = 25 + 200 * Math.Min(Math.Max(*(int*)((nint)a + 188), 0), 100) / 100;
-        fqu(brush, 0x00C000u);
+        BrushCreateSolidBrush(brush, 0x00C000u);
         DcSelectObject(dc, (CGdiObject*)brush);
-        ffg(dc, (tagRECT*)rect);
+        DcRectangle(dc, (tagRECT*)rect);
         GdiDeleteObject((CGdiObject*)brush);
         delete(rect);
         delete(brush);
@@ -88,41 +88,41 @@ internal unsafe partial class Module1 {
     }
 
     static readonly int SaveJpgPathVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => frc((CDlgSaveJpgPath*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)frd((CDlgSaveJpgPath*)p),
+        DoDataExchange = (p, dx) => SaveJpgPathDoDataExchange((CDlgSaveJpgPath*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)SaveJpgPathGetMessageMap((CDlgSaveJpgPath*)p),
         OnInitDialog = p => PathOnInitDialog(p),
         OnOK = p => PathOnOK(p),
     });
 
     internal static CDlgSaveJpgPath* SaveJpgPathConstruct(CDlgSaveJpgPath* a, CWnd* pParent) => (CDlgSaveJpgPath*)DialogConstruct(a, 133, pParent, SaveJpgPathVptr);
 
-    internal static AFX_MSGMAP* fre() => MessageMap("CDlgSaveJpgPath", DialogMap());
+    internal static AFX_MSGMAP* SaveJpgPathGetThisMessageMap() => MessageMap("CDlgSaveJpgPath", DialogMap());
 
     static int PathOnInitDialog(int a) {
-        hxs((CDialog*)a);
-        hvi((CWnd*)(a + 192), huc((cr*)(a + 188)));
+        DialogOnInitDialog((CDialog*)a);
+        WndSetWindowText((CWnd*)(a + 192), CStringGetString((CSimpleString*)(a + 188)));
         return 1;
     }
 
     static void PathOnOK(int a) {
-        WndGetWindowText((CWnd*)(a + 192), (bw*)(a + 188));
+        WndGetWindowText((CWnd*)(a + 192), (CString*)(a + 188));
         DialogOnOK((CDialog*)a);
     }
 
     static readonly int SelectDeviceVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => frn((CDlgSelectDevice*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fro((CDlgSelectDevice*)p),
+        DoDataExchange = (p, dx) => SelectDeviceDoDataExchange((CDlgSelectDevice*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)SelectDeviceGetMessageMap((CDlgSelectDevice*)p),
         OnInitDialog = p => DeviceComboOnInitDialog(p),
         OnOK = p => SelectDeviceOnOK((CDlgSelectDevice*)p),
     });
 
     internal static CDlgSelectDevice* SelectDeviceConstruct(CDlgSelectDevice* a, CWnd* pParent) => (CDlgSelectDevice*)DialogConstruct(a, 134, pParent, SelectDeviceVptr);
 
-    internal static AFX_MSGMAP* frp() => MessageMap("CDlgSelectDevice", DialogMap());
+    internal static AFX_MSGMAP* SelectDeviceGetThisMessageMap() => MessageMap("CDlgSelectDevice", DialogMap());
 
     /// <summary>The dialogs whose combo 1104 (at +192) lists the devices: item data the index, the current one selected.</summary>
     static int DeviceComboOnInitDialog(int a) {
-        hxs((CDialog*)a);
+        DialogOnInitDialog((CDialog*)a);
         FillDeviceCombo((CComboBox*)(a + 192));
         return 1;
     }
@@ -130,50 +130,50 @@ internal unsafe partial class Module1 {
     internal static void SelectDeviceOnOK(CDlgSelectDevice* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 192);
 
-        *(int*)((nint)a + 188) = (int)frt(combo, fpt(combo));
+        *(int*)((nint)a + 188) = (int)ComboGetItemData(combo, ComboGetCurSel(combo));
         DialogOnOK((CDialog*)a);
     }
 
     static readonly int SetNetInfoVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fsa((CDlgSetNetInfo*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fsb((CDlgSetNetInfo*)p),
+        DoDataExchange = (p, dx) => SetNetInfoDoDataExchange((CDlgSetNetInfo*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)SetNetInfoGetMessageMap((CDlgSetNetInfo*)p),
         OnInitDialog = p => DeviceComboOnInitDialog(p),
-        PreTranslateMessage = (p, m) => fse((CDlgSetNetInfo*)p, (tagMSG*)m),
+        PreTranslateMessage = (p, m) => SetNetInfoPreTranslateMessage((CDlgSetNetInfo*)p, (tagMSG*)m),
         OnOK = p => SetNetInfoOnOK((CDlgSetNetInfo*)p),
     });
 
     internal static CDlgSetNetInfo* SetNetInfoConstruct(CDlgSetNetInfo* a, CWnd* pParent) => (CDlgSetNetInfo*)DialogConstruct(a, 135, pParent, SetNetInfoVptr);
 
-    internal static AFX_MSGMAP* fsc() => MessageMap("CDlgSetNetInfo", DialogMap());
+    internal static AFX_MSGMAP* SetNetInfoGetThisMessageMap() => MessageMap("CDlgSetNetInfo", DialogMap());
 
     internal static void SetNetInfoOnOK(CDlgSetNetInfo* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 192);
 
-        *(byte*)((nint)a + 188) = (byte)frt(combo, fpt(combo));
+        *(byte*)((nint)a + 188) = (byte)ComboGetItemData(combo, ComboGetCurSel(combo));
         DialogOnOK((CDialog*)a);
     }
 
     static readonly int SetPicturePathVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fsn((CDlgSetPicturePath*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fso((CDlgSetPicturePath*)p),
+        DoDataExchange = (p, dx) => SetPicturePathDoDataExchange((CDlgSetPicturePath*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)SetPicturePathGetMessageMap((CDlgSetPicturePath*)p),
         OnInitDialog = p => PathOnInitDialog(p),
-        PreTranslateMessage = (p, m) => fst((CDlgSetPicturePath*)p, (tagMSG*)m),
+        PreTranslateMessage = (p, m) => SetPicturePathPreTranslateMessage((CDlgSetPicturePath*)p, (tagMSG*)m),
     });
 
     internal static CDlgSetPicturePath* SetPicturePathConstruct(CDlgSetPicturePath* a, CWnd* pParent) => (CDlgSetPicturePath*)DialogConstruct(a, 136, pParent, SetPicturePathVptr);
 
-    internal static AFX_MSGMAP* fsp() => MessageMap("CDlgSetPicturePath", DialogMap(), On(273u, 0u, 1u, (p, w, l) => fsq((CDlgSetPicturePath*)p)));
+    internal static AFX_MSGMAP* SetPicturePathGetThisMessageMap() => MessageMap("CDlgSetPicturePath", DialogMap(), On(273u, 0u, 1u, (p, w, l) => SetPicturePathOnOK((CDlgSetPicturePath*)p)));
 
-    internal static void fsq(CDlgSetPicturePath* pThis) {
-        WndGetWindowText((CWnd*)((nint)pThis + 192), (bw*)((nint)pThis + 188));
-        hxm((CWnd*)pThis, 1);
+    internal static void SetPicturePathOnOK(CDlgSetPicturePath* pThis) {
+        WndGetWindowText((CWnd*)((nint)pThis + 192), (CString*)((nint)pThis + 188));
+        DialogEndDialog((CWnd*)pThis, 1);
     }
 
     static readonly int SetSensorLimitVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fta((CDlgSetSensorLimit*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)ftb((CDlgSetSensorLimit*)p),
-        OnInitDialog = p => fth((CDlgSetSensorLimit*)p),
-        PreTranslateMessage = (p, m) => fti((CDlgSetSensorLimit*)p, (tagMSG*)m),
+        DoDataExchange = (p, dx) => SensorLimitDoDataExchange((CDlgSetSensorLimit*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)SensorLimitGetMessageMap((CDlgSetSensorLimit*)p),
+        OnInitDialog = p => SensorLimitOnInitDialog((CDlgSetSensorLimit*)p),
+        PreTranslateMessage = (p, m) => SensorLimitPreTranslateMessage((CDlgSetSensorLimit*)p, (tagMSG*)m),
         OnOK = p => SensorLimitOnOK((CDlgSetSensorLimit*)p),
     });
 
@@ -181,18 +181,18 @@ internal unsafe partial class Module1 {
 
     internal static void SetSensorLimitDestroy(CDlgSetSensorLimit* a) {
         for (int i = 0; i < 6; i++) {
-            CStringDestroy((bw*)((nint)a + 188 + i * 4));
+            CStringDestroy((CString*)((nint)a + 188 + i * 4));
         }
     }
 
-    internal static AFX_MSGMAP* ftc() => MessageMap("CDlgSetSensorLimit", DialogMap());
+    internal static AFX_MSGMAP* SensorLimitGetThisMessageMap() => MessageMap("CDlgSetSensorLimit", DialogMap());
 
     static double EditValue(int edit) {
         double.TryParse(Window(*(int*)(edit + 32)).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
         return value;
     }
 
-    /// <summary>The six edits (264 up, 116 apart) into the doubles ftg reads (216 up, 8 apart).</summary>
+    /// <summary>The six edits (264 up, 116 apart) into the doubles SensorLimitGetLimits reads (216 up, 8 apart).</summary>
     internal static void SensorLimitOnOK(CDlgSetSensorLimit* a) {
         for (int i = 0; i < 6; i++) {
             *(double*)((nint)a + 216 + i * 8) = EditValue((int)a + 264 + i * 116);
@@ -201,35 +201,35 @@ internal unsafe partial class Module1 {
     }
 
     static readonly int SetSensorNameVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => ftp((CDlgSetSensorName*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)ftq((CDlgSetSensorName*)p),
+        DoDataExchange = (p, dx) => SensorNameDoDataExchange((CDlgSetSensorName*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)SensorNameGetMessageMap((CDlgSetSensorName*)p),
         OnInitDialog = p => SensorNameOnInitDialog((CDlgSetSensorName*)p),
-        PreTranslateMessage = (p, m) => fub((CDlgSetSensorName*)p, (tagMSG*)m),
-        PreCreateWindow = (p, cs) => fuj((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)cs),
+        PreTranslateMessage = (p, m) => SensorNamePreTranslateMessage((CDlgSetSensorName*)p, (tagMSG*)m),
+        PreCreateWindow = (p, cs) => SensorNamePreCreateWindow((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)cs),
         OnOK = p => SensorNameOnOK((CDlgSetSensorName*)p),
     });
 
     internal static CDlgSetSensorName* SetSensorNameConstruct(CDlgSetSensorName* a, CWnd* pParent) => (CDlgSetSensorName*)DialogConstruct(a, 138, pParent, SetSensorNameVptr);
 
-    internal static AFX_MSGMAP* ftr() => MessageMap("CDlgSetSensorName", DialogMap(), On(1u, 0u, 0u, (p, w, l) => fuk((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
+    internal static AFX_MSGMAP* SensorNameGetThisMessageMap() => MessageMap("CDlgSetSensorName", DialogMap(), On(1u, 0u, 0u, (p, w, l) => SensorNameOnCreate((CDlgSetSensorName*)p, (tagCREATESTRUCTW*)l)));
 
-    /// <summary>The limit edits in fuc..fur's order: H max, H min, T max, T min, P max, P min.</summary>
+    /// <summary>The limit edits: H max, H min, T max, T min, P max, P min.</summary>
     static readonly int[] SensorNameLimitEdits = { 504, 620, 736, 852, 3304, 3420 };
 
     internal static int SensorNameOnInitDialog(CDlgSetSensorName* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 1200);
         int device = DlgMainCurrentDevice(g_pDlgMain);
 
-        hxs((CDialog*)a);
+        DialogOnInitDialog((CDialog*)a);
         FillDeviceCombo(combo);
-        if (fut(combo) > 0) {
+        if (ComboGetCount(combo) > 0) {
             fixed (char* name = DeviceName(g_pDlgMain, device)) {
-                hvi((CWnd*)((nint)a + 272), name);
+                WndSetWindowText((CWnd*)((nint)a + 272), name);
             }
             double[] limits = DeviceLimits(g_pDlgMain, device);
             for (int i = 0; i < 6; i++) {
                 fixed (char* text = limits[i].ToString(CultureInfo.InvariantCulture)) {
-                    hvi((CWnd*)((nint)a + SensorNameLimitEdits[i]), text);
+                    WndSetWindowText((CWnd*)((nint)a + SensorNameLimitEdits[i]), text);
                 }
             }
         }
@@ -240,8 +240,8 @@ internal unsafe partial class Module1 {
     internal static void SensorNameOnOK(CDlgSetSensorName* a) {
         CComboBox* combo = (CComboBox*)((nint)a + 1200);
 
-        *(int*)((nint)a + 192) = (int)frt(combo, fpt(combo));
-        WndGetWindowText((CWnd*)((nint)a + 272), (bw*)((nint)a + 188));
+        *(int*)((nint)a + 192) = (int)ComboGetItemData(combo, ComboGetCurSel(combo));
+        WndGetWindowText((CWnd*)((nint)a + 272), (CString*)((nint)a + 188));
         for (int i = 0; i < 6; i++) {
             *(double*)((nint)a + 224 + i * 8) = EditValue((int)a + SensorNameLimitEdits[i]);
         }
@@ -249,73 +249,73 @@ internal unsafe partial class Module1 {
     }
 
     static readonly int ShowModeVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fva((CDlgShowMode*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fvb((CDlgShowMode*)p),
-        OnInitDialog = p => fve((CDlgShowMode*)p),
-        PreTranslateMessage = (p, m) => fvr((CDlgShowMode*)p, (tagMSG*)m),
+        DoDataExchange = (p, dx) => ShowModeDoDataExchange((CDlgShowMode*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)ShowModeGetMessageMap((CDlgShowMode*)p),
+        OnInitDialog = p => ShowModeOnInitDialog((CDlgShowMode*)p),
+        PreTranslateMessage = (p, m) => ShowModePreTranslateMessage((CDlgShowMode*)p, (tagMSG*)m),
         OnOK = p => ShowModeOnOK((CDlgShowMode*)p),
     });
 
     internal static CDlgShowMode* ShowModeConstruct(CDlgShowMode* a, CWnd* pParent) => (CDlgShowMode*)DialogConstruct(a, 139, pParent, ShowModeVptr);
 
-    internal static AFX_MSGMAP* fvc() => MessageMap("CDlgShowMode", DialogMap(), On(273u, 0u, 1019u, (p, w, l) => fvo((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => fvp((CDlgShowMode*)p)));
+    internal static AFX_MSGMAP* ShowModeGetThisMessageMap() => MessageMap("CDlgShowMode", DialogMap(), On(273u, 0u, 1019u, (p, w, l) => ShowModeOnRealTime((CDlgShowMode*)p)), On(273u, 0u, 1020u, (p, w, l) => ShowModeOnHistory((CDlgShowMode*)p)));
 
     /// <summary>
     /// Puts the mode into the radios and the combo of history modes (mode = selection + 1), shows or
-    /// hides them as fvo does, and sets both pickers to the stored date.
+    /// hides them as ShowModeOnRealTime does, and sets both pickers to the stored date.
     /// </summary>
-    internal static void fvf(CDlgShowMode* pThis) {
+    internal static void ShowModeUpdateControls(CDlgShowMode* pThis) {
         CComboBox* combo = (CComboBox*)((nint)pThis + 208);
-        int mode = fvh(pThis);
+        int mode = ShowModeGetMode(pThis);
         _SYSTEMTIME time;
         COleDateTime date;
 
-        if (fut(combo) == 0) {
+        if (ComboGetCount(combo) == 0) {
             ComboAddString(combo, "From the date on", 1);
         }
         ComboSetCurSel(combo, mode > 0 ? mode - 1 : 0);
         WndCheckDlgButton((CWnd*)pThis, mode == 0 ? 1019 : 1020, 1u);
-        fvo(pThis);
+        ShowModeOnRealTime(pThis);
         ushort* fields = (ushort*)&time;
-        fields[0] = fvi(pThis);
-        fields[1] = fvj(pThis);
-        fields[3] = fvk(pThis);
-        fields[4] = fvl(pThis);
-        fields[5] = fvm(pThis);
-        fields[6] = fvn(pThis);
-        fwf(&date);
-        if (fvu(&date, &time) != 0) {
+        fields[0] = ShowModeGetYear(pThis);
+        fields[1] = ShowModeGetMonth(pThis);
+        fields[3] = ShowModeGetDay(pThis);
+        fields[4] = ShowModeGetHour(pThis);
+        fields[5] = ShowModeGetMinute(pThis);
+        fields[6] = ShowModeGetSecond(pThis);
+        OleDateTimeConstruct(&date);
+        if (OleDateTimeSetSystemTime(&date, &time) != 0) {
             DateTimeSetTime((CWnd*)((nint)pThis + 324), &date);
             DateTimeSetTime((CWnd*)((nint)pThis + 440), &date);
         }
     }
 
-    /// <summary>In history mode, the date picker's day and the time picker's time go into fvg's fields.</summary>
+    /// <summary>In history mode, the date picker's day and the time picker's time go into ShowModeSetMode's fields.</summary>
     internal static void ShowModeOnOK(CDlgShowMode* a) {
         _SYSTEMTIME day;
         _SYSTEMTIME time;
         COleDateTime date;
 
-        fvo(a);
-        if (fvh(a) != 0) {
+        ShowModeOnRealTime(a);
+        if (ShowModeGetMode(a) != 0) {
             DateTimeGetTime((CWnd*)((nint)a + 324), &date);
-            fwd(&date, &day);
+            OleDateTimeGetAsSystemTime(&date, &day);
             DateTimeGetTime((CWnd*)((nint)a + 440), &date);
-            fwd(&date, &time);
+            OleDateTimeGetAsSystemTime(&date, &time);
             ushort* d = (ushort*)&day;
             ushort* t = (ushort*)&time;
-            fvg(a, fvh(a), d[0], d[1], d[3], t[4], t[5], t[6]);
+            ShowModeSetMode(a, ShowModeGetMode(a), d[0], d[1], d[3], t[4], t[5], t[6]);
         }
         DialogOnOK((CDialog*)a);
     }
 
     static readonly int ShowSdzVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fwp((CDlgShowSdz*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fwq((CDlgShowSdz*)p),
-        OnInitDialog = p => fws((CDlgShowSdz*)p),
-        PreTranslateMessage = (p, m) => fxc((CDlgShowSdz*)p, (tagMSG*)m),
-        OnOK = p => fwu((CDlgShowSdz*)p),
-        OnCancel = p => fwv((CDlgShowSdz*)p),
+        DoDataExchange = (p, dx) => ShowSdzDoDataExchange((CDlgShowSdz*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)ShowSdzGetMessageMap((CDlgShowSdz*)p),
+        OnInitDialog = p => ShowSdzOnInitDialog((CDlgShowSdz*)p),
+        PreTranslateMessage = (p, m) => ShowSdzPreTranslateMessage((CDlgShowSdz*)p, (tagMSG*)m),
+        OnOK = p => ShowSdzOnOK((CDlgShowSdz*)p),
+        OnCancel = p => ShowSdzOnCancel((CDlgShowSdz*)p),
     });
 
     /// <summary>The owner window, which takes message 1224 when this modeless dialog closes, is at +196.</summary>
@@ -327,12 +327,12 @@ internal unsafe partial class Module1 {
 
     internal const uint ShowSdzRepaintMessage = 1225u;
 
-    internal static AFX_MSGMAP* fwr() => MessageMap("CDlgShowSdz", DialogMap(), On(16u, 0u, 0u, (p, w, l) => fwt((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => fwy((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => fwz((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => fxb((CDlgShowSdz*)p, w, l)));
+    internal static AFX_MSGMAP* ShowSdzGetThisMessageMap() => MessageMap("CDlgShowSdz", DialogMap(), On(16u, 0u, 0u, (p, w, l) => ShowSdzOnClose((CDlgShowSdz*)p)), On(513u, 0u, 0u, (p, w, l) => ShowSdzOnLButtonDown((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(512u, 0u, 0u, (p, w, l) => ShowSdzOnMouseMove((CDlgShowSdz*)p, w, new CPoint { x = (short)l, y = l >> 16 })), On(ShowSdzRepaintMessage, 0u, 0u, (p, w, l) => ShowSdzOnRepaint((CDlgShowSdz*)p, w, l)));
 
     static readonly int ShowZedGraphVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fxk((CDlgShowZedGraphForTable*)p, (CDataExchange*)dx),
+        DoDataExchange = (p, dx) => ShowZedGraphDoDataExchange((CDlgShowZedGraphForTable*)p, (CDataExchange*)dx),
         OnInitDialog = p => ShowZedGraphOnInitDialog((CDlgShowZedGraphForTable*)p),
-        PreTranslateMessage = (p, m) => fxq((CDlgShowZedGraphForTable*)p, (tagMSG*)m),
+        PreTranslateMessage = (p, m) => ShowZedGraphPreTranslateMessage((CDlgShowZedGraphForTable*)p, (tagMSG*)m),
     });
 
     internal static CDlgShowZedGraphForTable* ShowZedGraphConstruct(CDlgShowZedGraphForTable* a, CWnd* pParent) {
@@ -348,66 +348,66 @@ internal unsafe partial class Module1 {
             GcrootFree(*(int*)((nint)a + 224 + i * 4));
         }
         for (int i = 0; i < 3; i++) {
-            WinFormsControlDestroy((cq*)((nint)a + 248 + i * 116));
+            WinFormsControlDestroy((CWinFormsControl*)((nint)a + 248 + i * 116));
         }
-        CStringDestroy((bw*)((nint)a + 208));
-        CStringDestroy((bw*)((nint)a + 212));
+        CStringDestroy((CString*)((nint)a + 208));
+        CStringDestroy((CString*)((nint)a + 212));
     }
 
     static readonly string[] GraphTitles = { "Humidity", "Temperature", "Pressure" };
 
     internal static int ShowZedGraphOnInitDialog(CDlgShowZedGraphForTable* a) {
-        hxs((CDialog*)a);
-        fxp(a);
+        DialogOnInitDialog((CDialog*)a);
+        ShowZedGraphCreateCurves(a);
         for (int i = 0; i < 3; i++) {
-            ZedGraphControl chart = (ZedGraphControl)ens((Microsoft.VisualC.MFC.CWinFormsControlSite*)*(int*)((nint)a + 356 + i * 116));
+            ZedGraphControl chart = (ZedGraphControl)ControlSiteGetControl((Microsoft.VisualC.MFC.CWinFormsControlSite*)*(int*)((nint)a + 356 + i * 116));
             chart.GraphPane.Title.Text = GraphTitles[i];
             chart.GraphPane.XAxis.Type = AxisType.Date;
             chart.AxisChange();
             chart.Invalidate();
         }
-        hvi((CWnd*)a, huc((cr*)((nint)a + 212)));
+        WndSetWindowText((CWnd*)a, CStringGetString((CSimpleString*)((nint)a + 212)));
         return 1;
     }
 
     static readonly int UserCloseBackupVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fxx((CDlgUserCloseBackup*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fxy((CDlgUserCloseBackup*)p),
-        PreTranslateMessage = (p, m) => fya((CDlgUserCloseBackup*)p, (tagMSG*)m),
+        DoDataExchange = (p, dx) => UserCloseBackupDoDataExchange((CDlgUserCloseBackup*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)UserCloseBackupGetMessageMap((CDlgUserCloseBackup*)p),
+        PreTranslateMessage = (p, m) => UserCloseBackupPreTranslateMessage((CDlgUserCloseBackup*)p, (tagMSG*)m),
     });
 
     internal static CDlgUserCloseBackup* UserCloseBackupConstruct(CDlgUserCloseBackup* a, CWnd* pParent) => (CDlgUserCloseBackup*)DialogConstruct(a, 142, pParent, UserCloseBackupVptr);
 
     /// <summary>Each button puts its answer at +188 (1 for OK, 0 for Cancel) and ends the dialog.</summary>
-    internal static AFX_MSGMAP* fxz() => MessageMap("CDlgUserCloseBackup", DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
+    internal static AFX_MSGMAP* UserCloseBackupGetThisMessageMap() => MessageMap("CDlgUserCloseBackup", DialogMap(), On(273u, 0u, 1u, (p, w, l) => UserCloseBackupAnswer(p, 1)), On(273u, 0u, 2u, (p, w, l) => UserCloseBackupAnswer(p, 0)));
 
     static int UserCloseBackupAnswer(int a, int answer) {
         *(int*)(a + 188) = answer;
-        hxm((CWnd*)a, answer == 1 ? 1 : 2);
+        DialogEndDialog((CWnd*)a, answer == 1 ? 1 : 2);
         return 0;
     }
 
     static readonly int WarningDeleteDeviceVptr = Vptr(new VirtualTable {
-        DoDataExchange = (p, dx) => fyk((CDlgWarningDeleteDevice*)p, (CDataExchange*)dx),
-        GetMessageMap = p => (int)fyl((CDlgWarningDeleteDevice*)p),
+        DoDataExchange = (p, dx) => WarningDeleteDeviceDoDataExchange((CDlgWarningDeleteDevice*)p, (CDataExchange*)dx),
+        GetMessageMap = p => (int)WarningDeleteDeviceGetMessageMap((CDlgWarningDeleteDevice*)p),
     });
 
     internal static CDlgWarningDeleteDevice* WarningDeleteDeviceConstruct(CDlgWarningDeleteDevice* a, CWnd* pParent) => (CDlgWarningDeleteDevice*)DialogConstruct(a, 143, pParent, WarningDeleteDeviceVptr);
 
-    internal static AFX_MSGMAP* fym() => MessageMap("CDlgWarningDeleteDevice", DialogMap());
+    internal static AFX_MSGMAP* WarningDeleteDeviceGetThisMessageMap() => MessageMap("CDlgWarningDeleteDevice", DialogMap());
 
-    static readonly int DoNotInputEditVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)fyv((CDoNotInputEdit*)p) });
+    static readonly int DoNotInputEditVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)DoNotInputEditGetMessageMap((CDoNotInputEdit*)p) });
 
     internal static CDoNotInputEdit* DoNotInputEditConstruct(CDoNotInputEdit* a) {
         *(int*)a = DoNotInputEditVptr;
         return a;
     }
 
-    internal static AFX_MSGMAP* fyw() => MessageMap("CDoNotInputEdit", null, On(258u, 0u, 0u, (p, w, l) => fyx((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
+    internal static AFX_MSGMAP* DoNotInputEditGetThisMessageMap() => MessageMap("CDoNotInputEdit", null, On(258u, 0u, 0u, (p, w, l) => DoNotInputEditOnChar((CDoNotInputEdit*)p, w, (uint)l & 65535u, (uint)l >> 16)));
 
     static readonly int ListCtrlExVptr = Vptr(new VirtualTable {
-        GetMessageMap = p => (int)fze((CListCtrlEx*)p),
-        PreTranslateMessage = (p, m) => fzr((CListCtrlEx*)p, (tagMSG*)m),
+        GetMessageMap = p => (int)ListCtrlExGetMessageMap((CListCtrlEx*)p),
+        PreTranslateMessage = (p, m) => ListCtrlExPreTranslateMessage((CListCtrlEx*)p, (tagMSG*)m),
     });
 
     internal static CListCtrlEx* ListCtrlExConstruct(CListCtrlEx* a, int nRowHeight) {
@@ -416,7 +416,7 @@ internal unsafe partial class Module1 {
         return a;
     }
 
-    internal static AFX_MSGMAP* fzf() => MessageMap("CListCtrlEx", null, On(8236u, 0u, 0u, (p, w, l) => fzp((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => fzt((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => fzn((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
+    internal static AFX_MSGMAP* ListCtrlExGetThisMessageMap() => MessageMap("CListCtrlEx", null, On(8236u, 0u, 0u, (p, w, l) => ListCtrlExMeasureItem((CListCtrlEx*)p, (tagMEASUREITEMSTRUCT*)l)), On(131u, 0u, 0u, (p, w, l) => ListCtrlExOnNcCalcSize((CListCtrlEx*)p, (int)w, (tagNCCALCSIZE_PARAMS*)l)), On(516u, 0u, 0u, (p, w, l) => ListCtrlExOnRButtonDown((CListCtrlEx*)p, w, new CPoint { x = (short)l, y = l >> 16 })));
 
     static readonly int ButtonExVptr = Vptr(new VirtualTable { GetMessageMap = p => (int)ButtonExGetMessageMap((CButtonEx*)p) });
 

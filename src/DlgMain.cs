@@ -31,13 +31,13 @@ internal unsafe partial class Module1 {
 
     [STAThread]
     internal static int Main(string[] args) {
-        CWinApp* app = WinAppConstruct((CWinApp*)hts(4u));
+        CWinApp* app = WinAppConstruct((CWinApp*)@new(4u));
 
         return AppInitInstance(app, args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "history.csv"));
     }
 
     internal static int AppInitInstance(CWinApp* a, string historyFile) {
-        g_pDlgMain = DlgMainConstruct((CDlgMain*)hts(748u), null, historyFile);
+        g_pDlgMain = DlgMainConstruct((CDlgMain*)@new(748u), null, historyFile);
         DoModal((CDialog*)g_pDlgMain);
         DlgMainDestroy(g_pDlgMain);
         delete(g_pDlgMain);
@@ -59,10 +59,10 @@ internal unsafe partial class Module1 {
         DialogConstruct(a, 102, pParent, DlgMainVptr);
         ListCtrlExConstruct((CListCtrlEx*)((nint)a + 304), 20);
         DoNotInputEditConstruct((CDoNotInputEdit*)((nint)a + 444));
-        dd* buttons = (dd*)((nint)a + 676);
-        gad(buttons, ButtonCount, -1);
-        for (int i = 0; i < fzv(buttons); i++) {
-            *(int*)fzx(buttons, i) = (int)ButtonExConstruct((CButtonEx*)hts(1924u), i);
+        CButtonExArray* buttons = (CButtonExArray*)((nint)a + 676);
+        ButtonExArraySetSize(buttons, ButtonCount, -1);
+        for (int i = 0; i < ButtonExArrayGetSize(buttons); i++) {
+            *(int*)ButtonExArrayElementAt(buttons, i) = (int)ButtonExConstruct((CButtonEx*)@new(1924u), i);
         }
         *(int*)((nint)a + 696) = (int)AppLoadIcon(AfxGetApp(), 128u);
         foreach (string line in File.Exists(historyFile) ? File.ReadAllLines(historyFile) : new string[0]) {
@@ -86,14 +86,14 @@ internal unsafe partial class Module1 {
     }
 
     internal static void DlgMainDestroy(CDlgMain* a) {
-        dd* buttons = (dd*)((nint)a + 676);
+        CButtonExArray* buttons = (CButtonExArray*)((nint)a + 676);
 
-        for (int i = 0; i < fzv(buttons); i++) {
-            delete((void*)*(int*)fzx(buttons, i));
+        for (int i = 0; i < ButtonExArrayGetSize(buttons); i++) {
+            delete((void*)*(int*)ButtonExArrayElementAt(buttons, i));
         }
-        fzw(buttons);
-        CStringDestroy((bw*)((nint)a + 720));
-        CStringDestroy((bw*)((nint)a + 724));
+        ButtonExArrayRemoveAll(buttons);
+        CStringDestroy((CString*)((nint)a + 720));
+        CStringDestroy((CString*)((nint)a + 724));
         for (int i = 0; i < 3; i++) {
             GcrootFree(*(int*)((nint)a + 736 + i * 4));
         }
@@ -134,14 +134,14 @@ internal unsafe partial class Module1 {
     }
 
     internal static void DlgMainDoDataExchange(CDlgMain* a, CDataExchange* pDX) {
-        dd* buttons = (dd*)((nint)a + 676);
+        CButtonExArray* buttons = (CButtonExArray*)((nint)a + 676);
 
         DDX_Control(pDX, 1001, (CWnd*)((nint)a + 188));
         DDX_Control(pDX, 1002, (CWnd*)((nint)a + 304));
         DDX_Control(pDX, 1003, (CWnd*)((nint)a + 444));
         DDX_Control(pDX, 1004, (CWnd*)((nint)a + 560));
-        for (int i = 0; i < fzv(buttons); i++) {
-            DDX_Control(pDX, 1200 + i, (CWnd*)*(int*)fzx(buttons, i));
+        for (int i = 0; i < ButtonExArrayGetSize(buttons); i++) {
+            DDX_Control(pDX, 1200 + i, (CWnd*)*(int*)ButtonExArrayElementAt(buttons, i));
         }
     }
 
@@ -150,14 +150,14 @@ internal unsafe partial class Module1 {
     internal static int DlgMainOnInitDialog(CDlgMain* a) {
         CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
         CListCtrl* list = (CListCtrl*)((nint)a + 304);
-        dd* buttons = (dd*)((nint)a + 676);
-        int* parts = (int*)hts(20u);
+        CButtonExArray* buttons = (CButtonExArray*)((nint)a + 676);
+        int* parts = (int*)@new(20u);
 
-        hxs((CDialog*)a);
+        DialogOnInitDialog((CDialog*)a);
         WndSetIcon((CWnd*)a, (HICON__*)*(int*)((nint)a + 696), 1);
         WndSetIcon((CWnd*)a, (HICON__*)*(int*)((nint)a + 696), 0);
-        for (int i = 0; i < fzv(buttons); i++) {
-            *(int*)(*(int*)fzx(buttons, i) + 1920) = *(int*)((nint)a + 32);
+        for (int i = 0; i < ButtonExArrayGetSize(buttons); i++) {
+            *(int*)(*(int*)ButtonExArrayElementAt(buttons, i) + 1920) = *(int*)((nint)a + 32);
         }
         ListSetExtendedStyle(list, ListGetExtendedStyle(list) | 33u);
         for (int i = 0; i < ListColumns.Length; i++) {
@@ -184,9 +184,9 @@ internal unsafe partial class Module1 {
     }
 
     static void SetStatus(CDlgMain* a, int part, string text) {
-        bw* s = NewCString(text);
+        CString* s = NewCString(text);
 
-        StatusBarSetText((CStatusBarCtrl*)((nint)a + 560), huc((cr*)s), part, 0);
+        StatusBarSetText((CStatusBarCtrl*)((nint)a + 560), CStringGetString((CSimpleString*)s), part, 0);
         FreeCString(s);
     }
 
@@ -194,8 +194,8 @@ internal unsafe partial class Module1 {
         ushort* date = (ushort*)((nint)a + 708);
 
         SetStatus(a, 1, *(int*)((nint)a + 704) == 0 ? "Real time" : string.Format("History from {0:0000}-{1:00}-{2:00} {3:00}:{4:00}", date[0], date[1], date[2], date[3], date[4]));
-        SetStatus(a, 2, "Picture: " + new string(huc((cr*)((nint)a + 720))));
-        SetStatus(a, 3, "JPG: " + new string(huc((cr*)((nint)a + 724))));
+        SetStatus(a, 2, "Picture: " + new string(CStringGetString((CSimpleString*)((nint)a + 720))));
+        SetStatus(a, 3, "JPG: " + new string(CStringGetString((CSimpleString*)((nint)a + 724))));
         SetStatus(a, 4, "Net: " + DeviceName(a, *(int*)((nint)a + 732)));
     }
 
@@ -214,7 +214,7 @@ internal unsafe partial class Module1 {
         }
         string latest = last == null ? "" : string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm}  H {1:0.0} %  T {2:0.0} °C  P {3:0.0} hPa  power {4} %", last.Time, last.H, last.T, last.P, last.Power);
         fixed (char* text = latest) {
-            hvi((CWnd*)((nint)a + 444), text);
+            WndSetWindowText((CWnd*)((nint)a + 444), text);
         }
         SetStatus(a, 0, DeviceName(a, device) + ": " + ListGetItemCount(list) + " readings");
         DlgMainShowStatus(a);
@@ -247,23 +247,23 @@ internal unsafe partial class Module1 {
 
     /// <summary>Closing asks CDlgUserCloseBackup first; the dialog ends only when it answers 1.</summary>
     internal static void DlgMainOnCancel(CDlgMain* a) {
-        CDlgUserCloseBackup* ask = UserCloseBackupConstruct((CDlgUserCloseBackup*)hts(192u), (CWnd*)a);
+        CDlgUserCloseBackup* ask = UserCloseBackupConstruct((CDlgUserCloseBackup*)@new(192u), (CWnd*)a);
 
         DoModal((CDialog*)ask);
-        if (fyd(ask) == 1) {
-            hxm((CWnd*)a, 2);
+        if (UserCloseBackupGetAnswer(ask) == 1) {
+            DialogEndDialog((CWnd*)a, 2);
         }
         delete(ask);
     }
 
-    static bw* NewCString(string text) {
-        bw* s = (bw*)hts(4u);
+    static CString* NewCString(string text) {
+        CString* s = (CString*)@new(4u);
 
         CStringAssign(s, text);
         return s;
     }
 
-    static void FreeCString(bw* s) {
+    static void FreeCString(CString* s) {
         CStringDestroy(s);
         delete(s);
     }
@@ -275,28 +275,28 @@ internal unsafe partial class Module1 {
 
         switch (action) {
         case 0: {
-            CDlgSelectDevice* dlg = SelectDeviceConstruct((CDlgSelectDevice*)hts(308u), self);
-            if (DoModal((CDialog*)dlg) == 1 && frs(dlg) >= 0) {
-                *(int*)((nint)a + 700) = frs(dlg);
+            CDlgSelectDevice* dlg = SelectDeviceConstruct((CDlgSelectDevice*)@new(308u), self);
+            if (DoModal((CDialog*)dlg) == 1 && SelectDeviceGetDevice(dlg) >= 0) {
+                *(int*)((nint)a + 700) = SelectDeviceGetDevice(dlg);
                 DlgMainShowDevice(a);
             }
             delete(dlg);
             break;
         }
         case 1: {
-            CDlgShowMode* dlg = ShowModeConstruct((CDlgShowMode*)hts(556u), self);
-            fvg(dlg, *(int*)((nint)a + 704), date[0], date[1], date[2], date[3], date[4], 0);
+            CDlgShowMode* dlg = ShowModeConstruct((CDlgShowMode*)@new(556u), self);
+            ShowModeSetMode(dlg, *(int*)((nint)a + 704), date[0], date[1], date[2], date[3], date[4], 0);
             if (DoModal((CDialog*)dlg) == 1) {
-                DlgMainSetShowMode(a, fvh(dlg), fvi(dlg), fvj(dlg), fvk(dlg), fvl(dlg), fvm(dlg));
+                DlgMainSetShowMode(a, ShowModeGetMode(dlg), ShowModeGetYear(dlg), ShowModeGetMonth(dlg), ShowModeGetDay(dlg), ShowModeGetHour(dlg), ShowModeGetMinute(dlg));
                 DlgMainShowStatus(a);
             }
             delete(dlg);
             break;
         }
         case 2: {
-            CDlgShowZedGraphForTable* dlg = ShowZedGraphConstruct((CDlgShowZedGraphForTable*)hts(596u), self);
-            bw* name = NewCString(DeviceName(a, device));
-            fxo(dlg, device, name, (bw*)((nint)a + 720), DeviceColors[Math.Max(device, 0) % DeviceColors.Length], date[0], date[1], date[2], date[3], date[4]);
+            CDlgShowZedGraphForTable* dlg = ShowZedGraphConstruct((CDlgShowZedGraphForTable*)@new(596u), self);
+            CString* name = NewCString(DeviceName(a, device));
+            ShowZedGraphSetDevice(dlg, device, name, (CString*)((nint)a + 720), DeviceColors[Math.Max(device, 0) % DeviceColors.Length], date[0], date[1], date[2], date[3], date[4]);
             DoModal((CDialog*)dlg);
             ShowZedGraphDestroy(dlg);
             FreeCString(name);
@@ -304,47 +304,47 @@ internal unsafe partial class Module1 {
             break;
         }
         case 3: {
-            CDlgSetSensorLimit* dlg = SetSensorLimitConstruct((CDlgSetSensorLimit*)hts(960u), self);
+            CDlgSetSensorLimit* dlg = SetSensorLimitConstruct((CDlgSetSensorLimit*)@new(960u), self);
             double[] limits = DeviceLimits(a, device);
             int[] texts = limits.Select(v => (int)NewCString(v.ToString(CultureInfo.InvariantCulture))).ToArray();
-            ftf(dlg, (bw*)texts[0], (bw*)texts[1], (bw*)texts[2], (bw*)texts[3], (bw*)texts[4], (bw*)texts[5]);
+            SensorLimitSetLimits(dlg, (CString*)texts[0], (CString*)texts[1], (CString*)texts[2], (CString*)texts[3], (CString*)texts[4], (CString*)texts[5]);
             if (DoModal((CDialog*)dlg) == 1 && device >= 0) {
                 fixed (double* v = limits) {
-                    ftg(dlg, v, v + 1, v + 2, v + 3, v + 4, v + 5);
+                    SensorLimitGetLimits(dlg, v, v + 1, v + 2, v + 3, v + 4, v + 5);
                 }
             }
             foreach (int text in texts) {
-                FreeCString((bw*)text);
+                FreeCString((CString*)text);
             }
             SetSensorLimitDestroy(dlg);
             delete(dlg);
             break;
         }
         case 4: {
-            CDlgSetSensorName* dlg = SetSensorNameConstruct((CDlgSetSensorName*)hts(3536u), self);
-            if (DoModal((CDialog*)dlg) == 1 && fum(dlg) >= 0) {
-                string name = new string(huc((cr*)((nint)dlg + 188)));
-                DeviceNames(a)[fum(dlg)] = name;
-                double[] limits = DeviceLimits(a, fum(dlg));
-                limits[0] = fuc(dlg);
-                limits[1] = fud(dlg);
-                limits[2] = fue(dlg);
-                limits[3] = fuf(dlg);
-                limits[4] = fuq(dlg);
-                limits[5] = fur(dlg);
+            CDlgSetSensorName* dlg = SetSensorNameConstruct((CDlgSetSensorName*)@new(3536u), self);
+            if (DoModal((CDialog*)dlg) == 1 && SensorNameGetDevice(dlg) >= 0) {
+                string name = new string(CStringGetString((CSimpleString*)((nint)dlg + 188)));
+                DeviceNames(a)[SensorNameGetDevice(dlg)] = name;
+                double[] limits = DeviceLimits(a, SensorNameGetDevice(dlg));
+                limits[0] = SensorNameGetHMax(dlg);
+                limits[1] = SensorNameGetHMin(dlg);
+                limits[2] = SensorNameGetTMax(dlg);
+                limits[3] = SensorNameGetTMin(dlg);
+                limits[4] = SensorNameGetPMax(dlg);
+                limits[5] = SensorNameGetPMin(dlg);
                 fixed (char* text = name) {
-                    TreeSetItemText((CTreeCtrl*)((nint)a + 188), DeviceItem(a, fum(dlg)), text);
+                    TreeSetItemText((CTreeCtrl*)((nint)a + 188), DeviceItem(a, SensorNameGetDevice(dlg)), text);
                 }
                 DlgMainShowDevice(a);
             }
-            CStringDestroy((bw*)((nint)dlg + 188));
+            CStringDestroy((CString*)((nint)dlg + 188));
             delete(dlg);
             break;
         }
         case 5: {
-            CDlgSetNetInfo* dlg = SetNetInfoConstruct((CDlgSetNetInfo*)hts(308u), self);
+            CDlgSetNetInfo* dlg = SetNetInfoConstruct((CDlgSetNetInfo*)@new(308u), self);
             if (DoModal((CDialog*)dlg) == 1) {
-                *(int*)((nint)a + 732) = fsg(dlg);
+                *(int*)((nint)a + 732) = SetNetInfoGetDevice(dlg);
                 DlgMainShowStatus(a);
             }
             delete(dlg);
@@ -352,45 +352,45 @@ internal unsafe partial class Module1 {
         }
         case 6:
         case 7: {
-            bw* path = (bw*)((nint)a + (action == 6 ? 720 : 724));
-            CDialog* dlg = action == 6 ? (CDialog*)SetPicturePathConstruct((CDlgSetPicturePath*)hts(308u), self) : (CDialog*)SaveJpgPathConstruct((CDlgSaveJpgPath*)hts(308u), self);
-            htg((bw*)((nint)dlg + 188), path);
+            CString* path = (CString*)((nint)a + (action == 6 ? 720 : 724));
+            CDialog* dlg = action == 6 ? (CDialog*)SetPicturePathConstruct((CDlgSetPicturePath*)@new(308u), self) : (CDialog*)SaveJpgPathConstruct((CDlgSaveJpgPath*)@new(308u), self);
+            CStringAssign((CString*)((nint)dlg + 188), path);
             if (DoModal(dlg) == 1) {
-                htg(path, (bw*)((nint)dlg + 188));
+                CStringAssign(path, (CString*)((nint)dlg + 188));
                 DlgMainShowStatus(a);
             }
-            CStringDestroy((bw*)((nint)dlg + 188));
+            CStringDestroy((CString*)((nint)dlg + 188));
             delete(dlg);
             break;
         }
         case 8: {
             Reading last = DlgMainReadings(a).LastOrDefault(r => r.Device == device);
-            CDlgRemainPower* dlg = RemainPowerConstruct((CDlgRemainPower*)hts(192u), self, last == null ? 0 : last.Power);
+            CDlgRemainPower* dlg = RemainPowerConstruct((CDlgRemainPower*)@new(192u), self, last == null ? 0 : last.Power);
             DoModal((CDialog*)dlg);
             delete(dlg);
             break;
         }
         case 9: {
-            CDlgProgress* dlg = ProgressConstruct((CDlgProgress*)hts(304u), self);
+            CDlgProgress* dlg = ProgressConstruct((CDlgProgress*)@new(304u), self);
             DoModal((CDialog*)dlg);
             delete(dlg);
             break;
         }
         case 10: {
-            CDlgProgramSleep* dlg = ProgramSleepConstruct((CDlgProgramSleep*)hts(196u), self);
+            CDlgProgramSleep* dlg = ProgramSleepConstruct((CDlgProgramSleep*)@new(196u), self);
             DoModal((CDialog*)dlg);
             delete(dlg);
             break;
         }
         case 11:
             if (*(int*)((nint)a + 728) == 0) {
-                CDlgShowSdz* dlg = ShowSdzConstruct((CDlgShowSdz*)hts(200u), self);
+                CDlgShowSdz* dlg = ShowSdzConstruct((CDlgShowSdz*)@new(200u), self);
                 *(int*)((nint)a + 728) = (int)dlg;
                 DialogCreate((CDialog*)dlg, 140u, self);
             }
             break;
         case 12: {
-            CDlgWarningDeleteDevice* dlg = WarningDeleteDeviceConstruct((CDlgWarningDeleteDevice*)hts(188u), self);
+            CDlgWarningDeleteDevice* dlg = WarningDeleteDeviceConstruct((CDlgWarningDeleteDevice*)@new(188u), self);
             if (DoModal((CDialog*)dlg) == 1 && device >= 0) {
                 CTreeCtrl* tree = (CTreeCtrl*)((nint)a + 188);
                 _TREEITEM* item = DeviceItem(a, device);
@@ -414,7 +414,7 @@ internal unsafe partial class Module1 {
     /// Adds to the H, T and P lists the device's readings at or after the date (mode 1, from the date
     /// on) or all of them (mode 0, real time): x the reading's time as an XDate, y the value.
     /// </summary>
-    internal static void ehy(CDlgMain* a, int nDevice, PointPairList listH, PointPairList listT, PointPairList listP, ushort wYear, ushort wMonth, ushort wDay, ushort wHour, ushort wMinute, int nMode) {
+    internal static void DlgMainFillPointLists(CDlgMain* a, int nDevice, PointPairList listH, PointPairList listT, PointPairList listP, ushort wYear, ushort wMonth, ushort wDay, ushort wHour, ushort wMinute, int nMode) {
         DateTime from = new DateTime(wYear, wMonth, wDay, wHour, wMinute, 0);
 
         foreach (Reading r in DlgMainReadings(a)) {

@@ -351,7 +351,7 @@ internal partial class Module1 {
     internal static unsafe void SmtpSetSecurityType(CSmtp* a, SMTP_SECURITY_TYPE type) => *(int*)((nint)a + 360) = (int)type;
 
     /// <summary>
-    /// Returns a new buffer from hts that the caller owns, or null if allocation fails. An empty
+    /// Returns a new buffer from @new that the caller owns, or null if allocation fails. An empty
     /// input still yields a one-byte buffer holding only the terminator. strIn must not be null.
     /// </summary>
     internal static unsafe byte* CharToUnsignedChar(sbyte* strIn) {
@@ -369,7 +369,7 @@ internal partial class Module1 {
         }
 
         length = (uint)(int)((nint)end - (nint)strIn);
-        result = (byte*)hts(length + 1u);
+        result = (byte*)@new(length + 1u);
 
         if (result == null) {
             return null;

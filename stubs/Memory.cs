@@ -1,4 +1,4 @@
-// Stand-in for the C runtime's operator new and delete (hts, delete) and isalnum. The program keeps
+// Stand-in for the C runtime's operator new and delete (@new, delete) and isalnum. The program keeps
 // pointers in 4-byte fields, so every block comes from one arena that libc's mmap places below 2 GiB.
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ internal unsafe partial class Module1 {
     /// operator new: a zeroed block of at least size bytes. Its rounded size sits in the 8 bytes before
     /// it, so delete can put the block back on the free list of that size.
     /// </summary>
-    internal static void* hts(uint size) {
+    internal static void* @new(uint size) {
         lock (freeBlocks) {
             if (arenaTop == 0) {
                 // PROT_READ | PROT_WRITE; MAP_PRIVATE | MAP_ANONYMOUS | MAP_NORESERVE | MAP_FIXED_NOREPLACE

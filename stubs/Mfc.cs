@@ -23,7 +23,7 @@ using static System.Runtime.InteropServices.LayoutKind;
 [StructLayout(Sequential, Size = 116)] internal struct CListCtrl { }
 [StructLayout(Sequential, Size = 116)] internal struct CTreeCtrl { }
 [StructLayout(Sequential, Size = 116)] internal struct CStatusBarCtrl { }
-[StructLayout(Sequential, Size = 116)] internal struct cq { }
+[StructLayout(Sequential, Size = 116)] internal struct CWinFormsControl { }
 [StructLayout(Sequential, Size = 8)] internal struct CMenu { }
 [StructLayout(Sequential, Size = 8)] internal struct CGdiObject { }
 [StructLayout(Sequential, Size = 8)] internal struct CFont { }
@@ -36,17 +36,17 @@ internal struct CPoint { internal int x, y; }
 [StructLayout(Sequential, Size = 24)] internal struct CRuntimeClass { }
 [StructLayout(Sequential, Size = 8)] internal struct AFX_MSGMAP { }
 [StructLayout(Sequential, Size = 4)] internal struct CWinApp { }
-[StructLayout(Sequential, Size = 4)] internal struct dk { }
-[StructLayout(Sequential, Size = 4)] internal struct dl { }
-[StructLayout(Sequential, Size = 20)] internal struct dd { }
+[StructLayout(Sequential, Size = 4)] internal struct GcrootPointPairList { }
+[StructLayout(Sequential, Size = 4)] internal struct GcrootLineItem { }
+[StructLayout(Sequential, Size = 20)] internal struct CButtonExArray { }
 
 namespace ATL {
     [StructLayout(Sequential, Size = 16)]
     internal struct COleDateTime {
         internal enum DateTimeStatus { error = -1, valid = 0, invalid = 1, @null = 2 }
     }
-    [StructLayout(Sequential, Size = 4)] internal struct bw { }
-    [StructLayout(Sequential, Size = 4)] internal struct cr { }
+    [StructLayout(Sequential, Size = 4)] internal struct CString { }
+    [StructLayout(Sequential, Size = 4)] internal struct CSimpleString { }
 }
 
 namespace Microsoft.VisualC.MFC {
@@ -82,7 +82,7 @@ internal unsafe partial class Module1 {
 
     static int StaticBlock(string name, uint size, Action<int> fill) {
         if (!staticBlocks.TryGetValue(name, out int block)) {
-            staticBlocks[name] = block = (int)hts(size);
+            staticBlocks[name] = block = (int)@new(size);
             fill(block);
         }
         return block;
@@ -104,11 +104,11 @@ internal unsafe partial class Module1 {
     /// <summary>CDialog's map: IDOK and IDCANCEL run the virtual OnOK and OnCancel.</summary>
     internal static AFX_MSGMAP* DialogMap() => MessageMap("CDialog", null,
         On(273u, 0u, 1u, (p, w, l) => (Virtuals(p)?.OnOK ?? (d => DialogOnOK((CDialog*)d)))(p)),
-        On(273u, 0u, 2u, (p, w, l) => (Virtuals(p)?.OnCancel ?? (d => hxm((CWnd*)d, 2)))(p)));
+        On(273u, 0u, 2u, (p, w, l) => (Virtuals(p)?.OnCancel ?? (d => DialogEndDialog((CWnd*)d, 2)))(p)));
 
     internal static void DialogOnOK(CDialog* a) {
         DataExchange((int)a, 1);
-        hxm((CWnd*)a, 1);
+        DialogEndDialog((CWnd*)a, 1);
     }
 
     /// <summary>
@@ -288,7 +288,7 @@ internal unsafe partial class Module1 {
     static Form CreateDialogWindow(CDialog* a) {
         int dialog = (int)a;
         VirtualTable table = Virtuals(dialog);
-        tagCREATESTRUCTW* cs = (tagCREATESTRUCTW*)hts(48u);
+        tagCREATESTRUCTW* cs = (tagCREATESTRUCTW*)@new(48u);
         Form form = null;
 
         if (messageFilter == null) {
@@ -314,7 +314,7 @@ internal unsafe partial class Module1 {
                     if (table?.OnInitDialog != null) {
                         table.OnInitDialog(dialog);
                     } else {
-                        hxs(a);
+                        DialogOnInitDialog(a);
                     }
                 };
             }
@@ -350,7 +350,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>EndDialog: keeps the result; a modal dialog's loop ends, a modeless one is hidden.</summary>
-    internal static void hxm(CWnd* a, int nResult) {
+    internal static void DialogEndDialog(CWnd* a, int nResult) {
         Form form = Window(*(int*)((nint)a + 32)) as Form;
 
         *(int*)((nint)a + 72) = nResult;
@@ -427,12 +427,12 @@ internal unsafe partial class Module1 {
                 }
                 Func<int, int, int> pre = Virtuals(owner)?.PreTranslateMessage;
                 if (pre == null && c is Form) {
-                    pre = (d, msg) => hxh((CDialogEx*)d, (tagMSG*)msg);
+                    pre = (d, msg) => DialogPreTranslateMessage((CDialogEx*)d, (tagMSG*)msg);
                 }
                 if (pre == null) {
                     continue;
                 }
-                int* message = (int*)hts(28u);
+                int* message = (int*)@new(28u);
                 message[0] = Handle(focus);
                 message[1] = m.Msg;
                 message[2] = (int)m.WParam;
@@ -451,7 +451,7 @@ internal unsafe partial class Module1 {
     /// CDialog::PreTranslateMessage: Enter presses the focused push button (the default one while it has
     /// the focus), else sends IDOK; Esc sends IDCANCEL, Alt+F4 closes; each is then swallowed.
     /// </summary>
-    internal static int hxh(CDialogEx* a, tagMSG* pMsg) {
+    internal static int DialogPreTranslateMessage(CDialogEx* a, tagMSG* pMsg) {
         int h = *(int*)((nint)a + 32);
         int message = *(int*)((nint)pMsg + 4);
         int key = *(int*)((nint)pMsg + 8);
@@ -472,7 +472,7 @@ internal unsafe partial class Module1 {
     }
 
     static void DataExchange(int dialog, int save) {
-        int* dx = (int*)hts(8u);
+        int* dx = (int*)@new(8u);
 
         dx[0] = save;
         dx[1] = dialog;
@@ -480,7 +480,7 @@ internal unsafe partial class Module1 {
         delete(dx);
     }
 
-    internal static int hxs(CDialog* a) {
+    internal static int DialogOnInitDialog(CDialog* a) {
         DataExchange((int)a, 0);
         return 1;
     }
@@ -507,7 +507,7 @@ internal unsafe partial class Module1 {
         *(int*)((nint)rControl + 32) = h;
         owners[h] = (int)rControl;
         if (c is ListView list) {
-            int* measure = (int*)hts(24u);
+            int* measure = (int*)@new(24u);
             measure[4] = list.Font.Height + 4;
             Dispatch(h, 8236u, 0u, (int)measure);
             list.SmallImageList = new ImageList { ImageSize = new Size(1, measure[4]) };
@@ -516,9 +516,9 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static int hzj(CWnd* a, int nIDButton) => DialogControl(*(int*)((nint)a + 32), nIDButton) is RadioButton r && r.Checked ? 1 : 0;
+    internal static int WndIsDlgButtonChecked(CWnd* a, int nIDButton) => DialogControl(*(int*)((nint)a + 32), nIDButton) is RadioButton r && r.Checked ? 1 : 0;
 
-    internal static int hwa(CWnd* a, int nCmdShow) {
+    internal static int WndShowWindow(CWnd* a, int nCmdShow) {
         Control c = Window(*(int*)((nint)a + 32));
         int wasVisible = c.Visible ? 1 : 0;
 
@@ -526,18 +526,18 @@ internal unsafe partial class Module1 {
         return wasVisible;
     }
 
-    internal static void hvi(CWnd* a, char* lpszString) => Window(*(int*)((nint)a + 32)).Text = new string(lpszString);
+    internal static void WndSetWindowText(CWnd* a, char* lpszString) => Window(*(int*)((nint)a + 32)).Text = new string(lpszString);
 
-    internal static void WndGetWindowText(CWnd* a, bw* rString) => CStringAssign(rString, Window(*(int*)((nint)a + 32)).Text);
+    internal static void WndGetWindowText(CWnd* a, CString* rString) => CStringAssign(rString, Window(*(int*)((nint)a + 32)).Text);
 
     /// <summary>ModifyStyle: no style bit is changed. A Forms list view can't scroll without its scroll bars, so it keeps WS_HSCROLL | WS_VSCROLL.</summary>
-    internal static int hwd(CWnd* a, uint dwRemove, uint dwAdd, uint nFlags) => 0;
+    internal static int WndModifyStyle(CWnd* a, uint dwRemove, uint dwAdd, uint nFlags) => 0;
 
     /// <summary>CWnd::PreCreateWindow: no window class needs registering here, so creation goes on.</summary>
-    internal static int hzk(CWnd* a, tagCREATESTRUCTW* cs) => 1;
+    internal static int WndPreCreateWindow(CWnd* a, tagCREATESTRUCTW* cs) => 1;
 
     /// <summary>CWnd::PreTranslateMessage: there are no tooltips to relay, so the message goes on.</summary>
-    internal static int hzw(CWnd* a, tagMSG* pMsg) => 0;
+    internal static int WndPreTranslateMessage(CWnd* a, tagMSG* pMsg) => 0;
 
     internal static int WndShowMessageBox(CWnd* a, char* lpszText, char* lpszCaption, uint nType) =>
         (int)MessageBox.Show(Window(*(int*)((nint)a + 32)), new string(lpszText), lpszCaption == null ? "" : new string(lpszCaption), (MessageBoxButtons)(nType & 15u), (MessageBoxIcon)(nType & 240u));
@@ -615,19 +615,19 @@ internal unsafe partial class Module1 {
     internal static int ComboSetCurSel(CComboBox* a, int nSelect) => SendMessageW(*(int*)((nint)a + 32), 334u, (uint)nSelect, 0);
 
     internal static int DateTimeSetTime(CWnd* a, COleDateTime* pTime) {
-        _SYSTEMTIME* time = (_SYSTEMTIME*)hts(16u);
-        int result = fwd(pTime, time) ? SendMessageW(*(int*)((nint)a + 32), 4098u, 0u, time) : 0;
+        _SYSTEMTIME* time = (_SYSTEMTIME*)@new(16u);
+        int result = OleDateTimeGetAsSystemTime(pTime, time) ? SendMessageW(*(int*)((nint)a + 32), 4098u, 0u, time) : 0;
 
         delete(time);
         return result;
     }
 
     internal static void DateTimeGetTime(CWnd* a, COleDateTime* pTime) {
-        _SYSTEMTIME* time = (_SYSTEMTIME*)hts(16u);
+        _SYSTEMTIME* time = (_SYSTEMTIME*)@new(16u);
 
-        fwf(pTime);
+        OleDateTimeConstruct(pTime);
         SendMessageW(*(int*)((nint)a + 32), 4097u, 0u, time);
-        fvu(pTime, time);
+        OleDateTimeSetSystemTime(pTime, time);
         delete(time);
     }
 
@@ -650,28 +650,28 @@ internal unsafe partial class Module1 {
 
     /// <summary>A CRuntimeClass made once per class: +0 its name (ASCII), +4 the object size, unknown here (0).</summary>
     static CRuntimeClass* RuntimeClass(string name) => (CRuntimeClass*)StaticBlock("CLASS " + name, 24u, rc => {
-        byte* text = (byte*)hts((uint)name.Length + 1u);
+        byte* text = (byte*)@new((uint)name.Length + 1u);
         for (int i = 0; i < name.Length; i++) {
             text[i] = (byte)name[i];
         }
         *(int*)rc = (int)text;
     });
 
-    internal static CRuntimeClass* hym() => RuntimeClass("CDialogEx");
+    internal static CRuntimeClass* DialogExRuntimeClass() => RuntimeClass("CDialogEx");
 
-    internal static CRuntimeClass* hzo() => RuntimeClass("CEdit");
+    internal static CRuntimeClass* EditRuntimeClass() => RuntimeClass("CEdit");
 
-    internal static CRuntimeClass* hzx() => RuntimeClass("CListCtrl");
+    internal static CRuntimeClass* ListCtrlRuntimeClass() => RuntimeClass("CListCtrl");
 
     internal static CRuntimeClass* GetThisRuntimeClass() => RuntimeClass("CButton");
 
     static char* EmptyText => (char*)StaticBlock("empty text", 2u, t => { });
 
     /// <summary>CString's text: UTF-16, NUL-ended, in the arena; a CString that never held text reads as empty.</summary>
-    internal static char* huc(cr* a) => *(int*)a == 0 ? EmptyText : (char*)*(int*)a;
+    internal static char* CStringGetString(CSimpleString* a) => *(int*)a == 0 ? EmptyText : (char*)*(int*)a;
 
-    internal static void CStringAssign(bw* a, string text) {
-        char* copy = (char*)hts((uint)text.Length * 2u + 2u);
+    internal static void CStringAssign(CString* a, string text) {
+        char* copy = (char*)@new((uint)text.Length * 2u + 2u);
 
         for (int i = 0; i < text.Length; i++) {
             copy[i] = text[i];
@@ -680,20 +680,20 @@ internal unsafe partial class Module1 {
         *(int*)a = (int)copy;
     }
 
-    internal static bw* htg(bw* a, bw* stringSrc) {
+    internal static CString* CStringAssign(CString* a, CString* stringSrc) {
         if (a != stringSrc) {
-            CStringAssign(a, new string(huc((cr*)stringSrc)));
+            CStringAssign(a, new string(CStringGetString((CSimpleString*)stringSrc)));
         }
         return a;
     }
 
-    internal static void CStringDestroy(bw* a) {
+    internal static void CStringDestroy(CString* a) {
         delete((void*)*(int*)a);
         *(int*)a = 0;
     }
 
     /// <summary>CArray::SetSize: grows into a new block (new slots zeroed), keeps the block when shrinking, frees it at 0.</summary>
-    internal static void gad(dd* a, int nNewSize, int nGrowBy) {
+    internal static void ButtonExArraySetSize(CButtonExArray* a, int nNewSize, int nGrowBy) {
         int* fields = (int*)a;
 
         if (nGrowBy != -1) {
@@ -705,7 +705,7 @@ internal unsafe partial class Module1 {
             return;
         }
         if (nNewSize > fields[3]) {
-            int* data = (int*)hts((uint)nNewSize * 4u);
+            int* data = (int*)@new((uint)nNewSize * 4u);
             for (int i = 0; i < fields[2]; i++) {
                 data[i] = ((int*)fields[1])[i];
             }
@@ -723,15 +723,15 @@ internal unsafe partial class Module1 {
 
     internal static void GcrootFree(int h) => GCHandle.FromIntPtr((IntPtr)h).Free();
 
-    internal static PointPairList ekt(dk* a) => (PointPairList)Target(*(int*)a);
+    internal static PointPairList GcrootTarget(GcrootPointPairList* a) => (PointPairList)Target(*(int*)a);
 
-    internal static void* hvd(CWnd* a) => (void*)*(int*)((nint)a + 108);
+    internal static void* WndGetControlUnknown(CWnd* a) => (void*)*(int*)((nint)a + 108);
 
     /// <summary>
     /// CWinFormsControl::CreateManagedControl: a ZedGraphControl takes the place and id of the
     /// parent's template control; the site (+108) holds a GCHandle of it.
     /// </summary>
-    internal static int emt(cq* a, uint dwStyle, int nID, int pParentWnd) {
+    internal static int WinFormsControlCreate(CWinFormsControl* a, uint dwStyle, int nID, int pParentWnd) {
         Control placeholder = DialogControl(*(int*)(pParentWnd + 32), nID);
 
         if (placeholder == null) {
@@ -744,13 +744,13 @@ internal unsafe partial class Module1 {
         int h = Handle(chart);
         owners[h] = (int)a;
         *(int*)((nint)a + 32) = h;
-        int* site = (int*)hts(4u);
+        int* site = (int*)@new(4u);
         *site = (int)GCHandle.ToIntPtr(GCHandle.Alloc(chart));
         *(int*)((nint)a + 108) = (int)site;
         return 1;
     }
 
-    internal static void WinFormsControlDestroy(cq* a) {
+    internal static void WinFormsControlDestroy(CWinFormsControl* a) {
         int* site = (int*)*(int*)((nint)a + 108);
 
         if (site != null) {
@@ -760,5 +760,5 @@ internal unsafe partial class Module1 {
         }
     }
 
-    internal static Control ens(CWinFormsControlSite* a) => (Control)Target(*(int*)a);
+    internal static Control ControlSiteGetControl(CWinFormsControlSite* a) => (Control)Target(*(int*)a);
 }

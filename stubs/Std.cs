@@ -51,7 +51,7 @@ internal unsafe partial class Module1 {
 
         if (capacity < newSize && 16u <= newSize) {
             uint grown = Math.Max(newSize | 15u, capacity + capacity / 2u);
-            sbyte* buffer = (sbyte*)hts(grown + 1u);
+            sbyte* buffer = (sbyte*)@new(grown + 1u);
 
             Buffer.MemoryCopy(StringPtr(a), buffer, grown + 1u, *(uint*)((nint)a + 16) + 1u);
             if (16u <= capacity) {
@@ -164,7 +164,7 @@ internal unsafe partial class Module1 {
         if ((uint)(*(int*)((nint)a + 8) - last) < gap) {
             uint capacity = (uint)(*(int*)((nint)a + 8) - first);
             uint grown = Math.Max(2u * capacity, (uint)(last - first) + gap);
-            byte* block = (byte*)hts(grown);
+            byte* block = (byte*)@new(grown);
 
             Buffer.MemoryCopy((void*)first, block, grown, last - first);
             delete((void*)first);

@@ -394,7 +394,7 @@ internal unsafe partial class Module1 {
     }
 
     /// <summary>SYSTEMTIME to a variant date; 0 and the date untouched when the fields are no date.</summary>
-    internal static int fvt(_SYSTEMTIME* systime, double* pDate) {
+    internal static int SystemTimeToVariantTime(_SYSTEMTIME* systime, double* pDate) {
         try {
             *pDate = FromSystemTime(systime).ToOADate();
             return 1;

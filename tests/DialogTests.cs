@@ -16,7 +16,7 @@ public unsafe class DialogTests : IDisposable {
     public DialogTests() {
         string history = Path.GetTempFileName();
         File.WriteAllLines(history, new[] { "0,2026-12-10 00:00,50,20,1000,90", "1,2026-12-10 06:00,60,25,1010,80", "0,2026-12-11 00:00,52,21,1001,85" });
-        main = Module1.g_pDlgMain = Module1.DlgMainConstruct((CDlgMain*)Module1.hts(748u), null, history);
+        main = Module1.g_pDlgMain = Module1.DlgMainConstruct((CDlgMain*)Module1.@new(748u), null, history);
         Module1.DialogCreate((CDialog*)main, 102u, null);
         form = (Form)Module1.Window(*(int*)((nint)main + 32));
     }
@@ -67,7 +67,7 @@ public unsafe class DialogTests : IDisposable {
         void Record(object s, System.Threading.ThreadExceptionEventArgs e) => thrown = e.Exception;
 
         Application.ThreadException += Record;
-        CDlgMain* empty = Module1.DlgMainConstruct((CDlgMain*)Module1.hts(748u), null, "missing.csv");
+        CDlgMain* empty = Module1.DlgMainConstruct((CDlgMain*)Module1.@new(748u), null, "missing.csv");
         Module1.DialogCreate((CDialog*)empty, 102u, null);
         Application.ThreadException -= Record;
         Assert.Null(thrown);
@@ -88,13 +88,13 @@ public unsafe class DialogTests : IDisposable {
     }
 
     [Fact]
-    public void EhyListsTheDevicesReadingsFromTheDate() {
+    public void PointListsTakeTheDevicesReadingsFromTheDate() {
         PointPairList h = new PointPairList(), t = new PointPairList(), p = new PointPairList();
 
-        Module1.ehy(main, 0, h, t, p, 2026, 12, 10, 12, 0, 1);
+        Module1.DlgMainFillPointLists(main, 0, h, t, p, 2026, 12, 10, 12, 0, 1);
         Assert.Equal(new[] { (double)new XDate(2026, 12, 11) }, h.Select(q => q.X));
         Assert.Equal(new[] { 52.0, 21.0, 1001.0 }, new[] { h[0].Y, t[0].Y, p[0].Y });
-        Module1.ehy(main, 0, h, t, p, 2026, 12, 10, 12, 0, 0);
+        Module1.DlgMainFillPointLists(main, 0, h, t, p, 2026, 12, 10, 12, 0, 0);
         Assert.Equal(3, h.Count);
     }
 

@@ -8,7 +8,7 @@ using Xunit;
 
 public unsafe class SmtpTests {
     static sbyte* Ansi(string text) {
-        sbyte* result = (sbyte*)Module1.hts((uint)text.Length + 1u);
+        sbyte* result = (sbyte*)Module1.@new((uint)text.Length + 1u);
 
         for (int i = 0; i < text.Length; i++) {
             result[i] = (sbyte)text[i];
@@ -27,7 +27,7 @@ public unsafe class SmtpTests {
     }
 
     static CSmtp* NewSmtp(int port) {
-        CSmtp* smtp = Module1.SmtpConstruct((CSmtp*)Module1.hts(372u));
+        CSmtp* smtp = Module1.SmtpConstruct((CSmtp*)Module1.@new(372u));
 
         Module1.SmtpSetSMTPServer(smtp, Ansi("127.0.0.1"), (ushort)port, false);
         return smtp;
@@ -105,7 +105,7 @@ public unsafe class SmtpTests {
 
     [Fact]
     public void FindAndRFindOnShortAndLongStrings() {
-        std.co* s = (std.co*)Module1.hts(24u);
+        std.co* s = (std.co*)Module1.@new(24u);
 
         Module1.StringTidy(s, false, 0u);
         Module1.StringAssign(s, Ansi("abcabc"), 6u);
